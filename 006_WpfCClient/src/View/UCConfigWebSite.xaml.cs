@@ -1,0 +1,239 @@
+namespace WpfCClient.View
+{
+    #region using
+
+    using System;
+    using System.Diagnostics;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Input;
+    using Customcontrols;
+    using ManagerDAL.Manager;
+    using ViewModel;
+    using Cyvelix.Core.Diagnostic;
+    using Microsoft.Win32;
+    using System.IO;
+
+    #endregion using
+
+    /// <summary>
+    /// Logique d'interaction pour UCConfigWebSite.xaml
+    /// </summary>
+    public partial class UCConfigWebSite : UserControl
+    {
+        #region CODE
+        private WpfCClient.ViewModel.ConfigWebsiteViewModel viewModel;
+        /// <summary>
+        /// The picker is held in a static field so the static accessors can read it without an
+        /// instance; each new UCConfigWebSite replaces it, so they always read the picker from the
+        /// most recently built screen.
+        /// </summary>
+        private static Colorpicker Instance;
+        private static int index;
+        public UCConfigWebSite()
+        {
+            InitializeComponent();
+
+            viewModel = new WpfCClient.ViewModel.ConfigWebsiteViewModel();
+
+            DataContext = viewModel;
+
+            Instance = superCombo;
+
+            // A stored value of -1 means no colour was saved, so the picker keeps its default
+            // selection.
+            if (Properties.Settings.Default.Color != -1)
+            {
+                superCombo.SelectedIndex = Properties.Settings.Default.Color;
+            }
+        }
+
+        private void Historique(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+
+                Switcher.Switch(new UcRDV());
+
+            }
+            catch (Exception er)
+            {
+                CyvelixLog.Error("Echec lors de la récupération de l'url", er);
+            }
+        }
+
+        private void GetUrlSite(object sender, RoutedEventArgs e)
+        {
+            //Allez sur le site
+            try
+            {
+                // Opens the mini-site address with the default shell handler; any failure asks the
+                // user to restart the application.
+                System.Diagnostics.Process.Start(StructureManager.getStructureJSON().miniSiteUrl);
+             
+            }
+            catch (Exception er)
+            {
+                MessageBox.Show(@"Veuillez redémarrer l'application");
+                CyvelixLog.Error("Impossible d'atteindre le site",er);
+            }
+        }
+
+        OpenFileDialog dlg = null;
+
+        private static String ServerImage = "ftp://images.example/";
+
+        private  void button1_Click(object sender, MouseButtonEventArgs e)
+        {
+            // The dialog field is set while a dialog is open, so a second click during that time
+            // returns at once instead of opening another dialog.
+            if (dlg != null)
+            {
+                return;
+            }
+            // Configure open file dialog box
+            dlg = new OpenFileDialog();
+            dlg.DefaultExt = ".txt"; // Default file extension
+            dlg.Filter = "Image Files(*.BMP;*.JPG;*.GIF)|*.BMP;*.JPG;*.GIF|All files (*.*)|*.*"; // Filter files by extension
+
+            // Show open file dialog box
+            Nullable<bool> result = dlg.ShowDialog();
+
+            // Process open file dialog box results
+            if (result == true)
+            {
+                // The displayed path is built from the cabinet name and the chosen file's
+                // extension, e.g. "photo.jpg" gives ".../Image1.jpg"; it is set before the upload,
+                // so it shows even when the upload fails.
+                String path = "http://images.example/images/" + CabinetManager.GetInfoCabinetinJson().name + "/Image1" + Path.GetExtension(dlg.FileName);
+                FileNameTextBox.Text = path;
+                try
+                {
+                    ImageManager.sendImage("Image1" + Path.GetExtension(dlg.FileName),dlg.FileName);
+                }
+                catch (Exception ex)
+                {
+                    CyvelixLog.Error("Echec lors de la copie du fichier", ex);
+                }
+            }
+
+            // Cleared after every outcome, including cancel, so the next click can open the dialog
+            // again.
+            dlg = null;
+        }
+
+        #region Methods
+        /// <summary>
+        /// Throws if no UCConfigWebSite has been built yet, because the picker field is still null.
+        /// </summary>
+        public static int selectedIndex()
+        {
+            index = Instance.SelectedIndex;
+            return index;
+        }
+
+        public static string selectedColor()
+        {
+
+                 // Returns null when no colour is selected, so callers must handle that case.
+                 if ((Instance.SelectedColor != null))
+                return Instance.SelectedColor.ToString();
+                return null;
+        }
+
+       
+
+        #endregion
+
+        private void Gridreasons_AutoGeneratedColumns(object sender, DataGridAutoGeneratingColumnEventArgs e)
+        {
+            if (e.Column.Header.ToString() == "NameActe")
+            {
+                e.Column.Visibility = System.Windows.Visibility.Hidden;
+            }
+            if (e.Column.Header.ToString() == "Id")
+            {
+                e.Column.Visibility = System.Windows.Visibility.Hidden;
+            }
+            if (e.Column.Header.ToString() == "Actif")
+            {
+                e.Column.Visibility = System.Windows.Visibility.Hidden;
+            }
+            if (e.Column.Header.ToString() == "dayMiddle")
+            {
+                e.Column.Visibility = System.Windows.Visibility.Hidden;
+            }
+
+            if (e.Column.Header.ToString() == "TimeActe")
+            {
+                e.Column.Visibility = System.Windows.Visibility.Hidden;
+            }
+            if (e.Column.Header.ToString() == "ColorActe")
+            {
+                e.Column.Visibility = System.Windows.Visibility.Hidden;
+            }
+        }
+
+        private void GetQrcode(object sender, RoutedEventArgs e)
+        {
+            Switcher.Switch(new UCQRCode(StructureManager.getStructureJSON().miniSiteUrl)); 
+        }
+
+        /// <summary>
+        /// Navigue vers la page des types d'affichage d'agenda
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void Label_WebSite(object sender, RoutedEventArgs e)
+        {
+            // Builds a new instance of this same screen, which reloads the view model and picker
+            // state.
+            Switcher.Switch(new UCConfigWebSite()); 
+        }
+
+        /// <summary>
+        /// Naviguer vers la page des horaires medecin
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void Label_Horaire(object sender, RoutedEventArgs e)
+        {
+            Switcher.Switch(new UConfigPraticien());
+        }
+
+        /// <summary>
+        /// Navigue vers la page permettant d'informer les utilisateurs
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void Label_Communiquer(object sender, RoutedEventArgs e)
+        {
+           try
+            {
+                Switcher.Switch(new UCQRCode(StructureManager.getStructureJSON().miniSiteUrl)); 
+            }
+
+           catch(Exception er)
+            {
+                CyvelixLog.Error("Echec lors de la récupération de l'url", er);
+                Switcher.Switch(new UCQRCode("Inconnu"));
+                
+            }         
+        }
+
+        private void BlackList(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+
+                Switcher.Switch(new UCBlackList());
+
+            }
+            catch (Exception er)
+            {
+                CyvelixLog.Error("Echec lors de la récupération de l'url", er);
+            }
+        }
+        #endregion cs
+    }
+}

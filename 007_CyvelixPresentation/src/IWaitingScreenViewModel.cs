@@ -1,0 +1,7 @@
+namespace Cyvelix.Presentation
+{
+    public interface IWaitingScreenViewModel
+    {
+        string ProgressionText { get; set; }
+    }
+}

@@ -1,0 +1,36 @@
+namespace HostSyncService.Install
+{
+    using System.Collections.Generic;
+    using System.ComponentModel;
+    using System.Configuration.Install;
+    using System.ServiceProcess;
+
+    [RunInstaller(true)]
+    public class HostSyncServiceInstaller : Installer
+    {
+        ServiceProcessInstaller process;
+        List<ServiceInstaller> services = new List<ServiceInstaller>
+        {
+            new ServiceInstaller
+            {
+                ServiceName = "SyncPatientService"
+            },
+            new ServiceInstaller
+            {
+                ServiceName = "SyncRDVService"
+            }
+        };
+        public HostSyncServiceInstaller()
+        {
+            process = new ServiceProcessInstaller();
+            process.Password = null;
+            process.Username = null;
+            Installers.Add(process);
+
+            foreach (ServiceInstaller si in services)
+            {
+                Installers.Add(si);
+            }
+        }
+    }
+}

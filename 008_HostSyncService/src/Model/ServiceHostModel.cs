@@ -1,0 +1,129 @@
+namespace HostSyncService.Model
+{
+    using Online.Framework;
+    using System;
+    using System.ServiceModel;
+    using System.ServiceModel.Description;
+    using System.ServiceProcess;
+
+    public class ServiceHostModel : ServiceBase
+    {
+        #region Implement BaseClass
+
+        protected Type _servtype;
+        protected Uri _uri;
+
+        public Type ServiceType
+        {
+            get { return _servtype; }
+            set
+            {
+                if (value != _servtype)
+                {
+                    _servtype = value;
+                    ServiceName = _servtype.Name;
+                }
+            }
+        }
+
+        public Uri baseAddress
+        {
+            get { return _uri; }
+            set
+            {
+                if (value != _uri)
+                {
+                    _uri = value;
+                }
+            }
+        }
+
+        public ServiceDescription Description
+        {
+            get
+            {
+                if (_svcHost != null)
+                {
+                    return _svcHost.Description;
+                }
+
+                return null;
+            }
+        }
+
+        #endregion
+
+        #region Public Method
+
+        private ServiceHost _svcHost;
+
+        public ServiceHostModel()
+        {
+        }
+
+        public ServiceHostModel(Type serviceType, Uri Address)
+        {
+            ServiceType = serviceType;
+            baseAddress = Address;
+        }
+
+        public ServiceHostModel(Type serviceType)
+        {
+            ServiceType = serviceType;
+            _svcHost = new ServiceHost(ServiceType);
+        }
+
+
+        protected override void OnStart(string[] args)
+        {
+            try
+            {
+                StartManual();
+            }
+            catch (Exception ex)
+            {
+                OnlineLog.Error("AG_SYNC", "ServiceHostModel.OnStart - Error during start service.", ex);
+            }
+        }
+
+        protected override void OnStop()
+        {
+            StopManual();
+            _svcHost = null;
+        }
+
+        public virtual void StartManual()
+        {
+            if (_svcHost == null)
+            {
+                _svcHost = new ServiceHost(ServiceType, baseAddress);
+            }
+            _svcHost.Open();
+        }
+
+        public virtual void AddServiceEndpoint(ServiceEndpoint endPoint)
+        {
+            if (_svcHost != null)
+            {
+                _svcHost.AddServiceEndpoint(endPoint);
+            }
+        }
+
+        public virtual void AddServiceEndpoint(Type contractType, System.ServiceModel.Channels.Binding binding, string endPointAdd)
+        {
+            if(_svcHost != null)
+            {
+                _svcHost.AddServiceEndpoint(contractType, binding, endPointAdd);
+            }
+        }
+        public virtual void StopManual()
+        {
+            if (_svcHost != null)
+            {
+                _svcHost.Close();
+            }
+        }
+
+        #endregion
+    }
+}

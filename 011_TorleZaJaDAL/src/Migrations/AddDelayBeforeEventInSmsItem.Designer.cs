@@ -1,0 +1,23 @@
+namespace TorleZa.JaDAL.Migrations {
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class AddDelayBeforeEventInSmsItem : IMigrationMetadata {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(AddDelayBeforeEventInSmsItem));
+        
+        string IMigrationMetadata.Id {
+            get { return "201609120828371_AddDelayBeforeEventInSmsItem"; }
+        }
+        
+        string IMigrationMetadata.Source {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

@@ -1,0 +1,23 @@
+namespace TorleZa.JaDAL.Migrations {
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+    
+    [GeneratedCode("EntityFramework.Migrations", "6.1.3-40302")]
+    public sealed partial class AddManageCabinetEntries : IMigrationMetadata {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(AddManageCabinetEntries));
+        
+        string IMigrationMetadata.Id {
+            get { return "201609281301559_AddManageCabinetEntries"; }
+        }
+        
+        string IMigrationMetadata.Source {
+            get { return null; }
+        }
+        
+        string IMigrationMetadata.Target {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

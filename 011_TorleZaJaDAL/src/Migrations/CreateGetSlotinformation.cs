@@ -1,0 +1,23 @@
+namespace TorleZa.JaDAL.Migrations
+{
+    using System.Data.Entity.Migrations;
+    using Configuration;
+
+    public partial class CreateGetSlotinformation : DbMigration
+    {
+        public override void Up()
+        {
+            string query = ProceduresManager.GetCreationQuery("SlotInformation");
+            // A null or blank script is skipped, yet the migration is still recorded as applied.
+            if (!string.IsNullOrWhiteSpace(query))
+                Sql(query);
+        }
+
+        public override void Down()
+        {
+            string query = ProceduresManager.GetRemoveQuery("SlotInformation");
+            if (!string.IsNullOrWhiteSpace(query))
+                Sql(query);
+        }
+    }
+}

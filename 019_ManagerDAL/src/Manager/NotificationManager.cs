@@ -1,0 +1,9 @@
+namespace ManagerDAL.Manager
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    class NotificationManager
+    {
+    }
+}
