@@ -22,8 +22,8 @@ namespace Cyvelix.Presentation.Converters
                         res += str[0];
                         for (var i = 1; i < str.Length; i++)
                         {
-                            // Groups digits in pairs after the first one and never leaves a lone
-                            // trailing digit, e.g. "0612345678" gives "0.61.23.45.678".
+                            // Groups digits in pairs and never leaves a lone trailing digit, e.g.
+                            // "0612345678" gives "06.12.34.56.78" and "061234567" gives "06.12.34.567".
                             if (i % 2 == 0 && i < str.Length - 1)
                                 res += ".";
                             res += str[i];

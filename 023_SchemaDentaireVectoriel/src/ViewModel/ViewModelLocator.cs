@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Ioc;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace SchemaDentaireVectoriel.ViewModel
 {
@@ -29,12 +29,20 @@ namespace SchemaDentaireVectoriel.ViewModel
             // SimpleIoc hands back one shared instance per registered type, so every read of Main
             // returns the same view model.
             SimpleIoc.Default.Register<MainViewModel>();
+            SimpleIoc.Default.Register<SchemaDentaireViewModel>();
         }
         public MainViewModel Main
         {
             get
             {
                 return ServiceLocator.Current.GetInstance<MainViewModel>();
+            }
+        }
+        public SchemaDentaireViewModel SchemaDentaire
+        {
+            get
+            {
+                return ServiceLocator.Current.GetInstance<SchemaDentaireViewModel>();
             }
         }
         public static void Cleanup()

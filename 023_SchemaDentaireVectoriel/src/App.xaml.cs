@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace SchemaDentaireVectoriel
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace SchemaDentaireVectoriel.View
+{
+    public partial class SchemaDentaireView : UserControl
+    {
+        public SchemaDentaireView()
+        {
+            InitializeComponent();
+        }
+    }
+}
