@@ -66,7 +66,7 @@ namespace TorleZa.JaDAL
                 {
                     // Only the stored code is upper-cased, so entries in the array must already be
                     // upper-case to match; for example "fr" never matches.
-                    return ctx.Countries.Include("Zone").Where(c => code.Contains(c.IsoCode.ToUpper())).ToList();
+                    return ctx.Countries.Include("Zones").Where(c => code.Contains(c.IsoCode.ToUpper())).ToList();
                 }
             }
             catch (Exception ex)

@@ -46,7 +46,7 @@ namespace TorleZa.JaDAL
         {
             // Registers migrate-to-latest. The schema is upgraded on the first use of a
             // TorleZaContext, not here, so this call must come before any context is used.
-            Database.SetInitializer<TorleZaContext>(new MigrateDatabaseToLatestVersion<TorleZaContext, Configuration>());            
+            Database.SetInitializer<TorleZaContext>(new MigrateDatabaseToLatestVersion<TorleZaContext, Migrations.Configuration>());            
         }
 
         /// <summary>

@@ -35,8 +35,8 @@ namespace TorleZa.JaDAL
             
 
             this.Property(x => x.Telephone1).IsOptional().HasMaxLength(100);
-            this.Property(x => x.Telephone1).IsOptional().HasMaxLength(100);
-            this.Property(x => x.Telephone1).IsOptional().HasMaxLength(100);
+            this.Property(x => x.Telephone2).IsOptional().HasMaxLength(100);
+            this.Property(x => x.Telephone3).IsOptional().HasMaxLength(100);
             // Email is limited to 150 characters.
             this.Property(x => x.Email).IsOptional().HasMaxLength(150);
 

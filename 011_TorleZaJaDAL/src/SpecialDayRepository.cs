@@ -103,7 +103,7 @@ namespace TorleZa.JaDAL
                         return ctx.SpecialDays.Include("Zone").Include("Country")
                             .Where(sp => (includeCommun &&
                                 ((sp.CountryId == null)
-                                || (sp.Zone == null && sp.CountryId == countryId.First())) || sp.ZoneId == zoneId)
+                                || (sp.Zone == null && sp.CountryId == countryId.FirstOrDefault())) || sp.ZoneId == zoneId)
                             ).ToList();
                     }
 

@@ -11,6 +11,12 @@ namespace TorleZa.JaModel
 
         MULTICRITERIA,
 
-        FIRST_DATE
+        FIRST_DATE,
+
+        Informational,
+
+        ReminderRdv = REMINDER,
+        SmsRdvSoin = REMINDER,
+        SmsSupprPatient = Informational
     }
 }

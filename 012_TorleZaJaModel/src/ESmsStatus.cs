@@ -31,5 +31,23 @@ namespace TorleZa.JaModel
         CYVELIX_ASK_SEND,
         
         CYVELIX_ASK_CANCEL,
+
+        ToSend,
+        Sent,
+        PartiallySent,
+        Retry,
+        AccountInCreation,
+        SendError,
+        NotSent,
+        cancel_Cabinet,
+        cancel_Patient,
+        confirmed,
+
+        WaitToSend = WAIT_IN_POOL,
+        BeingSent = TRANSITING,
+        AccountNotConfigured = INACTIV_ACCOUNT,
+        NoCreditLeftForAccount = INSUFFICIENT_FUNDS,
+        WrongDestinationChar = WRONG_NUMBER,
+        Error = ERROR,
     }
 }

@@ -12,6 +12,8 @@ namespace TorleZa.JaModel
         Unchanged,
         Added,
         Modified,
-        Deleted
+        Deleted,
+        Nochanges = Unchanged,
+        Updated = Modified
     }
 }

@@ -16,6 +16,12 @@ namespace TorleZa.JaModel
     {
         Missed = 0,
         Excused = 1,
-        Arrived = 2
+        Arrived = 2,
+        Planned = 3,
+        Confirmed = 4,
+        Manque = Missed,
+        Excuse = Excused,
+        Arrive = Arrived,
+        ArrivedAndWait = Arrived
     }
 }

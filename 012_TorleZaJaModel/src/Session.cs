@@ -24,7 +24,7 @@ namespace TorleZa.JaModel
         public short PraticienPosition { get; private set; }
         public string ExpiresAt { get; private set; }
         public virtual Cabinet CabinetPrat { get; set; }
-        public virtual User User { get; }
+        public virtual User User { get; set; }
 
         public Guid GetCabinetGUID()
         {

@@ -15,7 +15,15 @@ namespace TorleZa.JaModel
         SlotDuration,
         MissedAppointmentsWarningActive,   
         MissedAppointmentsWarningThreshold,       
-        FollowClock                       
+        FollowClock,
+        fauteuilsAffiches = ShowFauteuils,
+        afficherNomPatient = HidePatientsName,
+        afficherObservation = HideDescriptions,
+        vueDeClarage = LastView,
+        slotDeTemps = SlotDuration,
+        afficherRdvManque = MissedAppointmentsWarningActive,
+        seuilRdvManqueAlert = MissedAppointmentsWarningThreshold,
+        suiviSouris = FollowClock
     }
 
     /// <summary>

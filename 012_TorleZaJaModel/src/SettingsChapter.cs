@@ -9,7 +9,8 @@ namespace TorleZa.JaModel
     {
         Fauteuils,
         Mobile,
-        Navigation
+        Navigation,
+        Affichage
     }
 
     /// <summary>

@@ -32,7 +32,15 @@ namespace JaSyncProviderServices
                             ctx.Cabinets.Where(c => c.CabinetGuid == _session.CabinetGuid);
                             _session.CabinetPrat = _cabinetpratQ.FirstOrDefault();
                         // CabinetManager.Sync runs even when no cabinet matched the GUID.
-                        new CabinetManager(_session).Sync();
+                        // The procedure creates the cabinet on first login, and returns the user that
+                        // the Delete methods stamp.
+                        var cabinetManager = new CabinetManager(_session);
+                        if (cabinetManager.Sync())
+                        {
+                            _session.User = cabinetManager.User;
+                            if (_session.CabinetPrat == null)
+                                _session.CabinetPrat = cabinetManager.Cabinet;
+                        }
 
                         // The cabinet's own time zone is used when set; otherwise the server's
                         // local zone is converted from its Windows id to an IANA id.

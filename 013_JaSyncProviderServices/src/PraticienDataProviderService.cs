@@ -167,7 +167,7 @@ namespace JaSyncProviderServices
                         prat.Prenom = withPrat.Prenom;
                         prat.Telephone = withPrat.Telephone;
                         prat.Initiales = withPrat.Initiales;
-                        prat.Observation = withPrat.Nom;
+                        prat.Observation = withPrat.Observation;
                         dataContext.SaveChanges();
                         return true;
                     }

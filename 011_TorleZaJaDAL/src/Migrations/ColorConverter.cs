@@ -1,3 +1,5 @@
+using CsvHelper;
+using CsvHelper.Configuration;
 using CsvHelper.TypeConversion;
 using TorleZa.JaModel;
 using System;
@@ -30,7 +32,7 @@ namespace TorleZa.JaDAL.Migrations
         }
 
         //Converts the string to an object.
-        public object ConvertFromString(TypeConverterOptions options, string text)
+        public object ConvertFromString(string text, IReaderRow row, MemberMapData memberMapData)
         {
             DateTime? result = null;
             if (!string.IsNullOrWhiteSpace(text))
@@ -48,7 +50,7 @@ namespace TorleZa.JaDAL.Migrations
         }
 
         //Converts the object to a string.
-        public string ConvertToString(TypeConverterOptions options, object value)
+        public string ConvertToString(object value, IWriterRow row, MemberMapData memberMapData)
         {
             // The cast accepts a boxed DateTime as well as a null, which gives the empty string
             // below.
@@ -84,7 +86,7 @@ namespace TorleZa.JaDAL.Migrations
         }
 
         //Converts the string to an object.
-        public object ConvertFromString(TypeConverterOptions options, string text)
+        public object ConvertFromString(string text, IReaderRow row, MemberMapData memberMapData)
         {
             DateTime result = DateTime.MinValue;
             // The return value of TryParseExact is ignored on purpose of the fallback: blank or
@@ -95,7 +97,7 @@ namespace TorleZa.JaDAL.Migrations
         }
 
         //Converts the object to a string.
-        public string ConvertToString(TypeConverterOptions options, object value)
+        public string ConvertToString(object value, IWriterRow row, MemberMapData memberMapData)
         {
             DateTime realvalue = (DateTime)value;
             // A null value here throws, because the cast to DateTime cannot unbox null.

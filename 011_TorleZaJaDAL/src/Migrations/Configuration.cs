@@ -815,6 +815,16 @@ namespace TorleZa.JaDAL.Migrations
                     {
                         Status = JaRdvStatus.Arrive,
                         Description = "Arrivé",
+                    },
+                    new RdvStatus
+                    {
+                        Status = JaRdvStatus.Planned,
+                        Description = "Planifié",
+                    },
+                    new RdvStatus
+                    {
+                        Status = JaRdvStatus.Confirmed,
+                        Description = "Confirmé",
                     }
                 );
 
@@ -894,6 +904,9 @@ namespace TorleZa.JaDAL.Migrations
                         csv.Configuration.Delimiter = ";";
                         csv.Configuration.Encoding = Encoding.UTF8;
                         readPatient = new List<Patient>();
+                        // CsvHelper reads the header row only when asked to.
+                        csv.Read();
+                        csv.ReadHeader();
                         while (csv.Read())
                         {
                             var record = new Patient

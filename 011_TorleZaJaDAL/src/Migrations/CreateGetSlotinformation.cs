@@ -1,7 +1,7 @@
 namespace TorleZa.JaDAL.Migrations
 {
     using System.Data.Entity.Migrations;
-    using Configuration;
+    using TorleZa.JaDAL.Configuration;
 
     public partial class CreateGetSlotinformation : DbMigration
     {

@@ -6,7 +6,7 @@ namespace TorleZa.JaDAL.Migrations
     {
         public override void Up()
         {
-            string query = Configuration.ProceduresManager.GetCreationQuery("MapAppointementsToPatientsJob");
+            string query = TorleZa.JaDAL.Configuration.ProceduresManager.GetCreationQuery("MapAppointementsToPatientsJob");
             // With a blank script nothing runs, but the migration is still recorded as applied.
             if (!string.IsNullOrWhiteSpace(query))
                 Sql(query);
@@ -14,7 +14,7 @@ namespace TorleZa.JaDAL.Migrations
 
         public override void Down()
         {
-            string query = Configuration.ProceduresManager.GetRemoveQuery("MapAppointementsToPatientsJob");
+            string query = TorleZa.JaDAL.Configuration.ProceduresManager.GetRemoveQuery("MapAppointementsToPatientsJob");
             if (!string.IsNullOrWhiteSpace(query))
                 Sql(query);
         }

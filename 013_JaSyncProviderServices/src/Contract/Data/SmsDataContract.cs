@@ -9,6 +9,7 @@ namespace JaSyncProviderServices.Contract.Data
     /// SMS reminder contract; Nature has no DataMember, so it is never serialised and is rebuilt on
     /// import from PatientId.
     /// </summary>
+    [DataContract]
     public class SmsDataContract : BaseDataContract
     {
         [DataMember]
@@ -59,7 +60,7 @@ namespace JaSyncProviderServices.Contract.Data
         /// <summary>
         /// A null item, or a failed FillWith, yields null rather than a partly filled contract.
         /// </summary>
-        public static explicit operator SmsDataContract(SmsItem sms)
+        public static implicit operator SmsDataContract(SmsItem sms)
         {
             if (sms is null)
                 return null;
@@ -93,7 +94,7 @@ namespace JaSyncProviderServices.Contract.Data
         /// Import direction: PraticienId is copied straight across, so here it holds whatever the
         /// sender put there.
         /// </summary>
-        public static explicit operator SmsItem(SmsDataContract sms)
+        public static implicit operator SmsItem(SmsDataContract sms)
         {
             if (sms is null)
                 return null;

@@ -1,0 +1,8 @@
+using TorleZa.JaModel;
+
+namespace TorleZa.JaDAL
+{
+    public interface ISmsItemRepository : IGenericDataRepository<SmsItem>
+    {
+    }
+}
