@@ -19,22 +19,36 @@ namespace InteropOW_C
 		// Summary:
 		//     Opération BTRIEVE pour INSERTER un enregistrement
 		BINSERT = 2,
+		insert = 2,
+		Insert = 2,
+		B_INSERT = 2,
 		//
 		// Summary:
 		//     Opération BTRIEVE pour UPDATER un enregistrement
 		BUPDATE = 3,
+		upDate = 3,
+		Update = 3,
+		B_UPDATE = 3,
 		//
 		// Summary:
 		//     Opération BTRIEVE pour DELETER un enregistrement
 		BDELETE = 4,
+		delete = 4,
+		Delete = 4,
+		B_DELETE = 4,
 		//
 		// Summary:
 		//     Opération BTRIEVE pour TROUVER un enregistrement
 		BGETEQ = 5,
+		equal = 5,
+		GetEqual = 5,
+		B_GET_EQUAL = 5,
 		//
 		// Summary:
 		//     Opération BTRIEVE pour TROUVER un enregistrement suivant
 		BGETNXT = 6,
+		GetNext = 6,
+		B_GET_NEXT = 6,
 		//
 		// Summary:
 		//     Opération BTRIEVE pour TROUVER un enregistrement précédent
@@ -43,10 +57,15 @@ namespace InteropOW_C
 		// Summary:
 		//     Opération BTRIEVE pour TROUVER un enregistrement supérieur
 		BGETGRT = 8,
+		// Suivant strictement supérieur: les boucles qui repassent la dernière clé lue avancent.
+		greaterEq = 8,
 		//
 		// Summary:
 		//     Opération BTRIEVE pour TROUVER un enregistrement supérieur ou égale
 		BGETGREQ = 9,
+		GetGreaterOrEqual = 9,
+		B_GET_GE = 9,
+		B_GET_NEXT_EQUAL = 9,
 		//
 		// Summary:
 		//     Opération BTRIEVE pour TROUVER un enregistrement inférieur
@@ -59,6 +78,7 @@ namespace InteropOW_C
 		// Summary:
 		//     Opération BTRIEVE pour TROUVER le premier enregistrement
 		BGETLW = 12,
+		firstAsc = 12,
 		//
 		// Summary:
 		//     Opération BTRIEVE pour TROUVER le dernier enregistrement
@@ -193,6 +213,10 @@ namespace InteropOW_C
 		BKEY50 = 50,
 		//
 		// Summary:
+		//     Opération BTRIEVE pour lire la clé du dernier enregistrement (BGETHI + BKEY50)
+		BGETKEYLAST = 63,
+		//
+		// Summary:
 		//     Version 6.15
 		B_CHUNK_UPDATE = 53,
 		//
@@ -210,6 +234,8 @@ namespace InteropOW_C
 		// Summary:
 		//     Mode par defaut = Normal
 		NORMAL = 0,
+		Normal = 0,
+		DefaultMode = 0,
 		//
 		// Summary:
 		//     Btrieve accélère ses accès logiques et physique
@@ -242,6 +268,7 @@ namespace InteropOW_C
 		// Summary:
 		//     Insertion d'un nouveau rdv
 		Insert = 0x1,
+		Ajout = 0x1,
 		//
 		// Summary:
 		//     Modification d'un evenement valide
@@ -250,14 +277,20 @@ namespace InteropOW_C
 		// Summary:
 		//     Suppression d'un evenement valide
 		Supression = 0x4,
+		Suppression = 0x4,
 		//
 		// Summary:
 		//     Déplacement d'un evenemnt valide à une nouvelle date via DragDrop entre autre
 		Deplacement = 0x8,
+		ModificationHoraireRDV = 0x8,
 		//
 		// Summary:
 		//     Ajout d'un RDV depuis un planning externe
 		SourceExterne = 0x10,
+		//
+		// Summary:
+		//     Enregistrement des absences (Cyvelix >= 3.33.0.18)
+		Enregistrement_Absences = 0x20,
 	}
 
 	//

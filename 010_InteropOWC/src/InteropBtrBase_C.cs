@@ -397,6 +397,7 @@ namespace InteropOW_C
 		public virtual object Record
 		{
 			get { return m_record; }
+			set { m_record = value; }
 		}
 		#endregion
 

@@ -192,9 +192,8 @@ namespace InteropOW_C
                 if ((ex1 != null) && (ex2.numero == ex1.numero))
                 {
                     bool flag1 = false;
-                    // numPerso is copied even when it is empty or null. A null value then throws
-                    // at the length check below.
-                    if (@in.numPerso != ex3.numPerso)
+                    // An empty or null numPerso keeps the stored one, as for the other text fields.
+                    if (!string.IsNullOrEmpty(@in.numPerso) && @in.numPerso != ex3.numPerso)
                     {
                         this.cliIndxM.numPerso = @in.numPerso;
                         flag1 = true;

@@ -182,9 +182,9 @@ namespace InteropOW_C
 
             try
             {
-                // The name is marshalled as a null-terminated ANSI string. A null name gives a
-                // zero pointer, which is passed on unchanged.
-                IntPtr pNomClient = Marshal.StringToHGlobalAnsi(strNom);
+                // The name is marshalled as a null-terminated Windows-1252 string, the encoding of
+                // the records. A null name gives a zero pointer, which is passed on unchanged.
+                IntPtr pNomClient = InteropOWUtils_C.StringToHGlobal1252(strNom);
                 pNom = pNomClient;
                 // Unlike IndexNumeroFiche, ops are not filtered here: any OK status copies the row
                 // buffer back into cliM.
@@ -283,6 +283,92 @@ namespace InteropOW_C
                 UInt32Ret = 0;
                 return UInt32Ret;
             }
+        }
+
+        /// <summary>
+        /// Merges @in into the record last read, as UpdtaExistingCliIndx does for the index file:
+        /// same number only; empty text and zero dates never erase stored values. Returns true
+        /// when something changed; nothing is written to the file.
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        public bool UpdateExistingCliM(Cli_M @in)
+        {
+            if (@in == null || @in.etCiv == null || cliM == null || cliM.etCiv == null || @in.etCiv.numero != cliM.etCiv.numero)
+                return false;
+
+            bool flag1 = false;
+            if (!(string.IsNullOrEmpty(@in.numPerso) || @in.numPerso.Equals(cliM.numPerso)))
+            {
+                cliM.numPerso = @in.numPerso;
+                flag1 = true;
+            }
+            if (!(string.IsNullOrEmpty(@in.etCiv.nom) || @in.etCiv.nom.Equals(cliM.etCiv.nom)))
+            {
+                cliM.etCiv.nom = @in.etCiv.nom;
+                flag1 = true;
+            }
+            if (!(string.IsNullOrEmpty(@in.etCiv.prenom) || @in.etCiv.prenom.Equals(cliM.etCiv.prenom)))
+            {
+                cliM.etCiv.prenom = @in.etCiv.prenom;
+                flag1 = true;
+            }
+            if (!(string.IsNullOrEmpty(@in.etCiv.civil) || @in.etCiv.civil.Equals(cliM.etCiv.civil)))
+            {
+                cliM.etCiv.civil = @in.etCiv.civil;
+                flag1 = true;
+            }
+            if (!(string.IsNullOrEmpty(@in.telPers) || @in.telPers.Equals(cliM.telPers)))
+            {
+                cliM.telPers = @in.telPers;
+                flag1 = true;
+            }
+            if (!(string.IsNullOrEmpty(@in.telProf) || @in.telProf.Equals(cliM.telProf)))
+            {
+                cliM.telProf = @in.telProf;
+                flag1 = true;
+            }
+            if (!(string.IsNullOrEmpty(@in.numSS) || @in.numSS.Equals(cliM.numSS)))
+            {
+                cliM.numSS = @in.numSS;
+                flag1 = true;
+            }
+            if (@in.dateNais != 0 && @in.dateNais != cliM.dateNais)
+            {
+                cliM.dateNais = @in.dateNais;
+                flag1 = true;
+            }
+            if (@in.dateDevis != 0 && @in.dateDevis != cliM.dateDevis)
+            {
+                cliM.dateDevis = @in.dateDevis;
+                flag1 = true;
+            }
+            if (@in.dateDernSoin != 0 && @in.dateDernSoin != cliM.dateDernSoin)
+            {
+                cliM.dateDernSoin = @in.dateDernSoin;
+                flag1 = true;
+            }
+            if (@in.cabinet != 0 && @in.cabinet != cliM.cabinet)
+            {
+                cliM.cabinet = @in.cabinet;
+                flag1 = true;
+            }
+            // The flags are always sent by the callers (0 = no SMS, 'O'/'N' for the treatment).
+            if (@in.IsSMS != cliM.IsSMS)
+            {
+                cliM.IsSMS = @in.IsSMS;
+                flag1 = true;
+            }
+            if (@in.enTrait != 0 && @in.enTrait != cliM.enTrait)
+            {
+                cliM.enTrait = @in.enTrait;
+                flag1 = true;
+            }
+            if (@in.planTrait != 0 && @in.planTrait != cliM.planTrait)
+            {
+                cliM.planTrait = @in.planTrait;
+                flag1 = true;
+            }
+            return flag1;
         }
 
         /// <summary>

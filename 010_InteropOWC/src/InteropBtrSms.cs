@@ -352,6 +352,30 @@ namespace InteropOW_C
         }
 
         /// <summary>
+        /// Mapping de l'objet managé dans la structure de données native (écriture). The row is
+        /// zeroed first when bRaz is true (inserts).
+        /// </summary>
+        [return: MarshalAs(UnmanagedType.U1)]
+        unsafe protected bool DataToRowMapping(bool bRaz)
+        {
+            try
+            {
+                if (m_pRowData == (System.IntPtr)0 || m_sms == null)
+                    return false;
+
+                if (bRaz)
+                    InteropOWUtils_C.RAZNonManagedMem(m_pRowData);
+
+                return m_sms.Fill((SMSCLIENT*)m_pRowData.ToPointer());
+            }
+            catch (Exception ex)
+            {
+                OnlineLog.Error("InteropBtrSMS_C::DataToRowMapping - Unable to map a managed sms record to the native one.", ex);
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Mapping de la structure de données native pour en faire un objet managé
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]

@@ -1,6 +1,7 @@
 using InteropOW_C;
 using Online.Framework;
 using System;
+using System.IO;
 using System.Runtime.InteropServices;
 
 namespace InteropOW_C
@@ -21,8 +22,7 @@ namespace InteropOW_C
 
         public InteropConst2(string fileFullPath)
         {
-            // The row length is stored, but this class reads no file and allocates nothing; Const
-            // starts as a new CONST_W2_M and changes only through its setter.
+            // Every read must return exactly this many bytes (CONST_W2).
             m_iRowDataLen = 8192;
 
             m_strFilepath = String.Copy(fileFullPath);
@@ -50,6 +50,41 @@ namespace InteropOW_C
             set
             {
                 m_ConstW = value;
+            }
+        }
+
+        ///#region public members
+
+        /// <summary>
+        /// Reads CONST_W2.DAT as InteropConst.ReadConstData reads CONST_W.DAT: a file shorter than
+        /// the row length, a missing file or a read error returns false and leaves Const unchanged.
+        /// </summary>
+        [ return: MarshalAs(UnmanagedType.U1) ]
+        public unsafe bool ReadConstData()
+        {
+            if (!File.Exists(m_strFilepath))
+                return false;
+            try
+            {
+                byte[] mFileMem = new byte[m_iRowDataLen];
+                int iBytesRead;
+                using (FileStream fileStreamLocal = new FileStream(m_strFilepath, FileMode.Open, FileAccess.Read))
+                {
+                    iBytesRead = fileStreamLocal.Read(mFileMem, 0, m_iRowDataLen);
+                }
+                if (iBytesRead != m_iRowDataLen)
+                    return false;
+
+                fixed (byte* pData = mFileMem)
+                {
+                    m_ConstW = (CONST_W2_M)(*(CONST_W2*)pData);
+                }
+                return true;
+            }
+            catch (System.Exception eException)
+            {
+                OnlineLog.Error("BTRV", "InteropConst2::ReadConstData - Failed to read const for " + m_strFilepath, eException);
+                return false;
             }
         }
 
