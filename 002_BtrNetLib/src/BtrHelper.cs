@@ -42,7 +42,7 @@ namespace BtrNetLib
         }        
         #endregion
 
-        public static W ConversionBtrToNet<T, W>(T btrData)
+        public static W ConversionBtrToNet<T, W>(this T btrData)
             where T : struct
             where W : class, new()
         {
@@ -50,7 +50,7 @@ namespace BtrNetLib
             return conv.ConversionBtrToNet(btrData);
         }
 
-        public static W ConversionNetToBtr<T, W>(T netData)
+        public static W ConversionNetToBtr<T, W>(this T netData)
             where T : class, new()
             where W : struct
         {
@@ -78,7 +78,7 @@ namespace BtrNetLib
         /// </summary>
         /// <param name="dt"></param>
         /// <returns></returns>
-        public static UInt16 GetDateCourteV3(DateTime dt)
+        public static UInt16 GetDateCourteV3(this DateTime dt)
         {
             DateTime dtRef = new DateTime(1980, 1, 1);
             if (dt < dtRef)
@@ -92,7 +92,7 @@ namespace BtrNetLib
         /// </summary>
         /// <param name="dt"></param>
         /// <returns></returns>
-        public static UInt16 GetHeureCourteV3(DateTime dt)
+        public static UInt16 GetHeureCourteV3(this DateTime dt)
         {
             int bloc = 0;
             if (dt.Hour >= 10)

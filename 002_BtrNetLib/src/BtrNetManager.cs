@@ -54,7 +54,7 @@ namespace BtrNetLib
 
             // Returns null on open failure, so every caller must check before using the file.
             var btrFile = new BtrFileBase<T>(filenamePath);
-            if (btrFile.Open() != BtrErrorEnum.NO_ERROR)
+            if ((BtrErrorEnum)btrFile.Open() != BtrErrorEnum.NO_ERROR)
             {
                 Console.WriteLine("Erreur Open file:" + filename);
                 return null;
@@ -99,7 +99,7 @@ namespace BtrNetLib
 
             // Unlike OpenFile, the name is used as given and not combined with BtrieveDataPath.
             var currentFile = new BtrFileBase<InteropBtrieve.btrFileSpec>(filename);
-            if (currentFile.Open() == BtrErrorEnum.NO_ERROR)
+            if ((BtrErrorEnum)currentFile.Open() == BtrErrorEnum.NO_ERROR)
             {
 
                 // BSTAT fills the file spec, including NumberRecords; the file is closed before
@@ -189,7 +189,7 @@ namespace BtrNetLib
             var btrCloneFile = new BtrFileBase<InteropBtrieve.btrGeneric8Ko>(fileClone);
             var allRecords = BtrNetManager.GetAllBinaryRecords(fileSource);
 
-            if (btrCloneFile.Open() != BtrErrorEnum.NO_ERROR)
+            if ((BtrErrorEnum)btrCloneFile.Open() != BtrErrorEnum.NO_ERROR)
                 throw new Exception(String.Format("Erreur Open file: {0}", fileClone));
 
             InteropBtrieve.btrGeneric8Ko data = new InteropBtrieve.btrGeneric8Ko();
@@ -236,7 +236,7 @@ namespace BtrNetLib
 
             // Infos du fichier source
             var btrFileSource = new BtrFileBase<InteropBtrieve.btrFileSpec>(fileSource);
-            if (btrFileSource.Open() == BtrErrorEnum.NO_ERROR)
+            if ((BtrErrorEnum)btrFileSource.Open() == BtrErrorEnum.NO_ERROR)
             {
 
                 // The BSTAT result describes the source layout that BCREATE below reuses for the

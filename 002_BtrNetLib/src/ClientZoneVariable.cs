@@ -1,3 +1,4 @@
+using BtrNetLib.Interop;
 using BtrNetModel;
 using BtrNetModel.EntitiesV3;
 using System;
@@ -133,7 +134,7 @@ namespace BtrNetLib
                 // The copy is capped at the struct size. A shorter stored block leaves the rest of
                 // the unmanaged buffer uninitialised.
                 Marshal.Copy(cli.ArrayData.ToArray(), iPos - 716, ptr, Math.Min(iLen, structSize));
-                var dataRes = BtrHelper.ConversionBtrToNet<InteropBtrieve.btrPeriodeDroit, PeriodeDroitsV3>((InteropBtrieve.btrPeriodeDroit)Marshal.PtrToStructure(ptr, typeof(InteropBtrieve.btrPeriodeDroit)));
+                var dataRes = BtrHelper.ConversionBtrToNet<InteropBtrieve.btrPeriodeDroit, PeriodeDroitsV3>((InteropBtrieve.btrPeriodeDroit)InteropBtrieve.PtrToStructure(ptr, typeof(InteropBtrieve.btrPeriodeDroit)));
                 Marshal.FreeHGlobal(ptr);
                 return dataRes;
             }
@@ -162,7 +163,7 @@ namespace BtrNetLib
                 var structSize = Marshal.SizeOf(default(InteropBtrieve.btrSitParcours));
                 IntPtr ptr = Marshal.AllocHGlobal(structSize);
                 Marshal.Copy(cli.ArrayData.ToArray(), iPos - 716, ptr, Math.Min(iLen, structSize));
-                var dataRes = BtrHelper.ConversionBtrToNet<InteropBtrieve.btrSitParcours, SituationPdsV3>((InteropBtrieve.btrSitParcours)Marshal.PtrToStructure(ptr, typeof(InteropBtrieve.btrSitParcours)));
+                var dataRes = BtrHelper.ConversionBtrToNet<InteropBtrieve.btrSitParcours, SituationPdsV3>((InteropBtrieve.btrSitParcours)InteropBtrieve.PtrToStructure(ptr, typeof(InteropBtrieve.btrSitParcours)));
                 Marshal.FreeHGlobal(ptr);
                 return dataRes;
             }
@@ -250,7 +251,7 @@ namespace BtrNetLib
 
             Byte[] arrayByte = new Byte[iLen];
             IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(iLen);
-            System.Runtime.InteropServices.Marshal.StructureToPtr(tmpData, ptr, false);
+            InteropBtrieve.StructureToPtr(tmpData, ptr);
             System.Runtime.InteropServices.Marshal.Copy(ptr, arrayByte, 0, iLen);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
 
@@ -295,7 +296,7 @@ namespace BtrNetLib
 
             Byte[] arrayByte = new Byte[iLen];
             IntPtr ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(iLen);
-            System.Runtime.InteropServices.Marshal.StructureToPtr(tmpData, ptr, false);
+            InteropBtrieve.StructureToPtr(tmpData, ptr);
             System.Runtime.InteropServices.Marshal.Copy(ptr, arrayByte, 0, iLen);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(ptr);
 

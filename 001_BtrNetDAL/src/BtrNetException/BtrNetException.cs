@@ -173,4 +173,11 @@ namespace BtrNetDAL.BtrNetException
         {
         }
     }
+
+    public class BtrieveDataBufferLengthException : BtrNetException
+    {
+        public BtrieveDataBufferLengthException(string message) : base(message)
+        {
+        }
+    }
 }

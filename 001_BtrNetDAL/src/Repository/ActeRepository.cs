@@ -9,6 +9,7 @@ using BtrNetLib.Interop;
 using static BtrNetLib.Interop.InteropBtrieve;
 using BtrNetModel.EntitiesV3;
 using BtrNetDAL.Logging;
+using BtrNetDAL.Interfaces;
 
 namespace BtrNetDAL.Repository
 {

@@ -1,17 +1,16 @@
 using BtrNetDAL.BtrNetException;
-using BtrNetDAL.Converter;
 using BtrNetDAL.Logging;
 using BtrNetLib.Btrieve;
 using BtrNetLib.Converter;
-using BtrNetLib.Interop.InteropBtrieve;
-using BtrNetLib.Media;
-using BtrNetModel.Enums;
+using static BtrNetLib.Interop.InteropBtrieve;
+using BtrNetLib;
 using BtrNetModel.EntitiesV3;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using BtrNetDAL.Interfaces;
 
 namespace BtrNetDAL.Repository
 {

@@ -1,10 +1,12 @@
 using System;
+using BtrNetLib;
 using BtrNetLib.Btrieve;
 using BtrNetLib.Converter;
 using BtrNetLib.Interop;
 using BtrNetModel.EntitiesV3;
 using BtrNetDAL.BtrNetException;
 using BtrNetDAL.Logging;
+using BtrNetDAL.Interfaces;
 
 namespace BtrNetDAL.Repository
 {

@@ -8,6 +8,7 @@ using BtrNetModel.EntitiesV3;
 using BtrNetLib.Interop;
 using BtrNetDAL.BtrNetException;
 using BtrNetDAL.Logging;
+using BtrNetDAL.Interfaces;
 
 namespace BtrNetDAL.Repository
 {
@@ -77,7 +78,7 @@ namespace BtrNetDAL.Repository
                     // handle is freed right after its conversion.
                     gcHandle = GCHandle.Alloc(reader.ReadBytes(sizeCommun), GCHandleType.Pinned);
 
-                    InteropBtrieve.constWCommun cabinetCommun = (InteropBtrieve.constWCommun)Marshal.PtrToStructure(
+                    InteropBtrieve.constWCommun cabinetCommun = (InteropBtrieve.constWCommun)InteropBtrieve.PtrToStructure(
                                                                                               gcHandle.AddrOfPinnedObject(),
                                                                                               typeof(InteropBtrieve.constWCommun));
 
@@ -96,7 +97,7 @@ namespace BtrNetDAL.Repository
                     for (int i = 0; i < cabinetComplet.CabinetCommun.NombreCabinets; i++)
                     {
                         gcHandle = GCHandle.Alloc(reader.ReadBytes(sizeCabinet), GCHandleType.Pinned);
-                        InteropBtrieve.constWCabinet cabinet = (InteropBtrieve.constWCabinet)Marshal.PtrToStructure(
+                        InteropBtrieve.constWCabinet cabinet = (InteropBtrieve.constWCabinet)InteropBtrieve.PtrToStructure(
                                                                                               gcHandle.AddrOfPinnedObject(),
                                                                                               typeof(InteropBtrieve.constWCabinet));
                         PratWV3 w = BtrHelper.ConversionBtrToNet<InteropBtrieve.constWCabinet, PratWV3>(cabinet);
@@ -128,7 +129,7 @@ namespace BtrNetDAL.Repository
                     for (int i = 0; i < cabinetComplet.Praticiens.Count; i++)
                     {
                         gcHandle = GCHandle.Alloc(reader.ReadBytes(sizeCabinet), GCHandleType.Pinned);
-                        InteropBtrieve.constW2Cabinet cabinet = (InteropBtrieve.constW2Cabinet)Marshal.PtrToStructure(
+                        InteropBtrieve.constW2Cabinet cabinet = (InteropBtrieve.constW2Cabinet)InteropBtrieve.PtrToStructure(
                                                                                               gcHandle.AddrOfPinnedObject(),
                                                                                               typeof(InteropBtrieve.constW2Cabinet));
                         PratW2V3 pw2 = BtrHelper.ConversionBtrToNet<InteropBtrieve.constW2Cabinet, PratW2V3>(cabinet);

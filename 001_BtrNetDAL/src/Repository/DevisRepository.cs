@@ -7,6 +7,7 @@ using BtrNetLib.Btrieve;
 using BtrNetLib.Converter;
 using BtrNetLib.Interop;
 using BtrNetModel.EntitiesV3;
+using BtrNetDAL.Interfaces;
 
 namespace BtrNetDAL.Repository
 {

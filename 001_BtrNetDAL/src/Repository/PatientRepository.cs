@@ -2,6 +2,7 @@ using BtrNetDAL.BtrNetException;
 using BtrNetDAL.Interfaces;
 using BtrNetDAL.Logging;
 using BtrNetLib.Interop;
+using static BtrNetLib.Interop.InteropBtrieve;
 using BtrNetModel.EntitiesV3;
 using System;
 using System.Collections.Generic;

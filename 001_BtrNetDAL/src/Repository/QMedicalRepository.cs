@@ -1,11 +1,13 @@
 using System;
 using System.Collections.Generic;
 using BtrNetDAL.Logging;
+using BtrNetLib;
 using BtrNetLib.Btrieve;
 using BtrNetLib.Converter;
 using BtrNetLib.Interop;
 using BtrNetModel.EntitiesV3;
 using btrQuestMed = BtrNetLib.Interop.InteropBtrieve.btrQuestMed;
+using BtrNetDAL.Interfaces;
 
 namespace BtrNetDAL.Repository
 {

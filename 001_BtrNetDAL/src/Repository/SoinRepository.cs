@@ -11,6 +11,7 @@ using btrFileSpec = BtrNetLib.Interop.InteropBtrieve.btrFileSpec;
 using btrKey = BtrNetLib.Interop.InteropBtrieve.btrKey;
 using btrSoinsData = BtrNetLib.Interop.InteropBtrieve.btrSoinsData;
 using btrSoins2Data = BtrNetLib.Interop.InteropBtrieve.btrSoins2Data;
+using BtrNetDAL.Interfaces;
 
 namespace BtrNetDAL.Repository
 {
@@ -277,7 +278,7 @@ namespace BtrNetDAL.Repository
             // Setting the number to its maximum makes GetLessEqual land on the highest number for
             // this date, or on an earlier record if the date has none.
             soinTemp.numSoin = UInt16.MaxValue;
-            btrErrorEnum = btrFile.Index(BtrOperationEnum.GetLessEqual, 1, ref soinTemp, donnee.date, donnee.numSoin);
+            btrErrorEnum = btrFile.Index(BtrOperationEnum.GetLessEqual, 1, ref soinTemp, soinTemp.date, soinTemp.numSoin);
             if (btrErrorEnum == BtrErrorEnum.SpecifiedKeyNotFound || btrErrorEnum == BtrErrorEnum.EndOfFile)
             {
                 // With no record at or before this key, the new care record is the first one for

@@ -104,7 +104,7 @@ namespace BtrNetLib.Btrieve
             return (BtrErrorEnum)InteropBtrieve.btrCall(14, ptrPosBlock, ptrBuffer, ptrDataLen, ptrKey, 255, (char)0xFF);
         }
 
-        public int Open(int cle)
+        public short Open(int cle = 0)
         {
             if (cle < 0) cle = 0;
 
@@ -113,7 +113,7 @@ namespace BtrNetLib.Btrieve
             if (ptrBuffer == IntPtr.Zero)
             {
                 ErrorBtr = 1;
-                return ErrorBtr;
+                return (short)ErrorBtr;
             }
 
             // An already open file returns 0 and keeps its current key.
@@ -136,7 +136,7 @@ namespace BtrNetLib.Btrieve
             // Status 9 also counts as open.
             if (ErrorBtr == 0 || ErrorBtr == 9) IsOpen = true;
             else IsOpen = false;
-            return ErrorBtr;
+            return (short)ErrorBtr;
         }
 
         public int Close()
@@ -184,9 +184,9 @@ namespace BtrNetLib.Btrieve
             return this.Index(operation, 0, RecordLength, ref data);
         }
 
-        public BtrErrorEnum Index(BtrOperationEnum operation, int numeroCle, ref T data, params object[] paramsKey)
+        public BtrErrorEnum Index(BtrOperationEnum operation, int btrIndexNumber, ref T btrBufferObject, params object[] objToPrepareForKeyBuffer)
         {
-            return this.Index(operation, numeroCle, RecordLength, ref data, paramsKey);
+            return this.Index(operation, btrIndexNumber, RecordLength, ref btrBufferObject, objToPrepareForKeyBuffer);
         }
 
         public BtrErrorEnum Index(BtrOperationEnum operation, int numeroCle, int lenghtBuffer, ref T data, params object[] paramsKey)
@@ -199,7 +199,7 @@ namespace BtrNetLib.Btrieve
             {
                 // The record is copied into the data buffer before every call, so the engine
                 // always sees the current contents of data.
-                Marshal.StructureToPtr(data, ptrBuffer, false);
+                InteropBtrieve.StructureToPtr(data, ptrBuffer);
             }
             catch (Exception)
             {
@@ -234,12 +234,12 @@ namespace BtrNetLib.Btrieve
             // ms, and a second failure propagates.
             try
             {
-                data = (T)Marshal.PtrToStructure(ptrBuffer, typeof(T));
+                data = (T)InteropBtrieve.PtrToStructure(ptrBuffer, typeof(T));
             }
             catch (Exception)
             {
                 System.Threading.Thread.Sleep(100);
-                data = (T)Marshal.PtrToStructure(ptrBuffer, typeof(T));
+                data = (T)InteropBtrieve.PtrToStructure(ptrBuffer, typeof(T));
             }
 
             return (BtrErrorEnum)ErrorBtr;
