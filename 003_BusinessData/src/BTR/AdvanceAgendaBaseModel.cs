@@ -304,7 +304,7 @@ namespace Business.Data.BTR
                             };
 
                             object rowNumber = null;
-                            if (!_obs.InsertBTRVRow(remarkRow, out rowNumber))
+                            if (!_obs.InsertBTRVRow(remarkRow, ref rowNumber))
                             {
                                 OnlineLog.Warning("BTRV", "AdvanceAgendaBaseModel.UpdateObservation : Unable to insert Observation.");
                             }
@@ -402,7 +402,7 @@ namespace Business.Data.BTR
                         newHour.RDV.Add(rdvCyvelix);
                         newHour.NbRDV = 1;
 
-                        if (!InsertBTRVRow(newHour, out jour))
+                        if (!InsertBTRVRow(newHour, ref jour))
                         {
                             OnlineLog.Warning("BTRV", string.Format(
                                 "AdvanceAgendaBaseModel.InsertAppointement - End without " +
@@ -493,7 +493,7 @@ namespace Business.Data.BTR
             OnlineLog.Info("BTRV", "AdvanceAgendaBaseModel.InsertAppointement - Begin.");
             if (!UpdateProviederInfo()) return false;
 
-            StatusBtr status = StartSession();
+            StatusBtr status = BeginSession();
             if (status == StatusBtr.Success)
             {
                 bool bResultInsert = Insert(rdvCyvelix, containsAvailableSlot);
@@ -515,10 +515,9 @@ namespace Business.Data.BTR
                                 JourRDV = InteropOWUtils_C.DateTimeToDay(rdvCyvelix.Hour),
                                 RDV = rdvCyvelix
                             };
-                            // The value given to outRowNumber is overwritten by the out call; only
-                            // the key stored in the record matters.
+                            // outRowNumber carries the log day, the key the history line is inserted under.
                             object outRowNumber = logRecord.JourLog;
-                            if (!_histoAgenda.InsertBTRVRow(logRecord, out outRowNumber))
+                            if (!_histoAgenda.InsertBTRVRow(logRecord, ref outRowNumber))
                             {
                                 OnlineLog.Error("BTRV", "AdvanceAgendaBaseModel.InsertAppointement - Failed to insert log line.");
                             }
@@ -527,7 +526,7 @@ namespace Business.Data.BTR
                     catch (Exception ex)
                     {
                         OnlineLog.Error("BTRV", "AdvanceAgendaBaseModel.InsertAppointement - Failed to insert rdv because of unexpected exception.", ex);
-                        // Returning here skips StopSession, leaving the session open even though
+                        // Returning here skips EndSession, leaving the session open even though
                         // the appointment was already written.
                         return false;
                     }
@@ -538,9 +537,9 @@ namespace Business.Data.BTR
 
                     OnlineLog.Info("BTRV", "AdvanceAgendaBaseModel.InsertAppointement - End Insert OK.");
                 }
-                // StopSession(true) rolls back, StopSession(false) commits, so only a successful
+                // EndSession(true) rolls back, EndSession(false) commits, so only a successful
                 // insert is kept.
-                StopSession(!bResultInsert);
+                EndSession(!bResultInsert);
 
                 return bResultInsert;
             }
@@ -666,7 +665,7 @@ namespace Business.Data.BTR
 
             if (!UpdateProviederInfo()) return false;
 
-            StatusBtr status = StartSession();
+            StatusBtr status = BeginSession();
             if (status == StatusBtr.Success)
             {
                 bool bResultDelete = Delete(rdvCyvelix);
@@ -691,7 +690,7 @@ namespace Business.Data.BTR
                                 RDV = rdvCyvelix
                             };
                             object outRowNumber = logRecord.JourLog;
-                            if (!_histoAgenda.InsertBTRVRow(logRecord, out outRowNumber))
+                            if (!_histoAgenda.InsertBTRVRow(logRecord, ref outRowNumber))
                             {
                                 OnlineLog.Error("BTRV", "AdvanceAgendaBaseModel.Delete - Failed to insert log line.");
                             }
@@ -700,7 +699,7 @@ namespace Business.Data.BTR
                     catch (Exception ex)
                     {
                         OnlineLog.Error("BTRV", "AdvanceAgendaBaseModel.Delete - Failed to insert rdv because of unexpected exception.", ex);
-                        // Returning here skips StopSession, so the session stays open after the
+                        // Returning here skips EndSession, so the session stays open after the
                         // delete was already written.
                         return false;
                     }
@@ -712,7 +711,7 @@ namespace Business.Data.BTR
                     OnlineLog.Info("BTRV", "AdvanceAgendaBaseModel.DeleteAppointement - End delete OK.");
                 }
 
-                StopSession(!bResultDelete);
+                EndSession(!bResultDelete);
                 return bResultDelete;
             }
             else
@@ -783,7 +782,7 @@ namespace Business.Data.BTR
                                 RDVold = rdvToModify
                             };
                             object outRowNumber = logRecord.JourLog;
-                            if (!_histoAgenda.InsertBTRVRow(logRecord, out outRowNumber))
+                            if (!_histoAgenda.InsertBTRVRow(logRecord, ref outRowNumber))
                             {
                                 OnlineLog.Error("BTRV", "AdvanceAgendaBaseModel.UpdateAppointement - Failed to insert log line.");
                             }
@@ -818,7 +817,7 @@ namespace Business.Data.BTR
             OnlineLog.Info("BTRV", "AdvanceAgendaBaseModel.UpdateAppointement - Begin.");
             if (!UpdateProviederInfo()) return false;
 
-            StatusBtr status = StartSession();
+            StatusBtr status = BeginSession();
             if (status == StatusBtr.Success)
             {
                 if (!rdvToModify.Hour.Equals(rdvCyvelix.Hour))
@@ -855,7 +854,7 @@ namespace Business.Data.BTR
                                         RDVold = rdvToModify
                                     };
                                     object outRowNumber = logRecord.JourLog;
-                                    if (!_histoAgenda.InsertBTRVRow(logRecord, out outRowNumber))
+                                    if (!_histoAgenda.InsertBTRVRow(logRecord, ref outRowNumber))
                                     {
                                         OnlineLog.Error("BTRV", "AdvanceAgendaBaseModel.UpdateAppointement - Failed to insert log line.");
                                     }
@@ -870,7 +869,7 @@ namespace Business.Data.BTR
                                 _histoAgenda.Close();
                             }
                             OnlineLog.Info("BTRV", "AdvanceAgendaBaseModel.UpdateAppointement - End Update (DELETE/INSERT) OK.");
-                            StopSession(!bResultInsert);
+                            EndSession(!bResultInsert);
 
                             return bResultInsert;
                         }
@@ -880,7 +879,7 @@ namespace Business.Data.BTR
                         OnlineLog.Error("BTRV", "AdvanceAgendaBaseModel.UpdateAppointement - Failed Update rdv.", ex);
                     }
                     // Reached when either step fails or throws; the whole session is rolled back.
-                    StopSession(true);
+                    EndSession(true);
                 }
                 else
                 {
@@ -889,7 +888,7 @@ namespace Business.Data.BTR
                     {
                         if (Update(rdvToModify, rdvCyvelix))
                         {
-                            StopSession(false);
+                            EndSession(false);
 
                             OnlineLog.Info("BTRV", "AdvanceAgendaBaseModel.UpdateAppointement - End Update OK.");
                             return true;
@@ -899,7 +898,7 @@ namespace Business.Data.BTR
                     {
                         OnlineLog.Error("BTRV", "AdvanceAgendaBaseModel.UpdateAppointement - Failed Update rdv.", ex);
                     }
-                    StopSession(true);
+                    EndSession(true);
                 }
             }
 
@@ -913,6 +912,8 @@ namespace Business.Data.BTR
         public bool UpdateProviederInfo(bool bForce = false)
         {
             OnlineLog.Info("BTRV", "AdvanceAgendaBaseModel.UpdateProviederInfo - Begin.");
+            // FileInfo keeps what it read first: refreshed so an edited ini file is seen.
+            _iniFileInfo.Refresh();
             if (!_iniFileInfo.Exists) return false;
 
             bool bSuccess = true;
@@ -958,7 +959,8 @@ namespace Business.Data.BTR
             {
                 dStart = InteropOWUtils_C.DateTimeToDay(nextDay);
 
-                List<Slot> providerOpeningSlot = ProviderInf.GetFinalOpenHours(nextDay);
+                // A copy for this day: the midday rule below changes its afternoon slot.
+                List<Slot> providerOpeningSlot = ProviderInf.GetFinalOpenHours(nextDay).Select(s => new Slot() { Room = s.Room, Starting = s.Starting, Stoping = s.Stoping }).ToList();
 
                 if (providerOpeningSlot.Count > 0)
                 {
@@ -997,8 +999,8 @@ namespace Business.Data.BTR
 
                                 // With a morning and an afternoon slot, an appointment placed in
                                 // the midday break moves the afternoon opening to its start time.
-                                // This changes the slot object returned by GetFinalOpenHours, and
-                                // the change also applies to the chairs handled after it that day.
+                                // This changes the day's copy of the opening slots, so the change
+                                // also applies to the chairs handled after it that day.
                                 if (providerOpeningSlot.Count == 2)
                                 {
                                     //Cas ou RDV après  la fermeture du midi et avant ouverture de l'après midi.

@@ -93,7 +93,7 @@ namespace Business.Data.BTR
                 return true;
             return false;
         }
-        public virtual InteropOW_C.StatusBtr Open(InteropOW_C.OpenModeBtr mode)
+        public virtual InteropOW_C.StatusBtr Open(InteropOW_C.OpenModeBtr mode = InteropOW_C.OpenModeBtr.NORMAL)
         {
             if (_btrBase != null)
                 return _btrBase.Open(mode);

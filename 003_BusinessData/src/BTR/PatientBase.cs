@@ -225,8 +225,8 @@ namespace Business.Data.BTR {
         }
 
         /// <summary>
-        /// Finds the record by number, then deletes it; a record that is already absent (end of
-        /// file on lookup) counts as deleted.
+        /// Finds the record by number, then deletes it; a record that is already absent (key not
+        /// found on lookup) counts as deleted.
         /// </summary>
         public override bool DeleteBTRVRow(object index) {
             OpBtr iOp = OpBtr.equal;
@@ -246,7 +246,7 @@ namespace Business.Data.BTR {
                     }
                     else {
                         EndSession(true);
-                        if (iStatus == StatusBtr.eof)
+                        if (iStatus == StatusBtr.B_RECORD_NOT_FOUND)
                             return true;
                     }
                 }

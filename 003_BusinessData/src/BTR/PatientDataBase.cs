@@ -44,7 +44,7 @@ namespace Business.Data.BTR {
             }
         }
 
-        public override StatusBtr Open(OpenModeBtr mode) {
+        public override StatusBtr Open(OpenModeBtr mode = OpenModeBtr.NORMAL) {
             if (_patientBaseModel != null && _patientIndexBaseModel != null) {
                 // The index file is opened only if the main file opened; the status of the first
                 // failure is returned.

@@ -186,7 +186,7 @@ namespace Business.Data.BTR {
                     else
                     {
                         EndSession(true);
-                        if (iStatus == StatusBtr.eof)
+                        if (iStatus == StatusBtr.B_RECORD_NOT_FOUND)
                             return true;
                     }
                 }

@@ -182,10 +182,12 @@ namespace Business.Data.Helpers
 
         /// <summary>
         /// Loads all settings; returns false if a weekday entry has fewer than six comma parts.
-        /// Calling it twice throws on the day dictionaries, since Add rejects duplicate keys.
+        /// Each call starts again from empty day dictionaries, so an edited file can be reloaded.
         /// </summary>
         public bool Update()
         {
+            OpenHours = null;
+            ClosedHours = null;
             byte nbRoom = 1;
             // An unparsable or out-of-range room count leaves nbRoom at 0, because TryParse
             // overwrites the default 1 on failure.

@@ -11,8 +11,8 @@ namespace Business.Data.Helpers
     public class SmsModel
     {
         /// <summary>
-        /// Reads records by position from 1 to NumberOfRecords inclusive, skipping null rows;
-        /// returns null if the file cannot be opened.
+        /// Reads the NumberOfRecords records one after the other in the order of their appointment
+        /// day; returns null if the file cannot be opened.
         /// </summary>
         public static List<SMSClient_M> GetAllSmsHistorique(string strConnection, int index = 0)
         {
@@ -24,9 +24,10 @@ namespace Business.Data.Helpers
                 InteropOW_C.StatusBtr sts = modelBtr.Open(OpenModeBtr.Normal);
                 if (sts == InteropOW_C.StatusBtr.InteropBtr_StsNoError)
                 {
+                    object day = null;
                     for (int i = 1; i < modelBtr.NumberOfRecords + 1; ++i)
                     {
-                        SMSClient_M a = (SMSClient_M)modelBtr.GetBTRVRow(i);
+                        SMSClient_M a = modelBtr.NextIndexRecord(ref day) == StatusBtr.B_NO_ERROR ? (SMSClient_M)modelBtr.GetCurrentBTRVRow() : null;
                         if (a != null)
                             rowList.Add(a);
                     }
