@@ -138,7 +138,7 @@ namespace Business.Data.Sync
         {
             var ItemData = (ItemTransfer)itemData;
             object item = ItemData.ItemData;
-            SyncId itemSyncId = ItemData.Id;
+            SyncId itemSyncId = ItemData.Id as SyncId;
             // The lookup is done by the transferred sync id, not by key fields, to find an item
             // that already exists before inserting.
             object existingItem = BTRVExtensions.Contains(_dataStore, ItemData.Id, _outputDataModel);

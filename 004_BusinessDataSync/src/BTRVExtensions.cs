@@ -412,6 +412,60 @@ namespace Business.Data.Sync
 
 
         /// <summary>
+        /// Enumerates the whole store as item field dictionaries (the full enumeration of the
+        /// Btrieve-side provider): every patient, every appointment of the agenda days from the
+        /// reference day on, every SMS of the days from the reference day on.
+        /// </summary>
+        /// <param name="rowType">Contract type of the items.</param>
+        /// <returns>Filled list. Not null.</returns>
+        public static List<ItemFieldDictionary> CreateItemFieldsDictionary(this BTRBaseModel table, Type rowType)
+        {
+            List<ItemFieldDictionary> listItem = new List<ItemFieldDictionary>();
+            object key = null;
+
+            if (table.GetType().Equals(typeof(PatientBTRModel)) && rowType.Equals(typeof(PatientDataContract)))
+            {
+                PatientBTRModel patients = (PatientBTRModel)table;
+                // Each step hands back the number found, and the walk ends when none is left.
+                while (patients.NextIndexRecord(ref key) == StatusBtr.B_NO_ERROR && key != null)
+                {
+                    listItem.Add(patients.CreateItemFieldDictionary(rowType));
+                }
+                return listItem;
+            }
+
+            if (table.GetType().Equals(typeof(AdvanceAgendaBaseModel)) && rowType.Equals(typeof(Appointement)))
+            {
+                AdvanceAgendaBaseModel rdvs = (AdvanceAgendaBaseModel)table;
+                // Days before the reference day are not synchronised: the walk starts there.
+                key = (UInt16)0;
+                rdvs.IsBeforeWanted(ref key);
+                while (rdvs.NextIndexRecord(ref key) == StatusBtr.B_NO_ERROR && key != null)
+                {
+                    listItem.AddRange(rdvs.CreateItemFieldDictionary(rowType));
+                }
+                return listItem;
+            }
+
+            if (table.GetType().Equals(typeof(SMSBaseModel)) && rowType.Equals(typeof(SmsDataContract)))
+            {
+                SMSBaseModel smss = (SMSBaseModel)table;
+                // Walked by day, from the reference day on.
+                key = (UInt16)0;
+                smss.IsBeforeWanted(ref key);
+                while (smss.NextIndexRecord(ref key) == StatusBtr.B_NO_ERROR && key != null)
+                {
+                    listItem.Add(smss.CreateItemFieldDictionary(rowType));
+                }
+                return listItem;
+            }
+
+            Exception ex = new NotImplementedException("unknow base model");
+            OnlineLog.Error("CreateItemFieldsDictionary - Unable to enumerate the store.", ex);
+            throw ex;
+        }
+
+        /// <summary>
         /// Create a datacontract dictionnary from a row model.
         /// </summary>
         /// <param name="rowModel">Btr row model.</param>
@@ -516,7 +570,7 @@ namespace Business.Data.Sync
                         byte[] extIdByteArray = extId.ToByteArray();
 
                         // filter unique item
-                        var query = listItem.Where(i => i[CUSTOM_FIELD_ID(rowModelType)].Value.AreIdentical(extIdByteArray));
+                        var query = listItem.Where(i => i[rowModelType.CUSTOM_FIELD_ID()].Value.AreIdentical(extIdByteArray));
                         // previousId only catches a copy of the entry just before. This scan
                         // compares the packed bytes with every item already added, so later copies
                         // are dropped and the first occurrence is kept.
@@ -526,10 +580,10 @@ namespace Business.Data.Sync
                             continue;
                         }
 
-                        item.Add(new ItemField(CUSTOM_FIELD_ID(rowModelType), typeof(byte[]), extIdByteArray));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_ID(), typeof(byte[]), extIdByteArray));
 
                         // first patient id of the rdv ( best match )
-                        item.Add(new ItemField(CUSTOM_FIELD_FOLDER_ID(rowModelType), typeof(uint), rdv.Fiche));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_FOLDER_ID(), typeof(uint), rdv.Fiche));
 
                         // string
                         string str = "";
@@ -539,7 +593,7 @@ namespace Business.Data.Sync
                         {
                             str = rdv.nom.Substring(0, Math.Min(20, rdv.nom.Length)).Trim();
                         }
-                        item.Add(new ItemField(CUSTOM_FIELD_LASTNAME(rowModelType), typeof(string), str));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_LASTNAME(), typeof(string), str));
 
                         // string
                         str = "";
@@ -547,7 +601,7 @@ namespace Business.Data.Sync
                         {
                             str = rdv.prenom.Substring(0, Math.Min(20, rdv.prenom.Length)).Trim();
                         }
-                        item.Add(new ItemField(CUSTOM_FIELD_FIRSTNAME(rowModelType), typeof(string), str));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_FIRSTNAME(), typeof(string), str));
 
                         // string
                         str = "";
@@ -557,24 +611,24 @@ namespace Business.Data.Sync
                         {
                             str = rdv.PhoneNumber.Substring(0, Math.Min(18, rdv.PhoneNumber.Length)).Trim();
                         }
-                        item.Add(new ItemField(CUSTOM_FIELD_PHONE(rowModelType), typeof(string), str));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_PHONE(), typeof(string), str));
 
                         // Ticks are sent as 8 bytes in BitConverter's machine byte order, not as a
                         // BigInteger.
-                        item.Add(new ItemField(CUSTOM_FIELD_DOA(rowModelType), typeof(byte[]), BitConverter.GetBytes(dBegin.Ticks)));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_DOA(), typeof(byte[]), BitConverter.GetBytes(dBegin.Ticks)));
 
-                        item.Add(new ItemField(CUSTOM_FIELD_DOE(rowModelType), typeof(byte[]), BitConverter.GetBytes(dEnd.Ticks)));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_DOE(), typeof(byte[]), BitConverter.GetBytes(dEnd.Ticks)));
 
                         // byte
                         byte rempSms = (rdv.Fiche > 0) ? (byte)0 : rdv.DelaiSms;
                         // The reminder delay is sent only for entries without a patient record
                         // (Fiche 0). Entries linked to a patient always send 0, and Get uses the
                         // same rule for EstRappelSMS.
-                        item.Add(new ItemField(CUSTOM_FIELD_IS_SMS_REMIND(rowModelType), typeof(byte), rempSms));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_IS_SMS_REMIND(), typeof(byte), rempSms));
 
-                        item.Add(new ItemField(CUSTOM_FIELD_ROOM(rowModelType), typeof(byte), (byte)rdv.Fauteuil));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_ROOM(), typeof(byte), (byte)rdv.Fauteuil));
 
-                        item.Add(new ItemField(CUSTOM_FIELD_URGENCE(rowModelType), typeof(byte), rdv.Duree > 0 ? (byte)0 : (byte)1));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_URGENCE(), typeof(byte), rdv.Duree > 0 ? (byte)0 : (byte)1));
 
                         str = "";
                         // Remarks are capped at 4000 characters before trimming.
@@ -582,11 +636,11 @@ namespace Business.Data.Sync
                         {
                             str = rdv.Remark.Substring(0, Math.Min(4000, rdv.Remark.Length)).Trim();
                         }
-                        item.Add(new ItemField(CUSTOM_FIELD_OBS(rowModelType), typeof(string), str));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_OBS(), typeof(string), str));
 
-                        item.Add(new ItemField(CUSTOM_FIELD_ACTE_COLOR_CODE(rowModelType), typeof(ushort), rdv.Colors));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_ACTE_COLOR_CODE(), typeof(ushort), rdv.Colors));
 
-                        item.Add(new ItemField(CUSTOM_FIELD_STATUS(rowModelType), typeof(byte), (byte)rdv.Flags));
+                        item.Add(new ItemField(rowModelType.CUSTOM_FIELD_STATUS(), typeof(byte), (byte)rdv.Flags));
 
                         listItem.Add(item);
 
@@ -676,20 +730,20 @@ namespace Business.Data.Sync
                     // Email is always sent as an empty string. Any other row type throws below.
                     return new ItemFieldDictionary
                     {
-                        new ItemField(CUSTOM_FIELD_ID(rowPatientModelType), typeof(uint), patientid),
-                        new ItemField(CUSTOM_FIELD_CIV(rowPatientModelType), typeof(string), civil),
-                        new ItemField(CUSTOM_FIELD_LASTNAME(rowPatientModelType), typeof(string), nom),
-                        new ItemField(CUSTOM_FIELD_FIRSTNAME(rowPatientModelType), typeof(string), prenom),
-                        new ItemField(CUSTOM_FIELD_DOB(rowPatientModelType), typeof(uint), (uint)cliM.dateNais),
-                        new ItemField(CUSTOM_FIELD_PHONE(rowPatientModelType), typeof(string), phone1),
-                        new ItemField(CUSTOM_FIELD_IS_SMS_REMIND(rowPatientModelType), typeof(byte), (byte)cliM.IsSMS),
-                        new ItemField(CUSTOM_FIELD_IS_TREATEMENT_PLANED(rowPatientModelType), typeof(byte), (byte)cliM.planTrait),
-                        new ItemField(CUSTOM_FIELD_QUOTATION_DATE(rowPatientModelType), typeof(uint), cliM.dateDevis),
-                        new ItemField(CUSTOM_FIELD_IS_CURRENTLY_IN_TREATEMENT(rowPatientModelType), typeof(byte), (byte)cliM.enTrait),
-                        new ItemField(CUSTOM_FIELD_IS_LAST_TREATEMENT_DATE(rowPatientModelType), typeof(uint), cliM.dateDernSoin),
-                        new ItemField(CUSTOM_FIELD_EMAIL(rowPatientModelType),  typeof(string), ""),
-                        new ItemField(CUSTOM_FIELD_PHONE2(rowPatientModelType), typeof(string), phone2),
-                        new ItemField(CUSTOM_FIELD_PHONE3(rowPatientModelType), typeof(string), phone3)
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_ID(), typeof(uint), patientid),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_CIV(), typeof(string), civil),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_LASTNAME(), typeof(string), nom),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_FIRSTNAME(), typeof(string), prenom),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_DOB(), typeof(uint), (uint)cliM.dateNais),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_PHONE(), typeof(string), phone1),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_IS_SMS_REMIND(), typeof(byte), (byte)cliM.IsSMS),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_IS_TREATEMENT_PLANED(), typeof(byte), (byte)cliM.planTrait),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_QUOTATION_DATE(), typeof(uint), cliM.dateDevis),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_IS_CURRENTLY_IN_TREATEMENT(), typeof(byte), (byte)cliM.enTrait),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_IS_LAST_TREATEMENT_DATE(), typeof(uint), cliM.dateDernSoin),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_EMAIL(),  typeof(string), ""),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_PHONE2(), typeof(string), phone2),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_PHONE3(), typeof(string), phone3)
                     };
                 }
             }
@@ -1486,7 +1540,7 @@ namespace Business.Data.Sync
             bool isUpdate = agenda.Contains((DateTime)rdvCyvelix.Hour, (byte)rdvCyvelix.Fauteuil, rdv.EstUrgence, (int)patientid);
             if (isUpdate)
             {
-                rdvCyvelix.Duration = 0;  // Mark a duration to 0 ( really rare to finish at 0:00. only if start at this time and duration is 24H ) .
+                rdvCyvelix.Duration = TimeSpan.Zero;  // Mark a duration to 0 ( really rare to finish at 0:00. only if start at this time and duration is 24H ) .
 
                 // Return failed if found a duplicated rdv.
                 if (agenda.Get((DateTime)rdvCyvelix.Hour, (byte)rdvCyvelix.Fauteuil, true, rdvCyvelix.Fiche) != null)

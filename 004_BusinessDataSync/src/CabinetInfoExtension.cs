@@ -117,9 +117,9 @@ namespace Business.Data.Sync
                     {
                         // If this is an am exception and we have am slot
                         // complicated check is to retrieve exception created by other instances.
-                        if (((item.Value & ProviderInfo.PlanningExceptions.AMClose) == ProviderInfo.PlanningExceptions.AMClose &&
+                        if (((item.Value & ProviderInfo.PlanningExceptions.ClosedAM) == ProviderInfo.PlanningExceptions.ClosedAM &&
                             slot.Starting.ToString("tt", CultureInfo.InvariantCulture) == "AM") || 
-                            ((item.Value & ProviderInfo.PlanningExceptions.PMClose) == ProviderInfo.PlanningExceptions.PMClose &&
+                            ((item.Value & ProviderInfo.PlanningExceptions.ClosedPM) == ProviderInfo.PlanningExceptions.ClosedPM &&
                             slot.Starting.ToString("tt", CultureInfo.InvariantCulture) == "PM") )
                         {
                             for (int i = 0; i < cabInf.NumberOfRoom; ++i)
@@ -143,9 +143,9 @@ namespace Business.Data.Sync
                     {
                         // If this is an am exception and we have am closed exception
                         // complicated check is to retrieve exception created by other instances.
-                        if (((item.Value & ~ProviderInfo.PlanningExceptions.AMClose) == ~ProviderInfo.PlanningExceptions.AMClose &&
+                        if (((item.Value & ~ProviderInfo.PlanningExceptions.ClosedAM) == ~ProviderInfo.PlanningExceptions.ClosedAM &&
                             slot.Starting.ToString("tt", CultureInfo.InvariantCulture) == "AM") ||
-                             ((item.Value & ~ProviderInfo.PlanningExceptions.PMClose) == ~ProviderInfo.PlanningExceptions.PMClose &&
+                             ((item.Value & ~ProviderInfo.PlanningExceptions.ClosedPM) == ~ProviderInfo.PlanningExceptions.ClosedPM &&
                             slot.Starting.ToString("tt", CultureInfo.InvariantCulture) == "PM"))
                         {
                             for (int i = 0; i < cabInf.NumberOfRoom; ++i)
@@ -450,7 +450,7 @@ namespace Business.Data.Sync
 				ProviderInfo.PlanningExceptions exc = cabInf.PlanExceptions[start.Date];
 				if (start.ToString("tt", CultureInfo.InvariantCulture) == "PM") 
 				{
-                    if( (IsClosed) && ((exc & ProviderInfo.PlanningExceptions.PMClose) == ProviderInfo.PlanningExceptions.PMClose) )
+                    if( (IsClosed) && ((exc & ProviderInfo.PlanningExceptions.ClosedPM) == ProviderInfo.PlanningExceptions.ClosedPM) )
                     {
 						contract = new ExtraWorkTimeDataContract
 						{
@@ -461,7 +461,7 @@ namespace Business.Data.Sync
 							Title = "Fermeture exceptionelle"
 						};
 					}
-					else if ((!IsClosed) && ((exc & ~ProviderInfo.PlanningExceptions.PMClose) == ~ProviderInfo.PlanningExceptions.PMClose) ) 
+					else if ((!IsClosed) && ((exc & ~ProviderInfo.PlanningExceptions.ClosedPM) == ~ProviderInfo.PlanningExceptions.ClosedPM) ) 
 					{
 						contract = new ExtraWorkTimeDataContract
 						{
@@ -475,7 +475,7 @@ namespace Business.Data.Sync
 				}
 				else if (start.ToString("tt", CultureInfo.InvariantCulture) == "AM") 
 				{
-					if( IsClosed && ((exc & ProviderInfo.PlanningExceptions.AMClose) == ProviderInfo.PlanningExceptions.AMClose) )
+					if( IsClosed && ((exc & ProviderInfo.PlanningExceptions.ClosedAM) == ProviderInfo.PlanningExceptions.ClosedAM) )
                     {
 						contract = new ExtraWorkTimeDataContract
 						{
@@ -486,7 +486,7 @@ namespace Business.Data.Sync
 							Title = "Fermeture exceptionelle"
 						};
 					}
-					else if ( (!IsClosed) && ((exc & ~ProviderInfo.PlanningExceptions.AMClose) == ~ProviderInfo.PlanningExceptions.AMClose) ) 
+					else if ( (!IsClosed) && ((exc & ~ProviderInfo.PlanningExceptions.ClosedAM) == ~ProviderInfo.PlanningExceptions.ClosedAM) ) 
 					{
 						contract = new ExtraWorkTimeDataContract
 						{

@@ -2,8 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Numerics;
-using RalviNoProviderServices;
-using RalviNoProviderServices.Contract.Data;
+using JaSyncProviderServices;
+using JaSyncProviderServices.Contract.Data;
 using Microsoft.Synchronization;
 using Microsoft.Synchronization.SimpleProviders;
 using Online.Framework;
@@ -11,9 +11,9 @@ using Online.Framework;
 namespace Business.Data.Sync
 {
     /// <summary>
-    /// Routes generic sync calls to the record-specific provider interfaces. Dispatch compares the
-    /// exact runtime type, so a subclass of any Helpers provider matches no branch and falls
-    /// through to the null, false or exception result of each method.
+    /// Routes generic sync calls to the record-specific provider interfaces (the channels of
+    /// Helpers, or any other implementation of the platform's provider contracts). A provider that
+    /// implements none of them falls through to the null, false or exception result of each method.
     /// </summary>
     public static class DataProviderServiceExtensions
     {
@@ -37,13 +37,13 @@ namespace Business.Data.Sync
 
             if (typeAtLogExecution == null)
             {
-                if (provider.GetType() == typeof(Helpers.PatientDataChannelProvider)) typeAtLogExecution = typeof(PatientDataContract);
-                if (provider.GetType() == typeof(Helpers.RdvDataChannelProvider)) typeAtLogExecution = typeof(Appointement);
-                if (provider.GetType() == typeof(Helpers.RdvHoraireDataChannelProvider)) typeAtLogExecution = typeof(OpeningTimeDataContract);
-                if (provider.GetType() == typeof(Helpers.RdvTypeDataChannelProvider)) typeAtLogExecution = typeof(ActeDataContract);
-                if (provider.GetType() == typeof(Helpers.PraticienDataChannelProvider)) typeAtLogExecution = typeof(PraticienDataContract);
-                if (provider.GetType() == typeof(Helpers.RdvExtraWorkTimeChannelProvider)) typeAtLogExecution = typeof(ExtraWorkTimeDataContract);
-                if (provider.GetType() == typeof(Helpers.SmsDataChannelProvider)) typeAtLogExecution = typeof(SmsDataContract);
+                if (provider is IPatientDataProvider) typeAtLogExecution = typeof(PatientDataContract);
+                if (provider is IAppointementDataProvider) typeAtLogExecution = typeof(Appointement);
+                if (provider is IOpeningTimeDataProvider) typeAtLogExecution = typeof(OpeningTimeDataContract);
+                if (provider is IRdvTypeDataProvider) typeAtLogExecution = typeof(ActeDataContract);
+                if (provider is IPraticienDataProvider) typeAtLogExecution = typeof(PraticienDataContract);
+                if (provider is IExtraWorkingTimeDataProvider) typeAtLogExecution = typeof(ExtraWorkTimeDataContract);
+                if (provider is ISMSDataProvider) typeAtLogExecution = typeof(SmsDataContract);
             }
 
             // A provider that is neither named by its model type nor listed above has no schema,
@@ -66,7 +66,7 @@ namespace Business.Data.Sync
             OnlineLog.Info("IBaseDataProvider.GetItemChanges - Begin.");
             var itemChanges = new List<LocalItemChange>();
 
-            if (provider.GetType() == typeof(Helpers.PatientDataChannelProvider))
+            if (provider is IPatientDataProvider)
             {
                 List<PatientDataContract> dataContractList = (provider as IPatientDataProvider).GetItemChanges(anchor);
                 if (dataContractList != null)
@@ -79,7 +79,7 @@ namespace Business.Data.Sync
                 }
             };
 
-            if (provider.GetType() == typeof(Helpers.RdvDataChannelProvider))
+            if (provider is IAppointementDataProvider)
             {
                 List<Appointement> dataContractList = (provider as IAppointementDataProvider).GetItemChanges(anchor);
                 if (dataContractList != null)
@@ -92,7 +92,7 @@ namespace Business.Data.Sync
                 }
             }
 
-            if (provider.GetType() == typeof(Helpers.RdvHoraireDataChannelProvider))
+            if (provider is IOpeningTimeDataProvider)
             {
                 List<OpeningTimeDataContract> dataContractList = (provider as IOpeningTimeDataProvider).GetItemChanges(anchor);
                 if (dataContractList != null)
@@ -105,7 +105,7 @@ namespace Business.Data.Sync
                 }
             }
 
-            if (provider.GetType() == typeof(Helpers.RdvTypeDataChannelProvider))
+            if (provider is IRdvTypeDataProvider)
             {
                 List<ActeDataContract> dataContractList = (provider as IRdvTypeDataProvider).GetItemChanges(anchor);
                 if (dataContractList != null)
@@ -118,7 +118,7 @@ namespace Business.Data.Sync
                 }
             }
 
-            if (provider.GetType() == typeof(Helpers.RdvExtraWorkTimeChannelProvider))
+            if (provider is IExtraWorkingTimeDataProvider)
             {
                 List<ExtraWorkTimeDataContract> dataContractList = (provider as IExtraWorkingTimeDataProvider).GetItemChanges(anchor);
                 if (dataContractList != null)
@@ -131,7 +131,7 @@ namespace Business.Data.Sync
                 }
             }
 
-            if (provider.GetType() == typeof(Helpers.PraticienDataChannelProvider))
+            if (provider is IPraticienDataProvider)
             {
                 List<PraticienDataContract> dataContractList = (provider as IPraticienDataProvider).GetItemChanges(anchor);
                 if (dataContractList != null)
@@ -144,7 +144,7 @@ namespace Business.Data.Sync
                 }
             }
 
-            if (provider.GetType() == typeof(Helpers.SmsDataChannelProvider))
+            if (provider is ISMSDataProvider)
             {
                 List<SmsDataContract> dataContractList = (provider as ISMSDataProvider).GetItemChanges(anchor);
                 if (dataContractList != null)
@@ -170,43 +170,43 @@ namespace Business.Data.Sync
         {
             OnlineLog.Info("IBaseDataProvider.GetAnchor - Begin.");
 
-            if (provider.GetType() == typeof(Helpers.PatientDataChannelProvider))
+            if (provider is IPatientDataProvider)
             {
                 var pDP = provider as IPatientDataProvider;
                 OnlineLog.Info("IBaseDataProvider.GetAnchor - End Calling PatientDataChannelProvider GetAnchor.");
                 return pDP.GetAnchor();
             }
-            else if (provider.GetType() == typeof(Helpers.RdvDataChannelProvider))
+            else if (provider is IAppointementDataProvider)
             {
                 var rDP = provider as IAppointementDataProvider;
                 OnlineLog.Info("IBaseDataProvider.GetAnchor - End Calling RdvDataChannelProvider GetAnchor.");
                 return rDP.GetAnchor();
             }
-            else  if (provider.GetType() == typeof(Helpers.RdvHoraireDataChannelProvider))
+            else  if (provider is IOpeningTimeDataProvider)
             {
                 var rHCP = provider as IOpeningTimeDataProvider;
                 OnlineLog.Info("IBaseDataProvider.GetAnchor - End Calling RdvHoraireDataChannelProvider GetAnchor.");
                 return rHCP.GetAnchor();
             }
-            else if (provider.GetType() == typeof(Helpers.RdvTypeDataChannelProvider))
+            else if (provider is IRdvTypeDataProvider)
             {
                 var rTCP = provider as IRdvTypeDataProvider;
                 OnlineLog.Info("IBaseDataProvider.GetAnchor - End Calling RdvTypeDataChannelProvider GetAnchor.");
                 return rTCP.GetAnchor();
             }
-            else if (provider.GetType() == typeof(Helpers.RdvExtraWorkTimeChannelProvider))
+            else if (provider is IExtraWorkingTimeDataProvider)
             {
                 var rWCP = provider as IExtraWorkingTimeDataProvider;
                 OnlineLog.Info("IBaseDataProvider.GetAnchor - End Calling RdvExtraProvider GetAnchor.");
                 return rWCP.GetAnchor();
             }
-            else if (provider.GetType() == typeof(Helpers.PraticienDataChannelProvider))
+            else if (provider is IPraticienDataProvider)
             {
                 var pDCP = provider as IPraticienDataProvider;
                 OnlineLog.Info("IBaseDataProvider.GetAnchor - End Calling PraticienProvider GetAnchor.");
                 return pDCP.GetAnchor();
             }
-            else if (provider.GetType() == typeof(Helpers.SmsDataChannelProvider))
+            else if (provider is ISMSDataProvider)
             {
                 var sMS = provider as ISMSDataProvider;
                 OnlineLog.Info("IBaseDataProvider.GetAnchor - End Calling SMSProvider GetAnchor.");
@@ -226,7 +226,7 @@ namespace Business.Data.Sync
         {
             if (id != null)
             {
-                if (provider.GetType() == typeof(Helpers.PatientDataChannelProvider))
+                if (provider is IPatientDataProvider)
                 {
                     int Id = -1;
 
@@ -238,7 +238,7 @@ namespace Business.Data.Sync
 
                 }
                 else
-                if (provider.GetType() == typeof(Helpers.RdvDataChannelProvider))
+                if (provider is IAppointementDataProvider)
                 {
                     var rDP = provider as IAppointementDataProvider;
                     int ID = -1;
@@ -257,7 +257,7 @@ namespace Business.Data.Sync
                         return rDP.Get(ID);
                 }
                 else
-                if (provider.GetType() == typeof(Helpers.RdvHoraireDataChannelProvider))
+                if (provider is IOpeningTimeDataProvider)
                 {
                     int Id = -1;
 
@@ -269,7 +269,7 @@ namespace Business.Data.Sync
 
                 }
                 else
-                if (provider.GetType() == typeof(Helpers.RdvTypeDataChannelProvider))
+                if (provider is IRdvTypeDataProvider)
                 {
                     int Id = -1;
 
@@ -280,7 +280,7 @@ namespace Business.Data.Sync
                     }
                 }
                 else
-                if (provider.GetType() == typeof(Helpers.PraticienDataChannelProvider))
+                if (provider is IPraticienDataProvider)
                 {
                     int Id = -1;
 
@@ -291,7 +291,7 @@ namespace Business.Data.Sync
                     }
                 }
                 else
-                if (provider.GetType() == typeof(Helpers.RdvExtraWorkTimeChannelProvider))
+                if (provider is IExtraWorkingTimeDataProvider)
                 {
                     int Id = -1;
 
@@ -302,7 +302,7 @@ namespace Business.Data.Sync
                     }
                 }
                 else
-                if (provider.GetType() == typeof(Helpers.SmsDataChannelProvider))
+                if (provider is ISMSDataProvider)
                 {
                     var sMS = provider as ISMSDataProvider;
                     int ID = -1;
@@ -337,7 +337,7 @@ namespace Business.Data.Sync
         {
             try
             {
-                if (provider.GetType() == typeof(Helpers.PatientDataChannelProvider))
+                if (provider is IPatientDataProvider)
                 {
                     // Sync KEY = IDpatient
                     var pDP = provider as IPatientDataProvider;
@@ -352,7 +352,7 @@ namespace Business.Data.Sync
                     }
                 }
                 else
-                if (provider.GetType() == typeof(Helpers.RdvDataChannelProvider))
+                if (provider is IAppointementDataProvider)
                 {
                     // Sync KEY = IDclefPerso
                     var rDP = provider as IAppointementDataProvider;
@@ -396,7 +396,7 @@ namespace Business.Data.Sync
                     }
                 }
                 else
-                if (provider.GetType() == typeof(Helpers.RdvHoraireDataChannelProvider) && id is uint)
+                if (provider is IOpeningTimeDataProvider && id is uint)
                 {
                     // Sync KEY = captured UID from Uint32 like
                     var rHCP = provider as IOpeningTimeDataProvider;
@@ -410,7 +410,7 @@ namespace Business.Data.Sync
                     }
                 }
                 else
-                if (provider.GetType() == typeof(Helpers.RdvTypeDataChannelProvider) && id is string)
+                if (provider is IRdvTypeDataProvider && id is string)
                 {
                     var rTCP = provider as IRdvTypeDataProvider;
                     string namedId = (string)id;
@@ -423,7 +423,7 @@ namespace Business.Data.Sync
                     }
                 }
                 else
-                if (provider.GetType() == typeof(Helpers.PraticienDataChannelProvider))
+                if (provider is IPraticienDataProvider)
                 {
                     var pDCP = provider as IPraticienDataProvider;
                     string Id = id.ToString();
@@ -435,7 +435,7 @@ namespace Business.Data.Sync
                             return idPraticien;
                     }
                 }
-                else if (provider.GetType() == typeof(Helpers.RdvExtraWorkTimeChannelProvider))
+                else if (provider is IExtraWorkingTimeDataProvider)
                 {
                     var rWCP = provider as IExtraWorkingTimeDataProvider;
 
@@ -463,7 +463,7 @@ namespace Business.Data.Sync
                     }
                 }
                 else
-                if (provider.GetType() == typeof(Helpers.SmsDataChannelProvider))
+                if (provider is ISMSDataProvider)
                 {
                     // Sync KEY = IDsms
                     var sMS = provider as ISMSDataProvider;
@@ -504,48 +504,48 @@ namespace Business.Data.Sync
         /// </summary>
         public static object Insert(this IBaseDataProvider provider, object data)
         {
-            if (provider.GetType() == typeof(Helpers.PatientDataChannelProvider) && data.GetType() == typeof(PatientDataContract))
+            if (provider is IPatientDataProvider && data.GetType() == typeof(PatientDataContract))
             {
                 var pDP = provider as IPatientDataProvider;
                 return pDP.Insert((PatientDataContract)data);
             }
             else
-            if (provider.GetType() == typeof(Helpers.RdvDataChannelProvider) && data.GetType() == typeof(Appointement))
+            if (provider is IAppointementDataProvider && data.GetType() == typeof(Appointement))
             {
                 var rDP = provider as IAppointementDataProvider;
                 var appointement = (Appointement)data;
                 return rDP.Insert(appointement);
             }
             else
-            if (provider.GetType() == typeof(Helpers.RdvHoraireDataChannelProvider) && data.GetType() == typeof(OpeningTimeDataContract))
+            if (provider is IOpeningTimeDataProvider && data.GetType() == typeof(OpeningTimeDataContract))
             {
                 var rHorDP = provider as IOpeningTimeDataProvider;
                 var horaire = (OpeningTimeDataContract)data;
                 return rHorDP.Insert(horaire);
             }
             else
-            if (provider.GetType() == typeof(Helpers.RdvTypeDataChannelProvider) && data.GetType() == typeof(ActeDataContract))
+            if (provider is IRdvTypeDataProvider && data.GetType() == typeof(ActeDataContract))
             {
                 var rTypeDP = provider as IRdvTypeDataProvider;
                 var typeActeDC = (ActeDataContract)data;
                 return rTypeDP.Insert(typeActeDC);
             }
             else
-            if (provider.GetType() == typeof(Helpers.PraticienDataChannelProvider) && data.GetType() == typeof(PraticienDataContract))
+            if (provider is IPraticienDataProvider && data.GetType() == typeof(PraticienDataContract))
             {
                 var pDCP = provider as IPraticienDataProvider;
                 var eleve = (PraticienDataContract)data;
                 return pDCP.Insert(eleve);
             }
             else
-            if (provider.GetType() == typeof(Helpers.RdvExtraWorkTimeChannelProvider) && data.GetType() == typeof(ExtraWorkTimeDataContract))
+            if (provider is IExtraWorkingTimeDataProvider && data.GetType() == typeof(ExtraWorkTimeDataContract))
             {
                 var rWCP = provider as IExtraWorkingTimeDataProvider;
                 var extra = (ExtraWorkTimeDataContract)data;
                 return rWCP.Insert(extra);
             }
             else
-            if (provider.GetType() == typeof(Helpers.SmsDataChannelProvider) && data.GetType() == typeof(SmsDataContract))
+            if (provider is ISMSDataProvider && data.GetType() == typeof(SmsDataContract))
             {
                 var sMS = provider as ISMSDataProvider;
                 var sms = (SmsDataContract)data;
@@ -562,7 +562,7 @@ namespace Business.Data.Sync
         /// </summary>
         public static object UpdateReturnUpdatedId(this IBaseDataProvider provider, object id, object data)
         {
-            if (provider.GetType() == typeof(Helpers.PatientDataChannelProvider) && data is PatientDataContract)
+            if (provider is IPatientDataProvider && data is PatientDataContract)
             {
                 var pDP = provider as IPatientDataProvider;
                 int Id = -1;
@@ -578,7 +578,7 @@ namespace Business.Data.Sync
                 }
             }
             else
-            if (provider.GetType() == typeof(Helpers.RdvDataChannelProvider) && data is Appointement)
+            if (provider is IAppointementDataProvider && data is Appointement)
             {
                 var rDP = provider as IAppointementDataProvider;
                 int Id = -1;
@@ -608,7 +608,7 @@ namespace Business.Data.Sync
                 }
             }
             else
-            if (provider.GetType() == typeof(Helpers.RdvHoraireDataChannelProvider) && data is OpeningTimeDataContract)
+            if (provider is IOpeningTimeDataProvider && data is OpeningTimeDataContract)
             {
                 var Hor = provider as IOpeningTimeDataProvider;
                 uint uIDhor = 0;
@@ -634,7 +634,7 @@ namespace Business.Data.Sync
                 }
             }
             else
-            if (provider.GetType() == typeof(Helpers.RdvTypeDataChannelProvider) && data is ActeDataContract && id is string)
+            if (provider is IRdvTypeDataProvider && data is ActeDataContract && id is string)
             {
                 var Type = provider as IRdvTypeDataProvider;
                 int idType = -1;
@@ -652,7 +652,7 @@ namespace Business.Data.Sync
                 }
             }
             else
-            if (provider.GetType() == typeof(Helpers.PraticienDataChannelProvider) && data is PraticienDataContract)
+            if (provider is IPraticienDataProvider && data is PraticienDataContract)
             {
                 var eleve = provider as IPraticienDataProvider;
                 int Id = -1;
@@ -669,7 +669,7 @@ namespace Business.Data.Sync
                     }
                 }
             }
-            else if (provider.GetType() == typeof(Helpers.RdvExtraWorkTimeChannelProvider) && data is ExtraWorkTimeDataContract)
+            else if (provider is IExtraWorkingTimeDataProvider && data is ExtraWorkTimeDataContract)
             {
                 var rWCP = provider as IExtraWorkingTimeDataProvider;
 
@@ -701,7 +701,7 @@ namespace Business.Data.Sync
                 }
             }
             else
-            if (provider.GetType() == typeof(Helpers.SmsDataChannelProvider) && data is SmsDataContract)
+            if (provider is ISMSDataProvider && data is SmsDataContract)
             {
                 var sMS = provider as ISMSDataProvider;
                 string theKey = null;
@@ -748,6 +748,20 @@ namespace Business.Data.Sync
         /// True exactly when UpdateReturnUpdatedId resolved an id and the provider reported
         /// success.
         /// </summary>
+        /// <summary>
+        /// An insert whose key the provider already holds revives the record when it was deleted
+        /// (IsDeleted): it is updated with the incoming data and returned. Null when the record is
+        /// not deleted or cannot be updated. Patients are updated by their local id, the other
+        /// records by the key, as UpdateReturnUpdatedId reads them.
+        /// </summary>
+        public static object UpdateIfDeleted(this IBaseDataProvider provider, object key, object data)
+        {
+            object id = provider.Contains(key);
+            if (id is int && provider.Get(id) is BaseDataContract row && row.IsDeleted)
+                return provider.UpdateAndResult(provider is IPatientDataProvider ? id : key, data);
+            return null;
+        }
+
         public static bool Update(this IBaseDataProvider provider, object id, object data)
         {
             return provider.UpdateReturnUpdatedId(id, data) != null;
@@ -776,7 +790,7 @@ namespace Business.Data.Sync
         /// </summary>
         public static bool Delete(this IBaseDataProvider provider, object id)
         {
-            if (provider.GetType() == typeof(Helpers.PatientDataChannelProvider))
+            if (provider is IPatientDataProvider)
             {
                 var pDP = provider as IPatientDataProvider;
                 int Id = -1;
@@ -787,7 +801,7 @@ namespace Business.Data.Sync
                 }
             }
             else
-            if (provider.GetType() == typeof(Helpers.RdvDataChannelProvider))
+            if (provider is IAppointementDataProvider)
             {
                 var rDP = provider as IAppointementDataProvider;
                 int Id = -1;
@@ -813,7 +827,7 @@ namespace Business.Data.Sync
                 }
             }
             else
-            if (provider.GetType() == typeof(Helpers.RdvHoraireDataChannelProvider))
+            if (provider is IOpeningTimeDataProvider)
             {
                 var Horaire = provider as IOpeningTimeDataProvider;
                 uint Iduhor = 0;
@@ -836,7 +850,7 @@ namespace Business.Data.Sync
                 }
             }
             else
-            if (provider.GetType() == typeof(Helpers.PraticienDataChannelProvider))
+            if (provider is IPraticienDataProvider)
             {
                 var eleve = provider as IPraticienDataProvider;
                 int Id = -1;
@@ -851,7 +865,7 @@ namespace Business.Data.Sync
                     }
                 }
             }
-            else if (provider.GetType() == typeof(Helpers.RdvExtraWorkTimeChannelProvider))
+            else if (provider is IExtraWorkingTimeDataProvider)
             {
                 var rWCP = provider as IExtraWorkingTimeDataProvider;
                 string theId = null;
@@ -879,7 +893,7 @@ namespace Business.Data.Sync
                 }
             }
             else
-            if (provider.GetType() == typeof(Helpers.SmsDataChannelProvider))
+            if (provider is ISMSDataProvider)
             {
                 var sMS = provider as ISMSDataProvider;
                 string theKey = null;

@@ -1042,6 +1042,14 @@ namespace Business.Data.Sync
 
             return obj.ToString();
         }
+
+        /// <summary>
+        /// The Btrieve long date of the patient files, (year-1900)MMDD, as CLIENTS.DAT stores it.
+        /// </summary>
+        public static uint DatetTimeTolDate(this DateTime date)
+        {
+            return (uint)((date.Year - 1900) * 10000 + date.Month * 100 + date.Day);
+        }
         #endregion
     }
 }

@@ -526,8 +526,8 @@ namespace Business.Data.BTR
                     catch (Exception ex)
                     {
                         OnlineLog.Error("BTRV", "AdvanceAgendaBaseModel.InsertAppointement - Failed to insert rdv because of unexpected exception.", ex);
-                        // Returning here skips EndSession, leaving the session open even though
-                        // the appointment was already written.
+                        // The session is rolled back: the appointment written above is not kept.
+                        EndSession(true);
                         return false;
                     }
                     finally
@@ -603,6 +603,8 @@ namespace Business.Data.BTR
                 {
                     // NbRDV is not lowered here, so after a delete it can exceed the list length;
                     // readers clamp to the smaller value.
+                    // The remark row deleted below is the stored appointment's.
+                    rdvCyvelix.RemarkNumberInAGENDOBS = hour.RDV[index].RemarkNumberInAGENDOBS;
                     hour.RDV.RemoveAt(index);
 
                     if (!UpdateRDV(hour))
@@ -633,7 +635,7 @@ namespace Business.Data.BTR
                         var obsRow = _obs.GetBTRVRow(rdvCyvelix.RemarkNumberInAGENDOBS);
                         if (obsRow != null && obsRow is OBSAGENDARDV_M)
                         {
-                            if (!_obs.DeleteBTRVRow(obsRow))
+                            if (!_obs.DeleteRow(obsRow))
                             {
                                 OnlineLog.Warning("BTRV", "AdvanceAgendaBaseModel.Delete : Unable to delete Observation.");
                             }
@@ -699,8 +701,8 @@ namespace Business.Data.BTR
                     catch (Exception ex)
                     {
                         OnlineLog.Error("BTRV", "AdvanceAgendaBaseModel.Delete - Failed to insert rdv because of unexpected exception.", ex);
-                        // Returning here skips EndSession, so the session stays open after the
-                        // delete was already written.
+                        // The session is rolled back: the appointment deleted above is kept.
+                        EndSession(true);
                         return false;
                     }
                     finally
@@ -752,6 +754,8 @@ namespace Business.Data.BTR
 
             if (index > -1)
             {
+                // The stored appointment's remark row is the one rewritten.
+                rdvCyvelix.RemarkNumberInAGENDOBS = hour.RDV[index].RemarkNumberInAGENDOBS;
                 hour.RDV[index] = rdvCyvelix;
 
                 // Runs after the row is replaced and before it is saved, so a newly created remark

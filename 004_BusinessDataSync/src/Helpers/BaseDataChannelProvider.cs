@@ -72,17 +72,19 @@ namespace Business.Data.Sync.Helpers
             var tokenAddress = "https://login.example/core/connect/token";
             Online.Framework.OnlineLog.Info("AG_SYNC", $"BaseDataChannelProvider.Create - Begin --> {tokenAddress}");
 
-            var tokenClient = new TokenClient(
-                tokenAddress,
-                clientId: "<client-id>",
-                clientSecret: "<client-secret>");
+            var tokenClient = new TokenClient(new System.Net.Http.HttpClient(), new TokenClientOptions
+            {
+                Address = tokenAddress,
+                ClientId = "<client-id>",
+                ClientSecret = "<client-secret>"
+            });
 
             try
             {
                 // Blocking on Result makes this method synchronous. Any failure arrives wrapped in
                 // an AggregateException, so it falls into the general catch, not the
                 // ArgumentException catch.
-                var tokenResponse = tokenClient.RequestResourceOwnerPasswordAsync(strLogin, strPassword, "read write offline_access").Result;
+                var tokenResponse = tokenClient.RequestPasswordTokenAsync(strLogin, strPassword, "read write offline_access").Result;
                 if (tokenResponse != null)
                 {
                     // An error response is only logged. No token is saved, no channel is created,

@@ -3,6 +3,7 @@ using Business.Data.Helpers.Security;
 using Business.Data.Import;
 using Business.Data.Sync.Helpers.Security;
 using Business.Data.SyncManager.Synchronize;
+using IdentityModel.Client;
 using Newtonsoft.Json;
 using Online.Framework;
 using System;

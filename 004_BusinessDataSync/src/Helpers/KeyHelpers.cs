@@ -12,7 +12,7 @@ namespace Business.Data.Sync.Helpers
         /// <param name="keyA">The first key</param>
         /// <param name="keyB">The other key</param>
         /// <returns>True if the keys are considered identical, false otherwise</returns>
-        public static bool AreIdentical(Object keyA, Object keyB)
+        public static bool AreIdentical(this Object keyA, Object keyB)
         {
             // Throws NullReferenceException if either key is null.
             var typeA = keyA.GetType();
