@@ -1,6 +1,6 @@
 namespace HostSyncService
 {
-    using HostSyncService.Helpers;
+    using Business.Data.Sync.Helpers;
     using HostSyncService.Model;
     using Cyvelix.Core.Application.ParamParser;
     using CYVORIA;
@@ -17,6 +17,7 @@ namespace HostSyncService
     {
         private const string ParamHostPort = "Port";
         private const string ParamServiceName = "Service";
+        private const string ParamHostBinding = "Binding";
 
         private static void Main(string[] args)
         {
@@ -26,6 +27,7 @@ namespace HostSyncService
 
             int nPort = 65143;
             string serviceToInstall = null;
+            var binding = "http://";
 
             if (fParams)
             {
@@ -37,6 +39,10 @@ namespace HostSyncService
                 obj = parser.GetValue(ParamServiceName, typeof(string));
                 if (obj != null && obj is string)
                     serviceToInstall = (string)obj;
+
+                obj = parser.GetValue(ParamHostBinding, typeof(string));
+                if (obj != null && obj is string)
+                    binding = (string)obj;
             }
 
             OnlineLog.Logger = new LogManager(
@@ -51,8 +57,27 @@ namespace HostSyncService
                 localhostName = "localhost";
 
             Uri serverUri = new Uri(string.Format(@"http://" + localhostName + ":{0}", nPort));
-            var httpBinding = new WSDualHttpBinding();
-            httpBinding.Security.Mode = WSDualHttpSecurityMode.None;
+            System.ServiceModel.Channels.Binding httpBinding;
+            // net.tcp: every host listens on localhost, each on its own port (Port, Port+1... in the order
+            // below), without discovery; http: all of them share Port through the duplex http binding,
+            // discoverable.
+            bool isTcp = binding.StartsWith("net.tcp://");
+            Func<int, string> hostUri = n => isTcp ? string.Format("{0}localhost:{1}/", binding, nPort + n) : serverUri.ToString();
+            if (isTcp)
+            {
+                httpBinding = new NetTcpBinding(SecurityMode.None) { MaxReceivedMessageSize = int.MaxValue };
+            }
+            else if (binding.StartsWith("http://"))
+            {
+                var dualBinding = new WSDualHttpBinding();
+                dualBinding.Security.Mode = WSDualHttpSecurityMode.None;
+                httpBinding = dualBinding;
+            }
+            else
+            {
+                OnlineLog.Error("AG_SYNC", "HostSyncService - CYVORIA windows service not started.", new NotImplementedException("Binding not implemented!"));
+                return;
+            }
 
             List<ServiceBase> tabService = new List<ServiceBase>();
             ServiceHostModel svcHost = null;
@@ -62,53 +87,68 @@ namespace HostSyncService
             ServiceTokenManagerHostModel svcTokenHost = null;
 
             svcTokenHost = new ServiceTokenManagerHostModel(typeof(TokenManager));
-            svcTokenHost.AddServiceEndpoint(typeof(ITokenManagerService), httpBinding, serverUri.ToString() + "Cyvelix/TokenRefresh");
+            svcTokenHost.AddServiceEndpoint(typeof(ITokenManagerService), httpBinding, hostUri(0) + "Cyvelix/TokenRefresh");
 
-            // ajout du endpoint gérant le discovery
-            svcTokenHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
+            if (!isTcp)
+            {
+                // ajout du endpoint gérant le discovery
+                svcTokenHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
 
-            // activation du mode discoverable
-            svcTokenHost.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
+                // activation du mode discoverable
+                svcTokenHost.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
+            }
             tabService.Add(svcTokenHost);
 
             svcHost = new ServiceHostModel(typeof(SyncCabinetConfigService));
-            svcHost.AddServiceEndpoint(typeof(ICabConfigSync), httpBinding, serverUri.ToString() + "Cyvelix/Sync/Cabinet");
+            svcHost.AddServiceEndpoint(typeof(ICabConfigSync), httpBinding, hostUri(1) + "Cyvelix/Sync/Cabinet");
 
-            // ajout du endpoint gérant le discovery
-            svcHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
+            if (!isTcp)
+            {
+                // ajout du endpoint gérant le discovery
+                svcHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
 
-            // activation du mode discoverable
-            svcHost.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
+                // activation du mode discoverable
+                svcHost.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
+            }
             tabService.Add(svcHost);
 
             svcPatientHost = new ServiceHostModel(typeof(SyncPatientService));
-            svcPatientHost.AddServiceEndpoint(typeof(IPatientSync), httpBinding, serverUri.ToString() + "Cyvelix/Sync/Patient");
+            svcPatientHost.AddServiceEndpoint(typeof(IPatientSync), httpBinding, hostUri(2) + "Cyvelix/Sync/Patient");
 
-            // ajout du endpoint gérant le discovery
-            svcPatientHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
+            if (!isTcp)
+            {
+                // ajout du endpoint gérant le discovery
+                svcPatientHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
 
-            // activation du mode discoverable
-            svcPatientHost.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
+                // activation du mode discoverable
+                svcPatientHost.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
+            }
             tabService.Add(svcPatientHost);
 
             svcrdvHost = new ServiceHostModel(typeof(SyncRDVService));
-            svcrdvHost.AddServiceEndpoint(typeof(IAppointementSync), httpBinding, serverUri.ToString() + "Cyvelix/Sync/Appointement");
+            svcrdvHost.AddServiceEndpoint(typeof(IAppointementSync), httpBinding, hostUri(3) + "Cyvelix/Sync/Appointement");
 
-            // ajout du endpoint gérant le discovery
-            svcrdvHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
+            if (!isTcp)
+            {
+                // ajout du endpoint gérant le discovery
+                svcrdvHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
 
-            // activation du mode discoverable
-            svcrdvHost.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
+                // activation du mode discoverable
+                svcrdvHost.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
+            }
             tabService.Add(svcrdvHost);
 
             svcSMSHost = new ServiceHostModel(typeof(SyncSMSService));
-            svcSMSHost.AddServiceEndpoint(typeof(ISMSSync), httpBinding, serverUri.ToString() + "Cyvelix/Sync/SMS");
+            svcSMSHost.AddServiceEndpoint(typeof(ISMSSync), httpBinding, hostUri(4) + "Cyvelix/Sync/SMS");
 
-            // ajout du endpoint gérant le discovery
-            svcSMSHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
+            if (!isTcp)
+            {
+                // ajout du endpoint gérant le discovery
+                svcSMSHost.AddServiceEndpoint(new UdpDiscoveryEndpoint());
 
-            // activation du mode discoverable
-            svcSMSHost.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
+                // activation du mode discoverable
+                svcSMSHost.Description.Behaviors.Add(new ServiceDiscoveryBehavior());
+            }
             tabService.Add(svcSMSHost);
 
             // start Btrieve Engine

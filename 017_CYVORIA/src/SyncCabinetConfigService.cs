@@ -657,7 +657,7 @@ namespace CYVORIA
 
             try
             {
-                if (_openingTimeProvider == null)
+                if (_rdvTypeProvider == null)
                 {
                     OnlineLog.Error("SyncCabinetConfigService.SynchronizeRdvTypeForPrat - No provider for synchronisation.");
                     return false;

@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
@@ -31,11 +32,13 @@ namespace CYVORIA
 
         public TokenManager()
         {
-            _oauth2Client = new TokenClient(
-                "https://login.sync-provider.example/core/connect/token",
-                "YOUR_CLIENT_ID",
-                "YOUR_CLIENT_SECRET",
-                AuthenticationStyle.BasicAuthentication);
+            _oauth2Client = new TokenClient(new System.Net.Http.HttpClient(), new TokenClientOptions
+            {
+                Address = ConfigurationManager.AppSettings["TokenEndpoint"] ?? "https://login.sync-provider.example/core/connect/token",
+                ClientId = "YOUR_CLIENT_ID",
+                ClientSecret = "YOUR_CLIENT_SECRET",
+                ClientCredentialStyle = ClientCredentialStyle.AuthorizationHeader
+            });
 
             OnlineLog.Info("AG_SYNC", "TokenManager Constructor");
 
@@ -81,7 +84,7 @@ namespace CYVORIA
         {
             try
             {
-                _token = _oauth2Client.RequestResourceOwnerPasswordAsync(login, psw, "read write offline_access")
+                _token = _oauth2Client.RequestPasswordTokenAsync(login, psw, "read write offline_access")
                     .Result;
                 if (_token != null)
                 {
@@ -123,6 +126,7 @@ namespace CYVORIA
             catch (ArgumentException)
             {
                 OnlineLog.Warning("TokenManager.Open - Identity and license not corresponding!");
+                syncPoint = 0;
                 return OpenReturn.BadIdentity;
             }
             catch (PlatformNotSupportedException)
@@ -208,17 +212,20 @@ namespace CYVORIA
                 // fall through to the retry below.
                 if (ex.Code == InteropOW_C.StatusBtr.e_clsRefresh || ex.Code == InteropOW_C.StatusBtr.e_drvrefresh)
                 {
+                    syncPoint = 0;
                     return OpenReturn.NeedRestart;
                 }
             }
             catch (ArgumentException)
             {
                 OnlineLog.Warning("TokenManager.Open - Identity and license not corresponding!");
+                syncPoint = 0;
                 return OpenReturn.BadIdentity;
             }
             catch (PlatformNotSupportedException)
             {
                 OnlineLog.Warning("TokenManager.Open - A sync server as already been registered!");
+                syncPoint = 0;
                 return OpenReturn.NeedClose;
             }
             catch (AggregateException e)

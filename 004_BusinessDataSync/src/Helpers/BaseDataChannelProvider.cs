@@ -69,14 +69,15 @@ namespace Business.Data.Sync.Helpers
 
         public void Create(string strLogin, string strPassword, string strAddress)
         {
-            var tokenAddress = "https://login.example/core/connect/token";
+            var tokenAddress = System.Configuration.ConfigurationManager.AppSettings["TokenEndpoint"] ?? "https://login.example/core/connect/token";
             Online.Framework.OnlineLog.Info("AG_SYNC", $"BaseDataChannelProvider.Create - Begin --> {tokenAddress}");
 
             var tokenClient = new TokenClient(new System.Net.Http.HttpClient(), new TokenClientOptions
             {
                 Address = tokenAddress,
                 ClientId = "<client-id>",
-                ClientSecret = "<client-secret>"
+                ClientSecret = "<client-secret>",
+                ClientCredentialStyle = ClientCredentialStyle.AuthorizationHeader
             });
 
             try

@@ -63,7 +63,7 @@ namespace Business.Data.Sync.Helpers
         {
             using (var client = new System.Net.Http.HttpClient())
             {
-                var uri = "https://login.example/Admin/Api/Synchro?guidCab=" + AuthentificatioHelper.CabIdFromAccessToken(token);
+                var uri = (System.Configuration.ConfigurationManager.AppSettings["SynchroApi"] ?? "https://login.example/Admin/Api/Synchro") + "?guidCab=" + AuthentificatioHelper.CabIdFromAccessToken(token);
                 var response = await client.GetStringAsync(uri);
                 return response;
             }
@@ -112,7 +112,7 @@ namespace Business.Data.Sync.Helpers
                     { "guidCab", AuthentificatioHelper.CabIdFromAccessToken(token) },
                     { "data", FingerPrint.NewKindValue() }
                 });
-                var res = await client.PostAsync("https://login.example/Admin/Api/Synchro", content);
+                var res = await client.PostAsync(System.Configuration.ConfigurationManager.AppSettings["SynchroApi"] ?? "https://login.example/Admin/Api/Synchro", content);
                 return await res.Content.ReadAsStringAsync();
             }
         }

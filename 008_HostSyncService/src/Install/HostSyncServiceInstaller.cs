@@ -13,11 +13,23 @@ namespace HostSyncService.Install
         {
             new ServiceInstaller
             {
+                ServiceName = "TokenManager"
+            },
+            new ServiceInstaller
+            {
+                ServiceName = "SyncCabinetConfigService"
+            },
+            new ServiceInstaller
+            {
                 ServiceName = "SyncPatientService"
             },
             new ServiceInstaller
             {
                 ServiceName = "SyncRDVService"
+            },
+            new ServiceInstaller
+            {
+                ServiceName = "SyncSMSService"
             }
         };
         public HostSyncServiceInstaller()

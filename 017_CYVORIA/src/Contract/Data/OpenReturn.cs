@@ -16,6 +16,20 @@ namespace CYVORIA.Contract.Data
         [EnumMember()]
         BadIdentity,
         [EnumMember()]
-        NeedRestart
+        NeedRestart,
+
+        // Names the callers use for the members above; without EnumMember they stay off the wire.
+        Success = Yes,
+        Done = Yes,
+        Opened = No,
+        NotFound = NeedCredit,
+        SyncHostExist = NeedClose,
+        AlreadyRegistered = NeedClose,
+        Alreadyused = NeedClose,
+        FailedBadToken = BadIdentity,
+        NoLicense = BadIdentity,
+        Invalid = BadIdentity,
+        NotAvailable = NeedRestart,
+        TaskHostExist = NeedRestart
     }
 }

@@ -1,0 +1,9 @@
+namespace CYVORIA.Contract
+{
+    using System.ServiceModel;
+
+    [ServiceContract(SessionMode = SessionMode.Required, CallbackContract = typeof(ITaskStatusCallback))]
+    public interface ICabConfigSync : ISyncDataServiceSpecificCabinet
+    {
+    }
+}
