@@ -2,6 +2,7 @@ using Cyvelix.TaskService.Contract;
 using Cyvelix.TaskService.Contract.Data;
 using Cyvelix.TaskService.Model;
 using Cyvelix.TaskService.Model.Discovery;
+using Online.Framework;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -89,29 +90,38 @@ namespace Cyvelix.TaskService
         {
             StopTimerWithInterLocked();
 
-            _discovery.Refresh();
-
-            bool bAllTaskToBeRestarted = true;
-            foreach (var task in _registredTasks)
+            try
             {
-                var resetableTask = task as IResetableTask;
-                bAllTaskToBeRestarted &= resetableTask.ReadyToRestart;
-            }
+                _discovery.Refresh();
 
-            if (bAllTaskToBeRestarted)
-            {
+                bool bAllTaskToBeRestarted = true;
                 foreach (var task in _registredTasks)
                 {
                     var resetableTask = task as IResetableTask;
-                    if (resetableTask.ReadyToRestart && resetableTask.NeedToBeReset)
+                    bAllTaskToBeRestarted &= resetableTask == null || resetableTask.ReadyToRestart;
+                }
+
+                if (bAllTaskToBeRestarted)
+                {
+                    foreach (var task in _registredTasks)
                     {
-                        resetableTask.Start();
+                        var resetableTask = task as IResetableTask;
+                        if (resetableTask != null && resetableTask.ReadyToRestart && resetableTask.NeedToBeReset)
+                        {
+                            resetableTask.Start();
+                        }
                     }
                 }
             }
-
-            syncPoint = 0;
-            _askTimer.Start();
+            catch (Exception ex)
+            {
+                OnlineLog.Error("TL_SYNC", "TaskServer - task watch failed.", ex);
+            }
+            finally
+            {
+                syncPoint = 0;
+                _askTimer.Start();
+            }
         }
 
         public void Release()
@@ -120,7 +130,10 @@ namespace Cyvelix.TaskService
 
             syncPoint = 0;
 
-            _discovery.TaskFind -= _discovery_TaskFind;
+            if (_discovery != null)
+            {
+                _discovery.TaskFind -= _discovery_TaskFind;
+            }
 
             _askTimer.Elapsed -= _askTimer_Elapsed;
 
@@ -145,6 +158,15 @@ namespace Cyvelix.TaskService
         {
             _bAlltaskRecuring = bEnable;
             _timeSpanForAllRecuring = timeSpan;
+
+            if (bEnable)
+            {
+                // the tasks already registered by Initialize (plugins are found at once) recur too
+                foreach (var recTask in _registredTasks.OfType<IRecurringTask>())
+                {
+                    recTask.SetTimeSpan(timeSpan);
+                }
+            }
         }
 
         public bool SetTaskRecurring(string taskUniqueName, bool bEnable, TimeSpan timeSpan)

@@ -79,30 +79,29 @@ namespace HostTaskLauncherService.Model
                 // this can block the start for as long as the connection keeps failing.
                 while(_channel == null && !_bExit)
                 {
+                    ChannelFactory<ITaskServer> clientFactory = null;
                     try
                     {
-                        // Disposing the factory at the end of the using block also affects
-                        // channels it created, so _channel lives on past this block only as a
-                        // reference.
-                        using(var clientFactory = new ChannelFactory<ITaskServer>(_taskServerBinding, _endPoint))
+                        // The factory is left open: disposing it would close _channel too, and
+                        // StopManual still sends Release through _channel.
+                        clientFactory = new ChannelFactory<ITaskServer>(_taskServerBinding, _endPoint);
+                        _channel = clientFactory.CreateChannel();
+                        if(_channel != null)
                         {
-                            _channel = clientFactory.CreateChannel();
-                            if(_channel != null)
-                            {
-                                _channel.Initialize();
-                                _channel.SetAllTaskRecurring(true, delay);
-                            }
-                            else
-                            {
+                            _channel.Initialize();
+                            _channel.SetAllTaskRecurring(true, delay);
+                        }
+                        else
+                        {
 
-                                OnlineLog.Error("TL_SYNC",
-                                    "ServiceTaskHostModel.StartManual - Unable to create a channel for task server --> Unknow error.");
-                                System.Threading.Thread.Sleep(1);
-                            }
+                            OnlineLog.Error("TL_SYNC",
+                                "ServiceTaskHostModel.StartManual - Unable to create a channel for task server --> Unknow error.");
+                            System.Threading.Thread.Sleep(1);
                         }
                     }
                     catch(Exception e)
                     {
+                        clientFactory?.Abort();
                         // Reset so the loop tries again after a failed Initialize or
                         // SetAllTaskRecurring call.
                         _channel = null;

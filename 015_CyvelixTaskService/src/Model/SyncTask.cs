@@ -48,7 +48,7 @@ namespace Cyvelix.TaskService.Model
             {
                 Monitor.Enter(_timer);
 
-                OnlineLog.Info("TL_SYNC", string.Format("SyncTask.Release - {0}", _sync.ToString()));
+                OnlineLog.Info("TL_SYNC", string.Format("SyncTask.Release - {0}", _sync));
                 _timer.Stop();
                 try
                 {
@@ -246,7 +246,7 @@ namespace Cyvelix.TaskService.Model
 
             try
             {
-                OnlineLog.Info("TL_SYNC", string.Format("SyncTask.SetTimeSpan - {0} : {1}", _sync.ToString(), every.ToString()));
+                OnlineLog.Info("TL_SYNC", string.Format("SyncTask.SetTimeSpan - {0} : {1}", _sync, every.ToString()));
                 _timer.Stop();
                 _timer.Interval = every.TotalMilliseconds;
                 _timer.Start();

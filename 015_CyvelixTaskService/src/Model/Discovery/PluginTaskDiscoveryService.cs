@@ -23,7 +23,6 @@ namespace Cyvelix.TaskService.Model.Discovery
         {
             _fileServ = fileService;
             _fileServ.FileEvent += new EventHandler<FileEventArgs>(_fileServ_FileEvent);
-            Refresh();
         }
 
         ~PluginTaskDiscoveryService()
@@ -60,7 +59,7 @@ namespace Cyvelix.TaskService.Model.Discovery
                 {
                     foreach (Type t in assembly.GetExportedTypes())
                     {
-                        if (t.BaseType == typeof(IBaseTask) || t.BaseType == typeof(IRecurringTask))
+                        if (!t.IsAbstract && typeof(IBaseTask).IsAssignableFrom(t))
                         {
                             if (_tasks == null)
                             {

@@ -14,6 +14,12 @@ namespace Cyvelix.TaskService.Model.Discovery
 
         public SyncServicesFinder()
         {
+            // Mono's UDP WS-Discovery answers no probe and its concurrent finds end the process: no search there.
+            if (Type.GetType("Mono.Runtime") != null)
+            {
+                OnlineLog.Warning("TL_SYNC", "SyncServicesFinder - WS-Discovery is not available under Mono, no sync service will be found.");
+                return;
+            }
             _discovery = new DiscoveryClient(new UdpDiscoveryEndpoint());
             _discovery.FindProgressChanged += new EventHandler<FindProgressChangedEventArgs>(_discovery_FindProgressChanged);
         }
@@ -79,6 +85,11 @@ namespace Cyvelix.TaskService.Model.Discovery
 
         public void FindServices()
         {
+            if (_discovery == null)
+            {
+                return;
+            }
+
             FindCriteria criteria = new FindCriteria(typeof(ICabConfigSync));
             _discovery.FindAsync(criteria);
 

@@ -41,7 +41,7 @@ namespace Cyvelix.TaskService.Model.Discovery
 
         ~TaskDiscoveryService()
         {
-            for(int i = _discoverers.Count-1; i >= 0; --i)
+            for(int i = (_discoverers?.Count ?? 0)-1; i >= 0; --i)
             {
                 _discoverers[i] = null;
             }
