@@ -6,4 +6,5 @@ export MONO_IOMAP=all
 for makefile in stubs/*/Makefile; do
   [ -e "$makefile" ] && make -C "$(dirname "$makefile")"
 done
-dotnet test Backend.sln "$@"
+# One test project at a time: several of them open the same loopback ports and log folders.
+dotnet test Backend.sln -m:1 "$@"
