@@ -91,7 +91,7 @@ namespace Checker
 				{
                     // GetProcessesByName matches the name without the ".exe" extension, and any
                     // running process with that name counts as the service being up.
-                    Process[] processes = Process.GetProcessesByName("ServiceCyvelixRDV");
+                    Process[] processes = Process.GetProcessesByName("ServiceCyvelixRDV").Concat(Process.GetProcessesByName("mono-sgen").Where(p => RunsProgram(p, "ServiceCyvelixRDV.exe"))).ToArray();
                     if (processes != null && (processes.Count() > 0))
                     {
                         CyvelixLog.Info("Service fonctionnelle");
@@ -122,6 +122,22 @@ namespace Checker
 					// executable failed to launch.
 					CyvelixLog.Error("Plantage du checker " + filePath, e);
                 }
+            }
+        }
+
+        /// <summary>
+        /// Under Mono a managed program runs in a process named after the runtime (mono-sgen); its
+        /// command line names the program.
+        /// </summary>
+        private static bool RunsProgram(Process process, string program)
+        {
+            try
+            {
+                return File.ReadAllText("/proc/" + process.Id + "/cmdline").Split('\0').Any(arg => Path.GetFileName(arg) == program);
+            }
+            catch (Exception)
+            {
+                return false;
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Configuration;
 
 namespace ManagerDAL
 {
@@ -8,13 +9,13 @@ namespace ManagerDAL
     /// </summary>
     public static class UrlManager
     {
-        public static string HoteTest = "https://sandbox.booking-portal.example";
+        public static string HoteTest = ConfigurationManager.AppSettings["HoteTest"] ?? "https://sandbox.booking-portal.example";
 
-        public static string Hote = "https://www.booking-portal.example";
+        public static string Hote = ConfigurationManager.AppSettings["Hote"] ?? "https://www.booking-portal.example";
 
 
        
-        public static string UrlNewRdv = "http://sync-relay.example/Webapp/ListRdvs.json";
+        public static string UrlNewRdv = ConfigurationManager.AppSettings["UrlNewRdv"] ?? "http://sync-relay.example/Webapp/ListRdvs.json";
 
        
         /// <summary>
@@ -36,13 +37,13 @@ namespace ManagerDAL
        
         public static string UrlUploadConfigTime = HoteDef()+ "/cyvelix/scheduling/v1/slots/upload/";
 
-        public static string serverFTPImage = "ftp://sync-relay.example/";
+        public static string serverFTPImage = ConfigurationManager.AppSettings["serverFTPImage"] ?? "ftp://sync-relay.example/";
 
 
-        public static string serverNodeJs = "http://sync-relay.example:8080";
+        public static string serverNodeJs = ConfigurationManager.AppSettings["serverNodeJs"] ?? "http://sync-relay.example:8080";
 
     
-        public static string serverNodeJsTrace = "http://sync-relay.example:8081/Action/";
+        public static string serverNodeJsTrace = ConfigurationManager.AppSettings["serverNodeJsTrace"] ?? "http://sync-relay.example:8081/Action/";
 
         public static string GetUrlUploadConfigreasons(string IdCabinet)
         {

@@ -16,7 +16,7 @@ namespace ManagerDAL.Converters
         /// slots on the 3rd, 4th, 3rd give three Date entries. Times are kept as TimeOfDay strings
         /// such as "09:30:00".
         /// </summary>
-        public static List<Date> ConversionListBtrieveForListPointData(List<Slot> slots,bool IfPatientExist)
+        public static List<Date> ConversionListBtrieveForListPointData(List<Business.Data.Helpers.Slot> slots,bool IfPatientExist)
         {
             var date = new Date(false);
             var listDateFinal = new List<Date>();
@@ -29,9 +29,9 @@ namespace ManagerDAL.Converters
                     if (date.date == null)
                     {
                         date = new Date(IfPatientExist);
-                        date.slots = new List<Slot>();
+                        date.slots = new List<JsonModel.Slot>();
                         date.date = slot.Starting.Date.ToString("yyyy-MM-dd");
-                        date.slots.Add(new Slot(slot.Starting.TimeOfDay.ToString(), slot.Stoping.TimeOfDay.ToString()));
+                        date.slots.Add(new JsonModel.Slot(slot.Starting.TimeOfDay.ToString(), slot.Stoping.TimeOfDay.ToString()));
                     }
                     else
                     {
@@ -39,13 +39,13 @@ namespace ManagerDAL.Converters
                         {
                             listDateFinal.Add(date);
                             date = new Date(IfPatientExist);
-                            date.slots = new List<Slot>();
+                            date.slots = new List<JsonModel.Slot>();
                             date.date = slot.Starting.Date.ToString("yyyy-MM-dd");
-                            date.slots.Add(new Slot(slot.Starting.TimeOfDay.ToString(), slot.Stoping.TimeOfDay.ToString()));
+                            date.slots.Add(new JsonModel.Slot(slot.Starting.TimeOfDay.ToString(), slot.Stoping.TimeOfDay.ToString()));
                         }
                         else
                         {
-                            date.slots.Add(new Slot(slot.Starting.TimeOfDay.ToString(), slot.Stoping.TimeOfDay.ToString()));
+                            date.slots.Add(new JsonModel.Slot(slot.Starting.TimeOfDay.ToString(), slot.Stoping.TimeOfDay.ToString()));
                         }
                     }
                 }
@@ -103,7 +103,7 @@ namespace ManagerDAL.Converters
 
                     foreach (var slot in date?.slots)
                     {
-                        slot.reasonIds.AddRange(reasonsManager.getListIdReasonsbyday(slot, reasonday));
+                        slot.reasonIds.AddRange(reasonsManager.getListIdReasonsbyday(slot, reasonday, IdPraticien));
                     }
                 }
             }catch(Exception ex)

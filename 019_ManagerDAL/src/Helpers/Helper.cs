@@ -1,7 +1,7 @@
 namespace ManagerDAL.Helpers
 {
     using Cyvelix.Core.Diagnostic;
-    using libphonenumber;
+    using PhoneNumbers;
 
     public static class Helper
     {
@@ -17,8 +17,8 @@ namespace ManagerDAL.Helpers
             try
             {
                 string numFormater = "0";
-                var numTel = PhoneNumberUtil.Instance.Parse(phonenumber, "FR");
-                if (numTel.IsValidNumber)
+                var numTel = PhoneNumberUtil.GetInstance().Parse(phonenumber, "FR");
+                if (PhoneNumberUtil.GetInstance().IsValidNumber(numTel))
                 {
                     numFormater += numTel.NationalNumber;
                 }

@@ -6,7 +6,6 @@ namespace ManagerDAL.Manager
 
     using Cyvelix.Core.Diagnostic;
 
-    using ManagerDAL.CyvelixService;
 
 
     /// <summary>

@@ -77,7 +77,7 @@ namespace ManagerDAL.Manager
                 //convertit la couleur(int externe) en couleur(int interne)
                 IndexColCouleur = 1 << BookingreasonsManager.GetIdColorByIdexterne(colorActe);
                 //instamcie le créneau.
-                Slot mySlot = new Slot();
+                Business.Data.Helpers.Slot mySlot = new Business.Data.Helpers.Slot();
 
                 // The room is the chair configured for this practitioner, cast to a byte.
                 mySlot.Room = (byte)OptionsManager.GetOptions(IdPraticien).IdFauteuil;

@@ -18,7 +18,7 @@ namespace ManagerDAL.Manager
         {
             try
             {
-                return Business.Data.Helpers.RootManager.GetIDCabinet();
+                return RootManager.GetIDCabinet();
 
             }
             catch (Exception ex)

@@ -77,7 +77,7 @@ namespace ManagerDAL.Manager
 
                 requestContent.Add(imageContent, "image", "Cabinet.jpg");
 
-                var myTask = await httpClient.PostAsync("http://images-service.example:8082/Image/CyvelixRDV/" + NameImage, requestContent);
+                var myTask = await httpClient.PostAsync((System.Configuration.ConfigurationManager.AppSettings["serverImage"] ?? "http://images-service.example:8082/Image/CyvelixRDV/") + NameImage, requestContent);
                 // Throws on a non-success status, so the catch below returns false.
                 myTask.EnsureSuccessStatusCode();
                 httpClient.Dispose();

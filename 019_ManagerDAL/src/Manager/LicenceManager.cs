@@ -10,7 +10,7 @@ namespace ManagerDAL.Manager
         public static bool IfLicenceIsValid(string idBunny)
         {
 
-            return ManagerDAL.Helpers.RequestHelper.getStatutLicence(idBunny);
+            return ManagerDAL.RequestHelper.getStatutLicence(idBunny);
 
          
         }

@@ -39,6 +39,9 @@ namespace ManagerDAL.Manager
             "<![endif]-->" +
             "</style>";
         private static string From = "noreply@rdv-mail.example";
+        private static string SmtpHost = System.Configuration.ConfigurationManager.AppSettings["SmtpHost"] ?? "smtp.free.fr";
+        private static int SmtpPort = int.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"] ?? "587");
+        private static bool SmtpSsl = bool.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpSsl"] ?? "true");
 
         /// <summary>
         /// Placeholder {0} is the address text and appears twice, in the map link and in the static
@@ -164,16 +167,16 @@ namespace ManagerDAL.Manager
             try
             {
                 MailMessage emailMessage = new MailMessage();
-                SmtpClient smtpClient = new SmtpClient("smtp.free.fr");
+                SmtpClient smtpClient = new SmtpClient(SmtpHost);
                 emailMessage.IsBodyHtml = true;
                 emailMessage.From = new MailAddress(From, "Cyvelix.RDV");
                 emailMessage.To.Add(To);
                 emailMessage.Subject = Subject;
                 emailMessage.Body = messageBody;
                 emailMessage.Body += messagePlus;
-                smtpClient.Port = 587;
+                smtpClient.Port = SmtpPort;
                 smtpClient.Credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
-                smtpClient.EnableSsl = true;
+                smtpClient.EnableSsl = SmtpSsl;
                 smtpClient.Send(emailMessage);
                 CyvelixLog.Info("mail Send");
                 return true;
@@ -197,15 +200,15 @@ namespace ManagerDAL.Manager
             try
             {
                 MailMessage emailMessage = new MailMessage();
-                SmtpClient smtpClient = new SmtpClient("smtp.free.fr");
+                SmtpClient smtpClient = new SmtpClient(SmtpHost);
                 emailMessage.IsBodyHtml = true;
                 emailMessage.From = new MailAddress(From, "Cyvelix.RDV");
                 emailMessage.To.Add(To);
                 emailMessage.Subject = subject;
                 emailMessage.Body = messageBody;
-                smtpClient.Port = 587;
+                smtpClient.Port = SmtpPort;
                 smtpClient.Credentials = new NetworkCredential("SMTP_USERNAME", "SMTP_PASSWORD");
-                smtpClient.EnableSsl = true;
+                smtpClient.EnableSsl = SmtpSsl;
                 smtpClient.Send(emailMessage);
                 CyvelixLog.Info("mail Send");
                 return true;

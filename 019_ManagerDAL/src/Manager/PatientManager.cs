@@ -72,7 +72,7 @@ namespace ManagerDAL.Manager
                             var row = (Client_M)patientBtrieve.GetBTRVRow((uint)index);
                             // Relies on a user-defined conversion from the row to PatientHelper; a
                             // null result means the row is left out.
-                            PatientHelper patientHelper = row;
+                            PatientHelper patientHelper = (PatientHelper)row;
                             if (patientHelper != null) listpatient.Add(ManagerDAL.Converters.ConverterObjBtrieve.ConversionPatientHelperToPatient(patientHelper, row.cli.IsSMS));
                         }
                     }

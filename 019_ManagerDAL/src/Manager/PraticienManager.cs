@@ -28,7 +28,7 @@ namespace ManagerDAL.Manager
 
                     List<Providers> listPraticien = new List<Providers>();
 
-                    List<ProvidersInfo> ListPraticienBtr = ConstHelper.AllPraticien(PathManager.PathCyvelix);
+                    List<ProvidersInfo> ListPraticienBtr = ManagerDAL.Helpers.ConstHelper.AllPraticien(PathManager.PathCyvelix);
 
                     int index = 1;
 

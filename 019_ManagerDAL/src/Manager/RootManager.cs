@@ -30,7 +30,7 @@ namespace ManagerDAL.Manager
             if (temp != null && temp.id != null)
                 return temp.id;
             else
-                return ConstHelper.GetIDCabinet(PathManager.PathCyvelix);
+                return ManagerDAL.Helpers.ConstHelper.GetIDCabinet(PathManager.PathCyvelix);
         }
 
         /// <summary>

@@ -10,7 +10,6 @@ using System.Linq;
 
 using ManagerDAL.Helpers;
 
-using BTR;
 using ManagerDAL.Converters;
 
 namespace ManagerDAL.Manager

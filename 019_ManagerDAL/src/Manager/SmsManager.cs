@@ -68,7 +68,7 @@ namespace ManagerDAL.Manager
 
             try
             {
-                var ini_file = new IniFile(PathManager.PathCyvelix + @"\CABINET" + Pratice_id + ".INI");
+                var ini_file = new Ini.IniFile(PathManager.PathCyvelix + @"\CABINET" + Pratice_id + ".INI");
                 EstConfigurer = ini_file.IniReadValue("SMS", "smsconfig") == "1";
             }
             catch (Exception ex)

@@ -2,7 +2,6 @@ namespace ManagerDAL.ServiceSms {
     using System;
     
     
-    [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "4.6.1586.0")]
     [System.Xml.Serialization.XmlTypeAttribute(TypeName="Emetteur.enumAction", Namespace="http://schemas.datacontract.org/2004/07/Online.Sms.Remotable")]
     [System.SerializableAttribute()]
