@@ -1,6 +1,6 @@
-// The SMS service's data classes, as the service reference generated them (the same classes stand in
-// 006's SmsService/Reference.cs); SMS also carries TypePrédéfini, the predefined message type that
-// SmsManager sends.
+// The SMS service's data classes, as the service reference generated them (moved here from 006's
+// SmsService/Reference.cs, so that 006 and 019 share one copy); SMS also carries TypePrédéfini, the
+// predefined message type that SmsManager sends.
 namespace ManagerDAL.ServiceSms {
     
     
