@@ -1,5 +1,6 @@
 using JsonModel;
 using ManagerDAL;
+using Manager = ManagerDAL.Manager;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -1,5 +1,6 @@
 using JsonModel;
 using ManagerDAL;
+using Manager = ManagerDAL.Manager;
 using ManagerDAL.Helpers;
 using Microsoft.Win32;
 using Cyvelix.Core.Diagnostic;
@@ -174,9 +175,8 @@ namespace WpfCClient.ViewModel
         {
             // PraticienCurrent starts as an empty Providers with no id, so saving is refused until
             // a real practitioner is picked; the id is later parsed as an int.
-            if (PraticienCurrent.id == null)
+            if (PraticienCurrent?.id == null)
             {
-                MessageBox.Show("Veuillez sélectionnez un praticien afin de sauvegarder les modifications");
                 return false;
             }
             return true;

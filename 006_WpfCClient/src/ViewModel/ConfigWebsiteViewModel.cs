@@ -318,6 +318,8 @@ namespace WpfCClient.ViewModel
             // null after determinerCountryCode failed.
             bool resultCabinet = CabinetManager.SaveInfoCabinet(NameCabinet, Olbwebsite, ListPays.First(i => i.CountryFriendly == IndexSelectedPays.CountryFriendly).Country);
 
+            // The reasons of this page are the booking site's (JULIEMAILAPP), the ones read back by getBookingreasonsGeneral.
+            ListBooking.ToList().ForEach(b => b.dayMiddle = DayMiddle.JULIEMAILAPP);
             bool resultGeneral = BookingreasonsManager.SaveGeneraltoJson(ListBooking.ToList());
 
 

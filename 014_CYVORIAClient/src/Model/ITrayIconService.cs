@@ -1,4 +1,4 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using GalaSoft.MvvmLight;
 using System.Windows.Controls.Primitives;
 

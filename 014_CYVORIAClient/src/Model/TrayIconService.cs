@@ -1,6 +1,6 @@
 using System.Windows.Controls.Primitives;
 using GalaSoft.MvvmLight;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using CYVORIAClient.Views;
 
 namespace CYVORIAClient.Model
@@ -28,7 +28,7 @@ namespace CYVORIAClient.Model
     {
       if(TaskBarNotify != null)
       {
-        TaskBarNotify.HideBalloonTip();
+        TaskBarNotify.CloseBalloon();
 
         System.Windows.UIElement view = null;
         // Uses exact type matches. Only LoginBalloonViewModel and WarningViewModel get a view; any

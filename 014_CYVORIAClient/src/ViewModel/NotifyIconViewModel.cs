@@ -3,7 +3,7 @@ using GalaSoft.MvvmLight.Command;
 using Cyvelix.Core.Application.ParamParser;
 using CYVORIAClient.Helpers;
 using CYVORIAClient.Model;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using System;
 using System.Collections.ObjectModel;

@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using CYVORIAClient.Helpers;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Windows;
 
 namespace CYVORIAClient.ViewModel

@@ -6,7 +6,7 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using CYVORIA.Contract.Data;
 using CYVORIAClient.Model;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Online.Framework;
 
 namespace CYVORIAClient.ViewModel

@@ -8,7 +8,7 @@ using System.Windows.Controls.Primitives;
 
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using CYVORIAClient.Model;
 using CYVORIAClient.Helpers;
 

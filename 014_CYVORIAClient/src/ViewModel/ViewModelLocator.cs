@@ -1,7 +1,7 @@
 using GalaSoft.MvvmLight.Ioc;
 using Cyvelix.Core.Application.ParamParser;
 using CYVORIAClient.Model;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace CYVORIAClient.ViewModel
 {
