@@ -1,9 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using Business.Data.BTR;
 using InteropOW_C;
+using Tests.Shared;
 using Xunit;
 
 // The engine is process-wide (transactions, the shared session flag of the models): no test runs beside another.
@@ -25,20 +25,7 @@ namespace BusinessData.Tests
         public Practice(string agendaSettings = "Nb fauteuil=2\r\nLundi=8h00, Ouvert, 12h00, 14h00, Ouvert, 18h00\r\n")
         {
             Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "bd-" + Guid.NewGuid().ToString("N"));
-            string bin = System.IO.Path.GetDirectoryName(typeof(Practice).Assembly.Location);
-            var psi = new ProcessStartInfo(System.IO.Path.Combine(bin, "mkbtrdata"), "\"" + Path + "\" 1")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            using (Process p = Process.Start(psi))
-            {
-                string err = p.StandardError.ReadToEnd();
-                p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, "mkbtrdata failed: " + err);
-            }
+            MkBtrData.Create(Path, 1);
             Settings(agendaSettings);
         }
 

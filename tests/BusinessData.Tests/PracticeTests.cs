@@ -6,6 +6,7 @@ using Business.Data.BTR;
 using Business.Data.Helpers;
 using InteropOW_C;
 using Xunit;
+using static Tests.Shared.Structs;
 using static BusinessData.Tests.Practice;
 
 namespace BusinessData.Tests
@@ -108,13 +109,6 @@ namespace BusinessData.Tests
             InteropOWUtils_C.SetCharsFromString(id[0].Prenom, 80, "Claire");
             InteropOWUtils_C.SetCharsFromString(id[0].Email, 128, "dr@cab.fr");
             File.WriteAllBytes(_practice["CONST_W2.DAT"], withSecondFile ? Bytes(&w2, sizeof(CONST_W2)) : new byte[100]);
-        }
-
-        private static unsafe byte[] Bytes(void* p, int len)
-        {
-            var b = new byte[len];
-            System.Runtime.InteropServices.Marshal.Copy((IntPtr)p, b, 0, len);
-            return b;
         }
 
         [Fact]

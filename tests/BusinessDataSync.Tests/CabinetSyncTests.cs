@@ -7,6 +7,7 @@ using JaSyncProviderServices;
 using JaSyncProviderServices.Contract.Data;
 using Microsoft.Synchronization;
 using Xunit;
+using static Tests.Shared.Structs;
 
 namespace BusinessDataSync.Tests
 {
@@ -35,13 +36,6 @@ namespace BusinessDataSync.Tests
             InteropOWUtils_C.SetCharsFromString(id[0].Prenom, 80, "Claire");
             InteropOWUtils_C.SetCharsFromString(id[0].Email, 128, "dr@cab.fr");
             File.WriteAllBytes(_practice["CONST_W2.DAT"], Bytes(&w2, sizeof(CONST_W2)));
-        }
-
-        private static unsafe byte[] Bytes(void* p, int len)
-        {
-            var b = new byte[len];
-            System.Runtime.InteropServices.Marshal.Copy((IntPtr)p, b, 0, len);
-            return b;
         }
 
         /// <summary>As 017's SyncCabinetConfigService runs it for practitioner 1 and one kind of settings.</summary>

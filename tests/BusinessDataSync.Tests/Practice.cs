@@ -1,9 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using Cyvelix.Core;
 using Microsoft.Win32;
+using Tests.Shared;
 using Xunit;
 
 // The engine is process-wide (transactions, the shared session flag of the models): no test runs beside another.
@@ -34,20 +34,7 @@ namespace BusinessDataSync.Tests
         public Practice()
         {
             Path = System.IO.Path.Combine(Run, Guid.NewGuid().ToString("N"));
-            string bin = System.IO.Path.GetDirectoryName(typeof(Practice).Assembly.Location);
-            var psi = new ProcessStartInfo(System.IO.Path.Combine(bin, "mkbtrdata"), "\"" + Path + "\" 1")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            using (Process p = Process.Start(psi))
-            {
-                string err = p.StandardError.ReadToEnd();
-                p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, "mkbtrdata failed: " + err);
-            }
+            MkBtrData.Create(Path, 1);
             File.WriteAllText(this["CABINET1.INI"], "[Agenda]\r\nNb fauteuil=2\r\nLundi=8h00, Ouvert, 12h00, 14h00, Ouvert, 18h00\r\n", Ansi);
             Registry("datas", Path);
         }

@@ -16,6 +16,12 @@ namespace Core.Tests
 {
     public class CoreTests
     {
+        // Mono keeps the registry in files: the tests use a registry of their own, not the machine's.
+        static CoreTests()
+        {
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "core-tests-registry-" + Guid.NewGuid().ToString("N")));
+        }
+
         [Fact]
         public void StartParametersAreReadAsKeyValuePairsOfTheRequestedType()
         {

@@ -1,11 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
 using InteropOW_C;
+using Tests.Shared;
 using Xunit;
+using static Tests.Shared.Structs;
 
 // The engine is process-wide (transactions, WBTRVSTOP closes every file): no test runs beside another.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -22,20 +23,7 @@ namespace InteropOWC.Tests
         public DataFolder()
         {
             Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "owc-" + Guid.NewGuid().ToString("N"));
-            string bin = System.IO.Path.GetDirectoryName(typeof(DataFolder).Assembly.Location);
-            var psi = new ProcessStartInfo(System.IO.Path.Combine(bin, "mkbtrdata"), "\"" + Path + "\" 1")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true
-            };
-            using (Process p = Process.Start(psi))
-            {
-                string err = p.StandardError.ReadToEnd();
-                p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, "mkbtrdata failed: " + err);
-            }
+            MkBtrData.Create(Path, 1);
         }
 
         public string this[string file] => System.IO.Path.Combine(Path, file);
@@ -337,13 +325,6 @@ namespace InteropOWC.Tests
             File.WriteAllBytes(_data["CONST_W2.DAT"], new byte[100]);
             Assert.False(new InteropConst2(_data["CONST_W2.DAT"]).ReadConstData());
             Assert.False(new InteropConst(_data["NOCONST.DAT"]).ReadConstData());
-        }
-
-        private static unsafe byte[] Bytes(void* p, int len)
-        {
-            var b = new byte[len];
-            System.Runtime.InteropServices.Marshal.Copy((IntPtr)p, b, 0, len);
-            return b;
         }
 
         [Fact]

@@ -9,7 +9,9 @@ using Business.Data.BTR;
 using InteropOW_C;
 using ManagerDAL.Manager;
 using OnlineStubs;
+using Tests.Shared;
 using Xunit;
+using static Tests.Shared.Structs;
 
 // The engine is process-wide and ManagerDAL keeps its paths in static fields: no test runs beside another.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -52,7 +54,7 @@ namespace ManagerDAL.Tests
             MailDir = System.IO.Path.Combine(root, "mail");
             FtpDir = System.IO.Path.Combine(root, "ftp");
             Directory.CreateDirectory(FtpDir);
-            Run(System.IO.Path.Combine(Bin, "mkbtrdata"), "\"" + Path + "\" 2", true);
+            MkBtrData.Create(Path, 2);
             Constants();
             string agenda = "[Agenda]\r\nNb fauteuil=1\r\nLundi=8h00, Ouvert, 12h00, 14h00, Ouvert, 18h00\r\nMardi=8h00, Ouvert, 12h00, 14h00, Ouvert, 18h00\r\n" +
                             "Rouge=Urgence,30\r\nBleu=Détartrage,45\r\n[SMS]\r\nsmsconfig=1\r\n";
@@ -158,25 +160,6 @@ namespace ManagerDAL.Tests
             InteropOWUtils_C.SetCharsFromString(id[0].Nom, 80, "LEFÈVRE");
             InteropOWUtils_C.SetCharsFromString(id[0].Email, 128, "dr@cab.example");
             File.WriteAllBytes(this["CONST_W2.DAT"], Bytes(&w2, sizeof(CONST_W2)));
-        }
-
-        private static unsafe byte[] Bytes(void* p, int len)
-        {
-            var b = new byte[len];
-            System.Runtime.InteropServices.Marshal.Copy((IntPtr)p, b, 0, len);
-            return b;
-        }
-
-        private static void Run(string file, string args, bool wait)
-        {
-            var psi = new ProcessStartInfo(file, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
-            using (Process p = Process.Start(psi))
-            {
-                string err = p.StandardError.ReadToEnd();
-                p.StandardOutput.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, file + " failed: " + err);
-            }
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Configuration;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -16,6 +15,7 @@ using CYVORIA.Contract.Data;
 using HostSyncService.Model;
 using InteropOW_C;
 using Microsoft.Win32;
+using Tests.Shared;
 using Xunit;
 
 // The engine, the registry and TokenManager's Open gate are process-wide: no test runs beside another.
@@ -55,7 +55,7 @@ namespace SyncServices.Tests
         {
             // The installation's registry key, kept in a folder of the test's own (read once per process).
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", _registry);
-            MakeDataFolder(Data);
+            MkBtrData.Create(Data, 1);
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(Cyvelix.Core.Juliew.Registries.KRoot))
                 key.SetValue("datas", Data);
 
@@ -84,18 +84,6 @@ namespace SyncServices.Tests
             host.AddServiceEndpoint(contract, Binding, _addresses[contract]);
             host.StartManual();
             _hosts.Add(host);
-        }
-
-        public static void MakeDataFolder(string path)
-        {
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
-            var psi = new ProcessStartInfo(Path.Combine(bin, "mkbtrdata"), "\"" + path + "\" 1") { UseShellExecute = false, RedirectStandardError = true };
-            using (Process p = Process.Start(psi))
-            {
-                string err = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, "mkbtrdata failed: " + err);
-            }
         }
 
         /// <summary>

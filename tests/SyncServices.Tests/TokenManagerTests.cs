@@ -9,6 +9,7 @@ using CYVORIA.Contract;
 using CYVORIA.Contract.Data;
 using IdentityModel.Client;
 using InteropOW_C;
+using Tests.Shared;
 using Xunit;
 
 namespace SyncServices.Tests
@@ -111,7 +112,7 @@ namespace SyncServices.Tests
         public void OnAPracticeWithoutDetailsTheFirstTokenIsSavedWithItsLicenceAndRefreshed()
         {
             string data = Path.Combine(Path.GetTempPath(), "cab-" + Guid.NewGuid().ToString("N"));
-            SyncHost.MakeDataFolder(data);
+            MkBtrData.Create(data, 1);
             try
             {
                 // The platform providers' client (004 BaseDataChannelProvider).

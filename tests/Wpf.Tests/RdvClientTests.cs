@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -8,6 +7,7 @@ using InteropOW_C;
 using JsonModel;
 using ManagerDAL;
 using ManagerDAL.Manager;
+using Tests.Shared;
 using WpfCClient.Helper;
 using WpfCClient.ViewModel;
 using Xunit;
@@ -29,14 +29,7 @@ namespace Wpf.Tests
 
         public RdvPractice()
         {
-            string bin = AppDomain.CurrentDomain.BaseDirectory;
-            var psi = new ProcessStartInfo(Path.Combine(bin, "mkbtrdata"), "\"" + Data + "\" 1") { UseShellExecute = false, RedirectStandardError = true };
-            using (Process p = Process.Start(psi))
-            {
-                string err = p.StandardError.ReadToEnd();
-                p.WaitForExit();
-                Assert.True(p.ExitCode == 0, "mkbtrdata failed: " + err);
-            }
+            MkBtrData.Create(Data, 1);
             Directory.CreateDirectory(Path.Combine(Data, "CyvelixRdv"));
             var patients = new PatientBTRModel();
             patients.SetConnectionPath(Data);
