@@ -473,8 +473,7 @@ namespace TorleZa.JaDAL
     public static class SlotInformationParamFactory
     {
         /// <summary>
-        /// The slot bounds are sent as DateTime2 values in the practice's local time, without an
-        /// offset.
+        /// The slot bounds are sent in the practice's local time with the cabinet's offset.
         /// </summary>
         public static void FillCommand(DbCommand cmd, SlotInformationParam entity)
         {
@@ -484,14 +483,14 @@ namespace TorleZa.JaDAL
 
             var startsAt_localtimezoneParm = cmd.CreateParameter();
             startsAt_localtimezoneParm.ParameterName = "startsAt_localtimezone";
-            startsAt_localtimezoneParm.Value = entity.StartsAt_localtimezone;
-            startsAt_localtimezoneParm.DbType = DbType.DateTime2;
+            startsAt_localtimezoneParm.Value = new DateTimeOffset(entity.StartsAt_localtimezone, global::JaUtils.JaTimeZone.CabinetTimeZone.GetUtcOffset(entity.StartsAt_localtimezone));
+            startsAt_localtimezoneParm.DbType = DbType.DateTimeOffset;
             cmd.Parameters.Add(startsAt_localtimezoneParm);
 
             var endsAt_localtimezoneParm = cmd.CreateParameter();
             endsAt_localtimezoneParm.ParameterName = "endsAt_localtimezone";
-            endsAt_localtimezoneParm.Value = entity.EndsAt_localtimezone;
-            endsAt_localtimezoneParm.DbType = DbType.DateTime2;
+            endsAt_localtimezoneParm.Value = new DateTimeOffset(entity.EndsAt_localtimezone, global::JaUtils.JaTimeZone.CabinetTimeZone.GetUtcOffset(entity.EndsAt_localtimezone));
+            endsAt_localtimezoneParm.DbType = DbType.DateTimeOffset;
             cmd.Parameters.Add(endsAt_localtimezoneParm);
 
             var fauteuilIdParm = cmd.CreateParameter();

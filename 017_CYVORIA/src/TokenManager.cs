@@ -126,7 +126,6 @@ namespace CYVORIA
             catch (ArgumentException)
             {
                 OnlineLog.Warning("TokenManager.Open - Identity and license not corresponding!");
-                syncPoint = 0;
                 return OpenReturn.BadIdentity;
             }
             catch (PlatformNotSupportedException)

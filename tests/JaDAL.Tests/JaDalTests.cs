@@ -80,7 +80,7 @@ namespace JaDAL.Tests
             {
                 ["ManageCabinetEntries"] = c => ManageCabinetEntriesParamFactory.FillCommand(c, new ManageCabinetEntriesParam()),
                 ["SmsManageStack"] = c => SmsManageStackParamFactory.FillCommand(c, new SmsManageStackParam()),
-                ["SlotInformation"] = c => SlotInformationParamFactory.FillCommand(c, new SlotInformationParam()),
+                ["SlotInformation"] = c => SlotInformationParamFactory.FillCommand(c, new SlotInformationParam { StartsAt_localtimezone = new DateTime(2024, 7, 1, 9, 0, 0), EndsAt_localtimezone = new DateTime(2024, 7, 1, 9, 30, 0) }),
                 ["MissedAppointments"] = c => MissedAppointmentsParamFactory.FillCommand(c, new MissedAppointmentsParam { PatientIds = new[] { 1 } }),
                 ["GetAvailableSlots"] = c => AvailableSlotParamFactory.FillCommand(c, new AvailableSlotParam { FauteuilIds = new[] { 1 }, Days = new[] { 1 } }),
             };
