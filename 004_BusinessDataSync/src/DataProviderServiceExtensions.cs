@@ -748,6 +748,11 @@ namespace Business.Data.Sync
         /// True exactly when UpdateReturnUpdatedId resolved an id and the provider reported
         /// success.
         /// </summary>
+        public static bool Update(this IBaseDataProvider provider, object id, object data)
+        {
+            return provider.UpdateReturnUpdatedId(id, data) != null;
+        }
+
         /// <summary>
         /// An insert whose key the provider already holds revives the record when it was deleted
         /// (IsDeleted): it is updated with the incoming data and returned. Null when the record is
@@ -760,11 +765,6 @@ namespace Business.Data.Sync
             if (id is int && provider.Get(id) is BaseDataContract row && row.IsDeleted)
                 return provider.UpdateAndResult(provider is IPatientDataProvider ? id : key, data);
             return null;
-        }
-
-        public static bool Update(this IBaseDataProvider provider, object id, object data)
-        {
-            return provider.UpdateReturnUpdatedId(id, data) != null;
         }
 
         /// <summary>

@@ -740,21 +740,6 @@ static int op_get(Handle *h, int op, int keyonly, unsigned char *db, uint16_t *d
     return rc;
 }
 
-static int op_step(Handle *h, int op, unsigned char *db, uint16_t *dl) {
-    File *f = h->f;
-    int rc, i = 0;
-    if ((rc = lock_file(f, 0))) return rc;
-    if (op == 34) i = f->n - 1;
-    else if (op == 24 || op == 35) {
-        if (!h->state) rc = S_POS;
-        else { i = rec_pos(f, h->id); if (op == 35) i--; else if (i < f->n && f->recs[i]->id == h->id) i++; }
-    }
-    if (!rc && (i < 0 || i >= f->n)) rc = S_EOF;
-    if (!rc) rc = deliver(h, NULL, f->recs[i], 0, db, dl, NULL);
-    unlock_file(f);
-    return rc;
-}
-
 static int stop_engine(void) {
     if (intx) tx_finish(1);
     for (int i = 0; i < nhs; i++) if (hs[i].f) handle_close(&hs[i], NULL);
@@ -772,8 +757,6 @@ static int dispatch(int op, void *pb, unsigned char *db, uint16_t *dl, unsigned 
     case 19: if (intx) return S_INTX; intx = 1; return 0;
     case 20: case 21: if (!intx) return S_NOTX; tx_finish(op == 21); return 0;
     case 25: return stop_engine();
-    case 26: if (!db || !dl || *dl < 5) return S_DATALEN;
-             wr16(db, 6); wr16(db + 2, 15); db[4] = 'N'; *dl = 5; return 0;
     }
     Handle *h = handle_of(pb);
     if (!h) return S_NOTOPEN;
@@ -785,7 +768,6 @@ static int dispatch(int op, void *pb, unsigned char *db, uint16_t *dl, unsigned 
     case 5: case 6: case 7: case 8: case 9: case 10: case 11: case 12: case 13:
              return op_get(h, op, keyonly, db, dl, kb, kn);
     case 15: return op_stat(h, db, dl);
-    case 24: case 33: case 34: case 35: return op_step(h, op, db, dl);
     case 31: return op_create_index(h, db, dl);
     }
     return S_BADOP;

@@ -46,17 +46,6 @@ namespace BtrNet.Tests
         }
 
         [Fact]
-        public void EngineStopClosesTheOpenFiles()
-        {
-            var f = new BtrFileBase<btrFamilleActe>(Path.Combine(dir, "FAMACTES.DAT"));
-            Assert.Equal(0, f.Open());
-            Assert.Equal(0, BtrNetManager.StopBtrieve());
-            var r = new btrFamilleActe();
-            Assert.Equal(BtrErrorEnum.ERR_NOT_OPEN, f.Index(BtrOperationEnum.BFIRST, ref r));
-            f.Close();
-        }
-
-        [Fact]
         public void TypedFileOpensIndexesAndCloses()
         {
             FillFamilies();

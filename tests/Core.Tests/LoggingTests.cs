@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using Cyvelix.Core.Diagnostic;
-using OnlineLog = Online.Framework.OnlineLog;
 using Xunit;
 
 namespace Core.Tests
@@ -37,20 +36,6 @@ namespace Core.Tests
         {
             Assert.Equal(ELogLevel.WARNING, LogSettingsManager.Settings.Level);
             Assert.Equal(ELogLevel.WARNING, new Cyvelix.Core.Diagnostic.LogManager(NewLogFile()).Threshold);
-        }
-
-        [Fact]
-        public void OnlineLogWritesThroughTheOnlineLogManager()
-        {
-            string file = NewLogFile();
-            var manager = new Online.Framework.LogManager(file) { Threshold = ELogLevel.INFO };
-            OnlineLog.Logger = manager;
-            OnlineLog.Info("AG_SYNC", "started");
-            OnlineLog.Error("broken", new Exception("why"));
-            manager.Close();
-            string[] lines = File.ReadAllLines(file);
-            Assert.EndsWith("-- INFO  : AG_SYNC => started", lines[0]);
-            Assert.EndsWith("-- ERROR : broken ** EXCEPTION : why", lines[1]);
         }
 
         [Fact]

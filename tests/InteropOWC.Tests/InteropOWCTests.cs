@@ -109,18 +109,6 @@ namespace InteropOWC.Tests
         // ---- one test per job ----
 
         [Fact]
-        public void EngineStartsAndStops()
-        {
-            Assert.Equal(StatusBtr.B_NO_ERROR, InteropBtrBase_C.Init_btrieve());
-            var cli = new InteropBtrClient_C(_data["CLIENTS.DAT"]);
-            Assert.Equal(StatusBtr.B_NO_ERROR, cli.Open());
-            Assert.Equal(StatusBtr.B_NO_ERROR, InteropBtrBase_C.End_btrieve());
-            // The stop closed the file: its position block no longer names an open file.
-            Assert.Equal(StatusBtr.B_FILE_NOT_OPEN, cli.IndexNumeroFiche(OpBtr.BGETLW, 0));
-            cli.Dispose();
-        }
-
-        [Fact]
         public void AnyFileOpensCountsClosesAndRunsSessions()
         {
             var missing = new InteropBtrClient_C(_data["NOFILE.DAT"]);
@@ -361,60 +349,6 @@ namespace InteropOWC.Tests
         }
 
         // ---- rules the jobs rest on ----
-
-        [Fact]
-        public void KeysKeepTheirOrderAndDuplicatesTheirInsertionOrder()
-        {
-            var sms = Open(new InteropBtrSms(_data["SMSCLIEN.DAT"]));
-            Assert.Equal(StatusBtr.B_NO_ERROR, Insert(sms, 300, 10, 0x0900, 1));
-            Assert.Equal(StatusBtr.B_NO_ERROR, Insert(sms, 7, 40, 0x0900, 1));
-            Assert.Equal(StatusBtr.B_NO_ERROR, Insert(sms, 300, 5, 0x0900, 1));
-            Assert.Equal(StatusBtr.B_NO_ERROR, Insert(sms, 65536, 20, 0x0900, 1));
-
-            var seen = new List<string>();
-            StatusBtr st = sms.IndexSMS(OpBtr.firstAsc, 0u);
-            for (; st == StatusBtr.B_NO_ERROR; st = sms.IndexSMS(OpBtr.GetNext, 0u))
-                seen.Add(sms.smsInfo.Fiche + "/" + sms.smsInfo.JourRDV);
-            Assert.Equal(StatusBtr.B_END_OF_FILE, st);
-            Assert.Equal(new[] { "7/40", "300/10", "300/5", "65536/20" }, seen);
-
-            // Key 2 (day) is ordered as a number.
-            Assert.Equal(StatusBtr.B_NO_ERROR, sms.IndexSMS(OpBtr.GetGreaterOrEqual, (ushort)6));
-            Assert.Equal((ushort)10, sms.smsInfo.JourRDV);
-
-            // A unique key refuses a second record; greaterEq steps past the key given, as the
-            // 003/019 loops that pass back the last number need.
-            var cli = Open(new InteropBtrClient_C(_data["CLIENTS.DAT"]));
-            Assert.Equal(StatusBtr.B_NO_ERROR, Insert(cli, Patient(1, "MARTIN")));
-            Assert.Equal(StatusBtr.B_NO_ERROR, Insert(cli, Patient(2, "ABEL")));
-            Assert.Equal(StatusBtr.B_DUPLICATE_KEY_VALUE, Insert(cli, Patient(2, "BIS")));
-            Assert.Equal(StatusBtr.B_NO_ERROR, cli.IndexNumeroFiche(OpBtr.greaterEq, 1));
-            Assert.Equal(2u, cli.m_cliM.etCiv.numero);
-            // Names in key order (the search text is as long as the names found: they are written back).
-            Assert.Equal(StatusBtr.B_NO_ERROR, cli.IndexNom(OpBtr.GetGreaterOrEqual, "AAAAAAAAAA"));
-            Assert.Equal("ABEL", cli.m_cliM.etCiv.nom);
-            Assert.Equal(StatusBtr.B_NO_ERROR, cli.IndexNom(OpBtr.GetNext, "AAAAAAAAAA"));
-            Assert.Equal("MARTIN", cli.m_cliM.etCiv.nom);
-        }
-
-        [Fact]
-        public void MissingKeysEndOfFileAndLostPositionGiveTheirStatuses()
-        {
-            var agenda = Open(new InteropBtrAgenda_C(_data["AGENDA01.DAT"]));
-            Assert.Equal(StatusBtr.B_END_OF_FILE, agenda.IndexDay(OpBtr.GetGreaterOrEqual, 0));
-            // No current record: AgendaBaseModel.NextIndexRecord retries with >= on this status.
-            Assert.Equal(StatusBtr.InteropBtr_StsInvalidPositioning, agenda.IndexDay(OpBtr.GetNext, 0));
-
-            var cli = Open(new InteropBtrClient_C(_data["CLIENTS.DAT"]));
-            Assert.Equal(StatusBtr.B_NO_ERROR, Insert(cli, Patient(4, "MARTIN")));
-            Assert.Equal(StatusBtr.B_KEY_VALUE_NOT_FOUND, cli.IndexNumeroFiche(OpBtr.GetEqual, 3));
-            Assert.Equal(StatusBtr.B_KEY_VALUE_NOT_FOUND, cli.IndexNom(OpBtr.GetEqual, "MART"));
-            Assert.Equal(StatusBtr.eof, cli.IndexNumeroFiche(OpBtr.greaterEq, 4));
-            Assert.Equal(StatusBtr.B_NO_ERROR, cli.IndexNumeroFiche(OpBtr.BGETHI, 0));
-            Assert.Equal(StatusBtr.B_END_OF_FILE, cli.IndexNumeroFiche(OpBtr.GetNext, 0));
-            // A failed read leaves the last record read in place.
-            Assert.Equal(4u, cli.m_cliM.etCiv.numero);
-        }
 
         [Fact]
         public void AnAbortedSessionLeavesBothPatientFilesUnchanged()

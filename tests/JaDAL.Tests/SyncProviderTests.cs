@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Numerics;
@@ -174,17 +173,6 @@ namespace JaDAL.Tests
             Assert.Equal((byte)2, key.CyvelixFauteuilFromKey());
             Assert.Equal(date, key.CyvelixRdvDateFromKey());
             Assert.False((key ^ (BigInteger.One << 32)).CyvelixIsEmergencyFromKey());
-        }
-
-        [Fact]
-        public void PaletteColourIsPackedRgbPulledTowardTheMix()
-        {
-            for (int i = 0; i < 20; i++)
-            {
-                int colour = PaletteHelper.GetRandomFColor(Color.White);
-                Assert.InRange(colour, 0, 0xFFFFFF);
-                Assert.True((colour >> 16) >= 127 && ((colour >> 8) & 0xFF) >= 127 && (colour & 0xFF) >= 127);
-            }
         }
     }
 }

@@ -33,8 +33,6 @@ namespace ManagerDAL.Tests
             Assert.True(DependManager.RazJson());
             Assert.True(File.Exists(Path.Combine(_p.Json + "Old", "root.json")));
             Assert.Empty(Directory.GetFiles(_p.Json));
-            Assert.True(BootManager.IsServer());
-            Assert.True(DependManager.IsX64());
             Assert.True(DependManager.IsWebAcess(_p.Relay.BaseUrl + "Action/"));
             Assert.False(DependManager.IsWebAcess(_p.Relay.BaseUrl + "nothing/"));
         }

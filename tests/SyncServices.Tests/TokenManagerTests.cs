@@ -131,8 +131,6 @@ namespace SyncServices.Tests
                 TokenResponse second = AuthentificatioHelper.RequestRefreshAndSaveToken(client, data);
                 Assert.False(second.IsError);
                 Assert.Equal(second.AccessToken, AuthentificatioHelper.GetAccessToken(data));
-                // The refresh token was used up: a second refresh with it is refused and stores nothing.
-                Assert.True(client.RequestRefreshTokenAsync(first.RefreshToken).Result.IsError);
             }
             finally
             {

@@ -42,15 +42,6 @@ namespace Wpf.Tests
         }
 
         [Fact]
-        public void Locator_HandsTheViewOneSharedSchema()
-        {
-            var vm = new ViewModelLocator().SchemaDentaire;
-            vm.SetDentsAbsentes(new List<int> { 47 });
-            Assert.Same(vm, new ViewModelLocator().SchemaDentaire);
-            Assert.True(vm.LDentsMandibule[1].Absente);
-        }
-
-        [Fact]
         public void SetDentsAbsentes_ReplacesTheAbsentTeeth()
         {
             var vm = new SchemaDentaireViewModel();

@@ -1,5 +1,5 @@
 using System;
-using System.Drawing;
+using System.Windows.Media;
 
 namespace JaSyncProviderServices.Helpers
 {
@@ -22,7 +22,7 @@ namespace JaSyncProviderServices.Helpers
                 G = (byte)((G + mix.Value.G) / 2);
                 B = (byte)((B + mix.Value.B) / 2);
             }
-            Color rndColor = Color.FromArgb(R, G, B);
+            Color rndColor = Color.FromRgb(R, G, B);
             return (rndColor.R << 16) + (rndColor.G << 8) + rndColor.B;
         }
     }
