@@ -67,8 +67,9 @@ namespace Wpf.Tests
         }
 
         [Fact]
-        public void BlackList_PatientFoundByNameIsListedAndRemoved_NewPatientsOptionIsKept()
+        public void BlackList_PatientFoundByNameIsListedAndRemovedAlone_NewPatientsOptionIsKept()
         {
+            PatientManagerNot.SetPatientNot(new Patient { Nom = "MARTIN", Prenom = "Anne" });
             var page = new PatientViewModel();
             // The page loads the practice's patients in the background; the search reads them.
             for (int i = 0; i < 600 && PatientManagerNot.Listpatient?.Count != 1; i++)
@@ -80,13 +81,13 @@ namespace Wpf.Tests
             page.SelectedPath = found;
             Assert.True(page.AddPatientNo.CanExecute(page.SelectedPath));
             page.AddPatientNo.Execute(page.SelectedPath);
-            Assert.Equal("MARTIN Paul", PatientManagerNot.GetPatientNot().Single().FullName);
-            Assert.Equal("MARTIN Paul", new PatientViewModel().Listpatient.Single().FullName);
+            Assert.Equal(new[] { "MARTIN Anne", "MARTIN Paul" }, PatientManagerNot.GetPatientNot().Select(p => p.FullName));
+            Assert.Equal(2, new PatientViewModel().Listpatient.Count);
 
-            page.selectItem = page.Listpatient.Single();
+            page.selectItem = page.Listpatient.Last();
             page.DeletePatientNo.Execute(page.selectItem);
-            Assert.Empty(page.Listpatient);
-            Assert.Empty(PatientManagerNot.GetPatientNot());
+            Assert.Equal("MARTIN Anne", page.Listpatient.Single().FullName);
+            Assert.Equal("MARTIN Anne", PatientManagerNot.GetPatientNot().Single().FullName);
 
             page.checkNewPatient = true;
             Assert.True(new PatientViewModel().checkNewPatient);

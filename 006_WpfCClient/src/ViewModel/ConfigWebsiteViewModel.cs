@@ -247,8 +247,8 @@ namespace WpfCClient.ViewModel
         }
 
         /// <summary>
-        /// Quick save from the page switcher. The country is always written as "FR" here, whatever
-        /// country is selected on screen.
+        /// Quick save from the page switcher. The country is the one selected on screen ("FR" while
+        /// none is).
         /// </summary>
         private void SaveExecute()
         {
@@ -257,7 +257,7 @@ namespace WpfCClient.ViewModel
 
             CyvelixLog.Info("Sauvegarde du site : "+ resultSite);
 
-            bool resultCabinet = CabinetManager.SaveInfoCabinet(NameCabinet, Olbwebsite , "FR");
+            bool resultCabinet = CabinetManager.SaveInfoCabinet(NameCabinet, Olbwebsite , IndexSelectedPays?.Country ?? "FR");
 
             CyvelixLog.Info("Sauvegarde du cabinet : "+ resultCabinet);
         }

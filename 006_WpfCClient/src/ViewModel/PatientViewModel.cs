@@ -200,9 +200,9 @@ namespace WpfCClient.ViewModel
         void DeletePatientExecute(object param)
         {
             var test = Listpatient.ToList();
-            // Removes every shown patient with the same Nom, not only this one. The list is
-            // rebuilt so the view gets a single change notification.
-            test.RemoveAll(X => X.Nom == ((Patient)param).Nom);
+            // Removes only this patient. The list is rebuilt so the view gets a single change
+            // notification.
+            test.Remove((Patient)param);
             Listpatient = new ObservableCollection<Patient>(test);
             PatientManagerNot.DeletePatientNot((Patient)param);
         }

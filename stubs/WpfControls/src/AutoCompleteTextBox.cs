@@ -1,7 +1,8 @@
 // Stand-in for the WpfControls assembly's auto-complete editor (namespace WpfControls.Editors), written for
 // this project because the package is not served. It holds only what 006 uses: ISuggestionProvider, and
-// an AutoCompleteTextBox with Provider and SelectedItem; typing asks the provider and lists its suggestions
-// below the box, and picking one sets SelectedItem.
+// an AutoCompleteTextBox with Provider, DisplayMember and SelectedItem; typing asks the provider and lists
+// its suggestions below the box by their DisplayMember, and picking one sets SelectedItem.
+using System;
 using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
@@ -22,6 +23,9 @@ namespace WpfControls.Editors
   {
     public static readonly DependencyProperty ProviderProperty =
       DependencyProperty.Register("Provider", typeof(ISuggestionProvider), typeof(AutoCompleteTextBox));
+
+    public static readonly DependencyProperty DisplayMemberProperty =
+      DependencyProperty.Register("DisplayMember", typeof(string), typeof(AutoCompleteTextBox));
 
     public static readonly DependencyProperty SelectedItemProperty =
       DependencyProperty.Register("SelectedItem", typeof(object), typeof(AutoCompleteTextBox),
@@ -45,6 +49,15 @@ namespace WpfControls.Editors
     }
 
     /// <summary>
+    /// The name of the suggestions' member shown in the list and in the box (the item itself when unset).
+    /// </summary>
+    public string DisplayMember
+    {
+      get { return (string)GetValue(DisplayMemberProperty); }
+      set { SetValue(DisplayMemberProperty, value); }
+    }
+
+    /// <summary>
     /// The suggestion picked in the list.
     /// </summary>
     public object SelectedItem
@@ -59,6 +72,7 @@ namespace WpfControls.Editors
       if (_choosing || Provider == null)
         return;
       IEnumerable suggestions = Provider.GetSuggestions(Text);
+      _list.DisplayMemberPath = DisplayMember;
       _list.ItemsSource = suggestions;
       _popup.IsOpen = suggestions != null && _list.HasItems;
     }
@@ -79,7 +93,8 @@ namespace WpfControls.Editors
         return;
       _choosing = true;
       SelectedItem = _list.SelectedItem;
-      Text = _list.SelectedItem.ToString();
+      object item = _list.SelectedItem;
+      Text = string.IsNullOrEmpty(DisplayMember) ? item.ToString() : Convert.ToString(item.GetType().GetProperty(DisplayMember).GetValue(item));
       _choosing = false;
       _popup.IsOpen = false;
       Focus();
