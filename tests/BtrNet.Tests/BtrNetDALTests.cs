@@ -96,12 +96,16 @@ namespace BtrNet.Tests
         public async Task PatientsAreAddedReadUpdatedAndRemoved()
         {
             var repo = BtrNetDALManager.PatientRepo;
-            Assert.True(repo.Add(NewPatient(7, "Dupont")));
+            var p7 = NewPatient(7, "Dupont");
+            p7.Client2.Email = "a@x.fr";
+            Assert.True(repo.Add(p7));
             Assert.True(repo.Add(NewPatient(12, "Durand")));
+            // a number already taken is refused and the patient under it stays
+            Assert.False(repo.Add(NewPatient(7, "Martin")));
 
             var p = repo.GetPatientById(7);
-            Assert.Equal(new object[] { "Dupont", "Élise", 7u, "1 rue des Lilas", 7u, 7u },
-                new object[] { p.Client.EtatCivil.Nom, p.Client.EtatCivil.Prenom, p.Client2.EtatCivilPatient.Numero, p.Client3.Adresse1, p.Client4.NumeroPatient, p.ClientMut.NumeroPatient });
+            Assert.Equal(new object[] { "Dupont", "Élise", 7u, "a@x.fr", "1 rue des Lilas", 7u, 7u },
+                new object[] { p.Client.EtatCivil.Nom, p.Client.EtatCivil.Prenom, p.Client2.EtatCivilPatient.Numero, p.Client2.Email, p.Client3.Adresse1, p.Client4.NumeroPatient, p.ClientMut.NumeroPatient });
 
             p.Client.EtatCivil.Nom = "Dupond";
             p.Client2.Email = "e@x.fr";
@@ -188,6 +192,15 @@ namespace BtrNet.Tests
             Assert.True(repo.Remove(rdv(1, 9, 0, 0, "")));
             Assert.Equal(new[] { "Urgence", "B2", "D" }, repo.GetRdvCabinetFromDay(1, day).Select(r => r.NomClient));
             Assert.Equal(20, repo.GetRdvCabinetFromDay(1, day)[1].Duree);
+
+            // removing or updating one rdv leaves the others' phone, colours, SMS delay and remark number
+            var kept = rdv(1, 11, 0, 15, "E");
+            kept.RdvV3.Telephone = "0644444444"; kept.RdvV3.Couleurs = 3; kept.RdvV3.DelaiSms = 2; kept.RdvV3.NumeroRemarque = 3;
+            Assert.True(repo.Add(kept));
+            Assert.True(repo.Remove(rdv(1, 10, 30, 0, "")));
+            Assert.True(repo.Update(rdv(1, 10, 0, 25, "B3")));
+            var e = repo.GetRdvCabinetFromDay(1, day).Single(r => r.NomClient == "E").RdvV3;
+            Assert.Equal(new object[] { "0644444444", (ushort)3, (byte)2, 3u }, new object[] { e.Telephone, e.Couleurs, e.DelaiSms, e.NumeroRemarque });
 
             // removing the last rdv of a day removes the day
             var agenda2 = string.Format(BtrNetDALManager.FILE_AGENDA_DAT, 2);

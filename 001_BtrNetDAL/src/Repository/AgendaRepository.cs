@@ -190,7 +190,7 @@ namespace BtrNetDAL.Repository
             // Only the first NbRDV slots of RDV are read; the remaining slots are ignored.
             for (int i = 0; i < dataAgenda.NbRDV; ++i)
             {
-                Rdv rdv = new Rdv();
+                Rdv rdv = new Rdv { RdvV3 = dataAgenda.RDV[i].ConversionBtrToNet<btrAgendaRV, RdvV3>() };
                 rdv.NumeroCabinet = numCab;
                 rdv.DateRdv = BtrHelper.AddHeureCourte(dateJour, dataAgenda.RDV[i].Heure);
                 rdv.Duree = dataAgenda.RDV[i].Duree;

@@ -66,7 +66,8 @@ namespace BtrNetDAL.Repository
         {
             try
             {
-                addPatient(item);
+                if (!addPatient(item))
+                    return false;
             }
             catch (BtrNetException.BtrNetException ex)
             {
@@ -496,10 +497,10 @@ namespace BtrNetDAL.Repository
             if (ret != BtrErrorEnum.Ok)
             {
                 Logger.Error(string.Format("Erreur addPatient: insertion failed. {0}", ret.ToString()));
-                // The file is closed on every error path before throwing. No finally block does
-                // it.
+                // A refused insert (a number already taken) wrote nothing: false, so that Add
+                // does not roll back, by number, the patient already there.
                 btr.Close();
-                throw BtrNetDALManager.GetBtrNetException(ret, string.Format("Erreur addPatient: insertion failed. {0}", ret.ToString()));
+                return false;
             }
             btr.Close();
 
@@ -524,6 +525,7 @@ namespace BtrNetDAL.Repository
         {
             BtrErrorEnum ret = BtrErrorEnum.Ok;
 
+            ClientZoneVariable.SetDataZoneVariable(patient.Client2);
             btrClients2Data record = patient.Client2.ConversionNetToBtr<Client2V3, btrClients2Data>();
             if (string.IsNullOrEmpty(record.etCiv.numero.ToString()))
             {
