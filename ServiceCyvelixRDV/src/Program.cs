@@ -9,7 +9,8 @@ namespace ServiceCyvelixRDV
 {
     /// <summary>
     /// The booking service that the Checker (005) keeps running and the tray program (006) starts
-    /// and stops: it pulls the practice's online bookings into the diary, then waits PullInterval
+    /// and stops: it pulls the practice's online bookings into the diary when the relay finds the
+    /// practice's licence valid (refused, it logs it and pulls nothing), then waits PullInterval
     /// seconds, until it is killed.
     /// </summary>
     class Program
@@ -22,7 +23,11 @@ namespace ServiceCyvelixRDV
             {
                 try
                 {
-                    AppointementManager.getandaddappointement(CabinetManager.GetIdCabinet());
+                    string idCabinet = CabinetManager.GetIdCabinet();
+                    if (LicenceManager.IfLicenceIsValid(idCabinet))
+                        AppointementManager.getandaddappointement(idCabinet);
+                    else
+                        CyvelixLog.Warning("Licence refusée pour le cabinet " + idCabinet + " : aucun rendez-vous récupéré");
                 }
                 catch (Exception ex)
                 {

@@ -89,16 +89,39 @@ namespace ManagerDAL.Tests
         }
 
         [Fact]
-        public void TheBookingServicePullsTheOnlineBookingsIntoTheDiary()
+        public void APullPutsTheAcceptedBookingsInTheDiaryAndReportsEachRefusedOneAsFailed()
         {
             DateTime tuesday = Monday.AddDays(1);
             CabinetManager.SaveInfoCabinet("Cabinet du Parc", new Olbwebsite { logoURL = "http://127.0.0.1:18180/logo.png" });
             Reasons();
             Assert.True(PatientManagerNot.SetPatientNot(new Patient { Nom = "DURAND", Prenom = "Marc" }));
-            Book(Booking("DURAND", "Marc", tuesday.AddHours(10)), Booking("MARTIN", "Paul", new DateTime(2020, 1, 7, 10, 0, 0)),
-                 Booking("Martin", "Paul", tuesday.AddHours(9), "2"));
+            // Accepted bookings first: each refusal after them is its own.
+            Book(Booking("Martin", "Paul", tuesday.AddHours(9), "2"), Booking("LEROY", "Anne", tuesday.AddHours(10)),
+                 Booking("MARTIN", "Paul", new DateTime(2020, 1, 7, 10, 0, 0)), Booking("DURAND", "Marc", tuesday.AddHours(11)));
 
-            var service = Process.Start(new ProcessStartInfo("mono", "\"" + Path.Combine(_p.Bin, "ServiceCyvelixRDV.exe") + "\"")
+            AppointementManager.getandaddappointement(Cabinet);
+
+            var practice = _p.Portal.Find(Cabinet);
+            Assert.Empty(practice.Pending);
+            Assert.Equal(new[] { "Martin", "LEROY" }, practice.Synced.Select(b => OnlineStubs.HttpStub.Get(OnlineStubs.HttpStub.Get(b, "info"), "lastname")));
+            Assert.Equal(2, practice.Failed.Count);
+            Assert.Equal(new[] { "09:00 MARTIN Paul 2 1", "10:00 LEROY Anne 16 0" }, _p.Diary(1, tuesday));
+            Assert.Equal(new[] { "", "", "Date antérieure", "Patient Indésirable" },
+                         AppointementManager.GetHistoriqueAppointementAll().Select(h => h.info.additional_data));
+            Assert.Equal(new[] { "MARTIN RDV", "LEROY NEW" }, _p.Sms.Envois.Select(sms => Value(sms, "Nom") + " " + Value(sms, "TypePrédéfini")));
+            Assert.DoesNotContain(Business.Data.Helpers.SmsModel.GetAllSmsHistorique(_p["SMSCLIEN.DAT"]), h => h.NomSansFiche == "DURAND");
+            var mails = _p.Mails();
+            Assert.Equal(new[] { 2, 2 }, new[] { "Confirmation", "Annulation" }.Select(s => mails.Count(m => m.Contains("Subject: " + s + " Rendez-vous"))));
+        }
+
+        [Fact]
+        public void TheBookingServiceRefusedItsLicenceLogsItAndPullsNothing()
+        {
+            Book(Booking("MARTIN", "Paul", Monday.AddDays(1).AddHours(9)));
+            DateTime since = DateTime.Now.AddSeconds(-1);
+            string logs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Cyvelix Software", "CyvelixRDV", "Log");
+
+            var service = Process.Start(new ProcessStartInfo("mono", "ServiceCyvelixRDV.exe")
             {
                 WorkingDirectory = _p.Bin, UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true
             });
@@ -108,7 +131,8 @@ namespace ManagerDAL.Tests
             service.BeginErrorReadLine();
             try
             {
-                Until(() => AppointementManager.GetHistoriqueAppointementAll()?.Count == 3, "the three bookings in the history");
+                Until(() => Directory.Exists(logs) && Directory.GetFiles(logs, "ServiceCyvelixRDV_*.log").Any(f => File.GetLastWriteTime(f) >= since
+                    && File.ReadAllText(f).Contains("Licence refusée pour le cabinet " + Cabinet)), "the refusal in the service's log");
             }
             finally
             {
@@ -116,18 +140,9 @@ namespace ManagerDAL.Tests
                 service.WaitForExit();
             }
 
-            var practice = _p.Portal.Find(Cabinet);
-            Assert.Empty(practice.Pending);
-            Assert.Equal(new[] { "Martin" }, practice.Synced.Select(b => OnlineStubs.HttpStub.Get(OnlineStubs.HttpStub.Get(b, "info"), "lastname")));
-            Assert.Equal(2, practice.Failed.Count);
-            Assert.Equal(new[] { "09:00 MARTIN Paul 2 1" }, _p.Diary(1, tuesday));
-            Assert.Equal(new[] { "Patient Indésirable", "Date antérieure", "" },
-                         AppointementManager.GetHistoriqueAppointementAll().Select(h => h.info.additional_data));
-            XElement sms = _p.Sms.Envois.Last();
-            Assert.Equal(new[] { "RDV", "0612345678" }, new[] { Value(sms, "TypePrédéfini"), Value(sms, "Téléphone") });
-            var mails = _p.Mails();
-            Assert.Equal(3, mails.Count);
-            Assert.Single(mails, m => m.Contains("Subject: Confirmation Rendez-vous") && m.Contains("To: martin@patient.example"));
+            Assert.Contains("GET /licence/" + Cabinet, _p.Relay.Received.Select(r => r.Item1));
+            Assert.Single(_p.Portal.Find(Cabinet).Pending);
+            Assert.DoesNotContain(_p.Portal.Received, r => r.Item1.Contains("pending-by-practice"));
         }
 
         [Fact]

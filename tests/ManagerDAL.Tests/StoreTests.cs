@@ -53,6 +53,7 @@ namespace ManagerDAL.Tests
                          new[] { info.name, info.address1, info.address2, info.countryCode, info.olbwebsite.colour });
 
             Assert.Equal(1, OptionsManager.GetOptions(1).IdFauteuil);
+            Assert.Equal(1, PraticienManager.getNumberOfFauteuilbyPraticien(2));
             Assert.True(OptionsManager.SaveOptions(new OptionsRdv { IdPraticien = "1", IdFauteuil = 2 }));
             Assert.Equal(new[] { 2, 1 }, new[] { OptionsManager.GetOptions(1).IdFauteuil, OptionsManager.GetOptions(2).IdFauteuil }.Select(b => (int)b));
 
@@ -73,6 +74,7 @@ namespace ManagerDAL.Tests
         {
             Patient martin = PatientManager.GetAllPatient().Single(p => p.Nom == "MARTIN");
             Assert.True(martin.EstRappelSMS);
+            Assert.Equal("M.", martin.Civilite);
             Assert.Equal(martin.PatientId, PatientManager.IfExist("martin", "PAUL", null));
             Assert.Equal(0, PatientManager.IfExist("DURAND", "Marc", null));
             Assert.True(PatientManager.PatientIsSMS(martin.PatientId));
@@ -100,6 +102,7 @@ namespace ManagerDAL.Tests
                 bitmap.Save(image, System.Drawing.Imaging.ImageFormat.Png);
 
             Assert.Equal("Cabinet du Parc/Image1.png", ImageManager.sendImage("Image1.png", image).Result);
+            Assert.Equal("Cabinet du Parc/Image2.png", ImageManager.sendImage("Image2.png", image).Result);
 
             Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(Path.Combine(_p.FtpDir, "Cabinet du Parc", "Image1.png")));
             Assert.Equal(new Size(200, 200), ImageManager.ReductionImage(image).Size);

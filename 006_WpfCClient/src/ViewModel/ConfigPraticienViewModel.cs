@@ -429,7 +429,7 @@ namespace WpfCClient.ViewModel
                 if (PraticienCurrent.id != null)
                 {
                     UConfigHoraire.GetOpeningHourbyproviders(Int32.Parse(PraticienCurrent.id));
-                    ListFauteuil = GetListBytesFauteuil();
+                    ListFauteuil = GetListBytesFauteuil(Int32.Parse(PraticienCurrent.id));
                     var options = Manager.OptionsManager.GetOptions(Int32.Parse(PraticienCurrent.id));
                     // A practitioner without stored options falls back to chair 1.
                     Fauteuil = options == null ? (byte)1 : options.IdFauteuil;

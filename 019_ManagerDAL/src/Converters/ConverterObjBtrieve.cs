@@ -117,7 +117,7 @@ namespace ManagerDAL.Converters
         {
             var patientfinal = new Patient();
             patientfinal.PatientId = (int)patient.PatientId;
-            if (patientfinal.Civilite != null)
+            if (patient.Civ != null)
             {
                 patientfinal.Civilite = patient.Civ;
             }

@@ -33,7 +33,8 @@ namespace JsonModel
         }
 
         /// <summary>
-        /// The names in a directory.
+        /// The names in a directory, then an empty entry (ImageManager.sendImage reads the names of a
+        /// listing longer than one entry).
         /// </summary>
         public string[] directoryListSimple(string directory)
         {
@@ -48,6 +49,7 @@ namespace JsonModel
                         names.Add(line.TrimEnd('/'));
                 }
             }
+            names.Add("");
             return names.ToArray();
         }
 

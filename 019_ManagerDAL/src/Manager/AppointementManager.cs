@@ -46,8 +46,7 @@ namespace ManagerDAL.Manager
 
         /// <summary>
         /// Returns an empty string on success and a French status text otherwise;
-        /// getandaddappointement compares against these exact texts, so changing one changes how
-        /// the result is reported.
+        /// getandaddappointement reports any text as a failure and keeps it in the history.
         /// </summary>
         public static string AddAppointement(Appointments apt, int IdPraticien = 1, int colorActe = 0, int IdPatient = 0, string notes = "")
         {
@@ -155,19 +154,9 @@ namespace ManagerDAL.Manager
 
                        resultAddRdv = AddAppointement(appoint, Int32.Parse(appoint.provider), colorActe, IsPatient, appoint.comment);
 
-                        // resultAdd is set only on success or on the exact "Impossible d'ajouter
-                        // le rdv" text. Other refusals (blocked or unknown patient, past date,
-                        // exception) keep the value from the previous booking, and that value is
-                        // what gets notified and mailed.
-                        if (resultAddRdv == "")
-                        {
-                            resultAdd = true;
-                        }
-
-                        if (resultAddRdv == "Impossible d'ajouter le rdv")
-                        {
-                            resultAdd = false;
-                        }
+                        // Each booking's own result is what gets notified and mailed: any
+                        // refusal text reports it as failed.
+                        resultAdd = resultAddRdv == "";
 
                         // The result text is kept on the booking so that it goes into the saved
                         // history.
@@ -176,7 +165,7 @@ namespace ManagerDAL.Manager
                     catch (Exception ex)
                     {
                         CyvelixLog.Error("Plantage lors de l'ajout dans cyvelix", ex);
-
+                        resultAdd = false;
                     }
                     CyvelixLog.Info("donnée de l'ajout du rdv :" + resultAddRdv + " avec le résultat " + resultAdd.ToString());
                     // The booking service is notified before the SMS and mail, so a failure in
@@ -185,7 +174,8 @@ namespace ManagerDAL.Manager
                     try
                     {
                         SmsManager gsm = new SmsManager(appoint.provider);
-                        if (gsm.EstConfigurer && gsm.EstActif)
+                        // Only a booking added to the diary gets its SMS and SMSCLIEN.DAT line.
+                        if (resultAdd && gsm.EstConfigurer && gsm.EstActif)
                         {
                             // A known patient gets an SMS only when their record allows it; an
                             // unknown patient is sent one using the names and number from the

@@ -140,6 +140,7 @@ namespace ManagerDAL.Manager
         public static byte getNumberOfFauteuilbyPraticien(int praticienId)
         {
             var _providerInfo = new ProviderInfo(PathManager.PathCyvelix, praticienId);
+            _providerInfo.Update();
             return _providerInfo.NumberOfRoom;
         }
 

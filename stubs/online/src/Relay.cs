@@ -13,16 +13,11 @@ namespace OnlineStubs
         /// </summary>
         public List<Dictionary<string, object>> Actions { get; } = new List<Dictionary<string, object>>();
 
-        /// <summary>
-        /// The licences issued: none.
-        /// </summary>
-        public HashSet<string> Licences { get; } = new HashSet<string>();
-
         public Relay(string baseUrl) : base(baseUrl)
         {
             Map("POST", "/Action/?", LogAction);
             Map("GET", "/Action/?", c => Reply.Json(Actions));
-            Map("GET", "/licence/(?<id>[^/]+)/?", c => Reply.Json(new Dictionary<string, object> { { "id", c["id"] }, { "valid", Licences.Contains(c["id"]) } }));
+            Map("GET", "/licence/(?<id>[^/]+)/?", c => Reply.Json(new Dictionary<string, object> { { "id", c["id"] }, { "valid", false } }));
         }
 
         private Reply LogAction(Call c)

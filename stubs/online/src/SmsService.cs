@@ -43,7 +43,8 @@ namespace OnlineStubs
         {
             Address = address;
             host = new ServiceHost(this);
-            host.AddServiceEndpoint(typeof(IEnvoiSMSStub), new BasicHttpBinding(), address);
+            // Exact: the listener binds the address's host (loopback), not every interface.
+            host.AddServiceEndpoint(typeof(IEnvoiSMSStub), new BasicHttpBinding { HostNameComparisonMode = HostNameComparisonMode.Exact }, address);
             host.Description.Behaviors.Find<System.ServiceModel.Description.ServiceDebugBehavior>().IncludeExceptionDetailInFaults = true;
         }
 
