@@ -26,6 +26,8 @@ namespace BusinessData.Tests
         [Fact]
         public void AppointmentsAreAddedMovedAndDeletedWithTheirRemarksAndChangeLog()
         {
+            // The log is read from the day the changes start (they may run past midnight).
+            object key = InteropOWUtils_C.DateTimeToDay(DateTime.Now);
             var agenda = _practice.Agenda();
             try
             {
@@ -61,7 +63,6 @@ namespace BusinessData.Tests
             log.SetConnectionPath(_practice["AGENLOG01.DAT"]);
             Assert.Equal(StatusBtr.B_NO_ERROR, log.Open(OpenModeBtr.Normal));
             var lines = new List<AGENDALOG_M>();
-            object key = InteropOWUtils_C.DateTimeToDay(DateTime.Now);
             for (var line = (AGENDALOG_M)log.GetBTRVRow(key); line != null; line = log.NextIndexRecord(ref key) == StatusBtr.B_NO_ERROR ? (AGENDALOG_M)log.GetCurrentBTRVRow() : null)
                 lines.Add(line);
             log.Close();
