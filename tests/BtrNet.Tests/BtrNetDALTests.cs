@@ -210,6 +210,24 @@ namespace BtrNet.Tests
         }
 
         [Fact]
+        public void AgendaRefusesAnRdvRunningIntoTheNext()
+        {
+            WriteConst();
+            var repo = BtrNetDALManager.AgendaRepo;
+            var day = new DateTime(2024, 6, 3);
+            Func<int, int, ushort, string, Rdv> rdv = (h, m, duree, nom) =>
+                new Rdv { NumeroCabinet = 1, DateRdv = day.AddHours(h).AddMinutes(m), Duree = duree, NomClient = nom, NumeroClient = 5 };
+
+            Assert.True(repo.Add(rdv(10, 0, 30, "B")));
+            Assert.True(repo.Add(rdv(9, 0, 30, "A")));
+            Assert.Contains("Chevauchement", Assert.Throws<Exception>(() => repo.Add(rdv(9, 45, 30, "X"))).Message);
+            Assert.Contains("Chevauchement", Assert.Throws<Exception>(() => repo.Update(rdv(9, 0, 75, "A"))).Message);
+            Assert.False(repo.Update(rdv(9, 15, 15, "Y")));
+            Assert.Equal(new[] { "A", "B" }, repo.GetRdvCabinetFromDay(1, day).Select(r => r.NomClient));
+            Assert.Equal(30, repo.GetRdvCabinetFromDay(1, day)[0].Duree);
+        }
+
+        [Fact]
         public void PracticeConfigIsReadFromTheConstFiles()
         {
             WriteConst();

@@ -79,7 +79,7 @@ namespace BtrNetDAL.Repository
 
             // Each practitioner's file is read on its own task, and the results keep practitioner
             // order.
-            var tasks = await Task.WhenAll(loadTasks);
+            var tasks = await Task.WhenAll(loadTasks).ConfigureAwait(false);
 
             foreach (var taskResult in tasks)
             {
@@ -117,7 +117,7 @@ namespace BtrNetDAL.Repository
                 loadTasks[i - 1] = this.getRdvCabinetFromDay(i, date);
             }
 
-            var tasks = await Task.WhenAll(loadTasks);
+            var tasks = await Task.WhenAll(loadTasks).ConfigureAwait(false);
 
             foreach (var taskResult in tasks)
             {
@@ -167,7 +167,7 @@ namespace BtrNetDAL.Repository
                 // The file is not closed when getRdv throws during the loop.
                 btrAgenda.Close();
                 return rdvs;
-            });
+            }).ConfigureAwait(false);
         }
 
         /// <summary>
@@ -223,7 +223,7 @@ namespace BtrNetDAL.Repository
                     return new List<Rdv>();
                 }
 
-            });
+            }).ConfigureAwait(false);
         }
 
         private btrAgendaDay getAgendaDay(uint numCab, DateTime date)
@@ -373,11 +373,11 @@ namespace BtrNetDAL.Repository
                 List<Rdv> rdvs = this.getRdv(item.NumeroCabinet, dataAgenda);
                 rdvs.ForEach(x =>
                 {
-                    // Only the start of the new rdv is tested against each existing interval
-                    // [start, start + Duree). Example: an existing 09:00 rdv of 30 minutes rejects
-                    // a new start at 09:00 or 09:29 but not at 09:30. A Duree of 0 marks an
-                    // emergency and skips this test.
-                    if ((item.Duree != 0) && (item.DateRdv.Ticks >= x.DateRdv.Ticks && item.DateRdv.Ticks < x.DateRdv.AddMinutes(x.Duree).Ticks))
+                    // The new rdv [start, start + Duree) is tested against each existing interval
+                    // [start, start + Duree), existing emergencies excepted. Example: an existing
+                    // 09:00 rdv of 30 minutes rejects a new start at 09:00 or 09:29 but not at
+                    // 09:30. A Duree of 0 marks an emergency and skips this test.
+                    if ((item.Duree != 0) && (item.DateRdv.Ticks >= x.DateRdv.Ticks && item.DateRdv.Ticks < x.DateRdv.AddMinutes(x.Duree).Ticks || x.Duree != 0 && item.DateRdv.Ticks < x.DateRdv.Ticks && item.DateRdv.AddMinutes(item.Duree).Ticks > x.DateRdv.Ticks))
                     {
                         // The exception leaves ForEach and addRdv, so the file has to be closed
                         // here before throwing.
@@ -561,7 +561,7 @@ namespace BtrNetDAL.Repository
             {
                 Logger.Error(string.Format("Erreur updateRdv: le rdv à modifier n'existe pas dans la journée."));
                 btrAgenda.Close();
-                return true;
+                return false;
             }
 
             // vérifie qu'il n'y a pas de superposition de rdv non urgent
@@ -570,7 +570,7 @@ namespace BtrNetDAL.Repository
                 // The rdv being updated is found by its exact start time and skipped by the Ticks
                 // inequality, so it is never reported as overlapping itself. A rdv keeps its start
                 // time on update, because the day record and the match both depend on it.
-                if ((item.Duree != 0) && (item.DateRdv.Ticks != x.DateRdv.Ticks && item.DateRdv.Ticks >= x.DateRdv.Ticks && item.DateRdv.Ticks < x.DateRdv.AddMinutes(x.Duree).Ticks))
+                if ((item.Duree != 0) && (item.DateRdv.Ticks != x.DateRdv.Ticks && (item.DateRdv.Ticks >= x.DateRdv.Ticks && item.DateRdv.Ticks < x.DateRdv.AddMinutes(x.Duree).Ticks || x.Duree != 0 && item.DateRdv.Ticks < x.DateRdv.Ticks && item.DateRdv.AddMinutes(item.Duree).Ticks > x.DateRdv.Ticks)))
                 {
                     btrAgenda.Close();
                     throw new Exception(string.Format("Erreur updateRdv: Chevauchement avec le rdv de {0} à {1}", x.DateRdv.ToShortDateString(), x.DateRdv.ToShortTimeString()));
