@@ -281,6 +281,18 @@ namespace BtrNet.Tests
         }
 
         [Fact]
+        public void LastQuoteOfTheFileIsReadOnce()
+        {
+            var date = new DateTime(2024, 2, 1);
+            Func<short, uint, short, btrDevis> line = (cab, pat, num) => new Devis1V3
+            {
+                NumeroCabinet = cab, NumeroPatient = pat, NumeroDevis = 1, NumeroProposition = 1, DateDevis = date, NumeroLigne = num, Montant = 100m
+            }.ConversionNetToBtr<Devis1V3, btrDevis>();
+            Insert(BtrNetDALManager.FILE_DEVIS_DAT, line(1, 7, 1), line(1, 8, 1), line(1, 8, 2));
+            Assert.Equal(new short[] { 1, 2 }, BtrNetDALManager.DevisRepo.GetDevisByNumero(1, 8, 1).Propositions.Single().Lignes.Select(l => l.Devis1.NumeroLigne));
+        }
+
+        [Fact]
         public async Task ActsAreReadByFamilyAndByCode()
         {
             Insert(BtrNetDALManager.FILE_FAMILLESACTES_DAT,

@@ -76,7 +76,7 @@ namespace BtrNetDAL.Repository
                     // from the record just returned. On the first call they are those of a fresh
                     // buffer.
                     status = devisFile.Index(BtrOperationEnum.Next, 0, ref devisRead, cabinetId, clientId, numDevis, devisRead.numProp, devisRead.date, devisRead.numLigne);
-                    if (devisRead.cabinet == cabinetId && devisRead.numPatient == clientId && devisRead.numDev == numDevis)
+                    if (status == BtrErrorEnum.OK && devisRead.cabinet == cabinetId && devisRead.numPatient == clientId && devisRead.numDev == numDevis)
                     {
                         Devis1V3 d1 = new Devis1V3();
                         // converti en structure C#
@@ -193,7 +193,7 @@ namespace BtrNetDAL.Repository
                         } while (status == BtrErrorEnum.OK && (devisRead.cabinet == cabinetId && devisRead.numPatient == clientId && devisRead.numDev == numDevis));
 
                         devisList.Add(devis);
-                    } while (status != BtrErrorEnum.EndOfFile);
+                    } while (status == BtrErrorEnum.OK);
                 }
 
                 devisFile.Close();

@@ -196,7 +196,7 @@ namespace BtrNetDAL.Repository
                     error = btrFile.Index(BtrOperationEnum.GetGreater, 2, ref donneesSoin, idPatient, donneesSoin.date, donneesSoin.numSoin);
                     // GetGreater can return another patient's record, so only matching records are
                     // kept.
-                    if (donneesSoin.client == idPatient)
+                    if (error == BtrErrorEnum.Success && donneesSoin.client == idPatient)
                     {
                         // ecriture dans la liste
                         SoinV3 soin = new SoinV3();
