@@ -72,10 +72,10 @@ namespace BtrNetDAL.Repository
             catch (BtrNetException.BtrNetException ex)
             {
                 Logger.ErrorException(ex.Message, ex);
-                // Rollback. Remove keys on Client.EtatCivil.Numero, so that number must be set
-                // before Add is called. The linked deletes accept a missing row, so files that
-                // were never written do not make the rollback fail.
-                Remove(item);
+                // Rollback is done in addPatient, only once its main insert has succeeded. Remove
+                // keys on Client.EtatCivil.Numero, so that number must be set before Add is called.
+                // The linked deletes accept a missing row, so files that were never written do not
+                // make the rollback fail.
                 return false;
             }
             return true;
@@ -504,14 +504,23 @@ namespace BtrNetDAL.Repository
             }
             btr.Close();
 
-            addPatient2(patient);
-            addPatient3(patient);
-            addPatient4(patient);
-            // Insurance is optional. Client2, Client3 and Client4 must be non-null, or the
-            // conversion in the helpers fails.
-            if (patient.ClientMut != null)
+            try
             {
-                addPatientMutuelle(patient);
+                addPatient2(patient);
+                addPatient3(patient);
+                addPatient4(patient);
+                // Insurance is optional. Client2, Client3 and Client4 must be non-null, or the
+                // conversion in the helpers fails.
+                if (patient.ClientMut != null)
+                {
+                    addPatientMutuelle(patient);
+                }
+            }
+            catch (BtrNetException.BtrNetException)
+            {
+                // Rollback of the record inserted above.
+                Remove(patient);
+                throw;
             }
             return true;
         }
