@@ -118,15 +118,15 @@ namespace BtrNetLib
 
         public static List<T> GetAllRecords<T>(string filename) where T : struct
         {
-            // Counted on the raw name while OpenFile below prefixes BtrieveDataPath, so both
-            // resolve to the same file only when the name is already absolute or the data path is
-            // empty.
-            int nbRecords = GetNumberRecords(filename);
+            // Counted on the same path that OpenFile below builds from BtrieveDataPath.
+            int nbRecords = GetNumberRecords(Path.Combine(BtrieveDataPath, filename));
 
             // Initial capacity only; the list grows past 10000 records if needed.
             List<T> allRecords = new List<T>(10000);
 
             var btrFile = OpenFile<T>(filename);
+            if (btrFile == null)
+                return allRecords;
             T data = new T();
 
             var ctr = 0;
@@ -149,12 +149,14 @@ namespace BtrNetLib
 
         public static List<char[]> GetAllBinaryRecords(string filename)
         {
-            int nbRecords = GetNumberRecords(filename);
+            int nbRecords = GetNumberRecords(Path.Combine(BtrieveDataPath, filename));
 
             List<char[]> allRecords = new List<char[]>(10000);
 
             // The 8 KB generic buffer lets any record layout be read without a typed structure.
             var btrFile = OpenFile<InteropBtrieve.btrGeneric8Ko>(filename);
+            if (btrFile == null)
+                return allRecords;
             InteropBtrieve.btrGeneric8Ko data = new InteropBtrieve.btrGeneric8Ko();
 
             var ctr = 0;

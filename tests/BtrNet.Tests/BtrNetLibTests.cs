@@ -103,6 +103,14 @@ namespace BtrNet.Tests
         }
 
         [Fact]
+        public void WholeFileIsReadByItsNameInTheDataFolder()
+        {
+            FillFamilies();
+            Assert.Equal(new[] { "CON", "PRO", "SOI" }, BtrNetManager.GetAllRecords<btrFamilleActe>("famactes.dat").Select(r => BtrHelper.GetString(r.code)));
+            Assert.Equal(3, BtrNetManager.GetAllBinaryRecords("famactes.dat").Count);
+        }
+
+        [Fact]
         public void FileIsClonedAndCopied()
         {
             var name = FillFamilies();
@@ -197,5 +205,6 @@ namespace BtrNet.Tests
             Assert.Null(older.PeriodeDroits);
             Assert.Null(older.Email);
         }
+
     }
 }
