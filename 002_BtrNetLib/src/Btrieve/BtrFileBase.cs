@@ -61,8 +61,9 @@ namespace BtrNetLib.Btrieve
             var ptrChaine = ptrKey;
             var data = 0;
 
-            // The loop runs to i <= Length so the name's terminating NUL is copied as well.
-            for (int i = 0; i <= FileName.Length; i++)
+            // The loop runs to i <= Length so the name's terminating NUL is copied as well, and
+            // stops at the end of the 256-byte key block.
+            for (int i = 0; i <= FileName.Length && ptrChaine.ToInt64() - ptrKey.ToInt64() < 256; i++)
             {               
                 Marshal.WriteByte(ptrChaine, Marshal.ReadByte(ptrTemp));
                 ptrTemp = IntPtr.Add(ptrTemp, 1);
@@ -311,7 +312,7 @@ namespace BtrNetLib.Btrieve
 
                     ptrTemp = chaine;
 
-                    for (int i = 0; i <= cha.Length; i++)
+                    for (int i = 0; i <= cha.Length && ptrChaine.ToInt64() - ptrKey.ToInt64() < 256; i++)
                     {
                         Marshal.WriteByte(ptrChaine, Marshal.ReadByte(ptrTemp));
                         ptrTemp = IntPtr.Add(ptrTemp, 1);
