@@ -206,5 +206,17 @@ namespace BtrNet.Tests
             Assert.Null(older.Email);
         }
 
+        [Fact]
+        public void Clients2VariableZoneKeepsAccentedText()
+        {
+            var cli = new Client2V3 { NombreChampsSupp = 13, NomdeJeuneFille = "Lœuvre-Hérault", Email = "m@b.fr" };
+            ClientZoneVariable.SetDataZoneVariable(cli);
+            // record text is Windows-1252: œ is 0x9C
+            Assert.Equal(new byte[] { 0x4C, 0x9C, 0x75 }, cli.ArrayData.Skip(cli.ArrayData[32] + cli.ArrayData[33] * 256 - 716).Take(3));
+
+            var read = new Client2V3 { NombreChampsSupp = 13, ArrayData = cli.ArrayData };
+            ClientZoneVariable.GetDataZoneVariable(read);
+            Assert.Equal(new[] { "Lœuvre-Hérault", "m@b.fr" }, new[] { read.NomdeJeuneFille, read.Email });
+        }
     }
 }
