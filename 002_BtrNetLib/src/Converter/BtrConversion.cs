@@ -78,8 +78,8 @@ namespace BtrNetLib.Converter
                                 piList[idxProp].PropertyType.GetGenericTypeDefinition() == typeof(List<>))
                         {
 
-                            // The element type decides how each entry is converted: value types
-                            // through ConvertDataSimple, classes through ConvertTypeClass.
+                            // The element type decides how each entry is converted: value types and
+                            // strings through ConvertDataSimple, classes through ConvertTypeClass.
                             Type objListType = piList[idxProp].PropertyType.GetGenericArguments()[0];
 
                             // on recupere la liste si le type de la property est une liste generic
@@ -97,7 +97,8 @@ namespace BtrNetLib.Converter
 
                                     // The per-element index is passed down so the converters read
                                     // entry idxList of the same field instead of the whole field.
-                                    if (converValue.GetType().GetGenericArguments()[0].IsValueType)
+                                    if (converValue.GetType().GetGenericArguments()[0].IsValueType ||
+                                        converValue.GetType().GetGenericArguments()[0] == typeof(String))
                                     {
                                         converValueList = ConvertDataSimple(objListType, btrData, convAttr, idxList);
                                     }
@@ -279,7 +280,8 @@ namespace BtrNetLib.Converter
                             {
                                 Object converValueList = null;
 
-                                if (converValue.GetType().GetGenericArguments()[0].IsValueType)
+                                if (converValue.GetType().GetGenericArguments()[0].IsValueType ||
+                                    converValue.GetType().GetGenericArguments()[0] == typeof(String))
                                 {
                                     converValueList = ConvertDataSimple(objListType, btrClass, converPropValue, idxList);
                                 }
@@ -294,9 +296,9 @@ namespace BtrNetLib.Converter
                         }
                     }
 
+                    // on met la donnée converti, dans la property correspondante
+                    piclssProp[idxProp].SetValue(soClass, converValue);
                 }
-                // on met la donnée converti, dans la property correspondante
-                piclssProp[idxProp].SetValue(soClass, converValue);
             }
 
 
