@@ -100,14 +100,15 @@ namespace BtrNetLib.Converter
             // FalseValue replace the defaults. An empty FalseValue falls back to ' ' for a char
             // field or 0 for a byte field.
             var rba = pi.GetCustomAttributes(typeof(BtrConversionReverseBooleanAttribute), false).Cast<BtrConversionReverseBooleanAttribute>().SingleOrDefault();
-            var value = (bool)pi.GetValue(netData);
+            var value = idx == -1 ? (bool)pi.GetValue(netData) : (bool)((IList)pi.GetValue(netData))[idx];
+            var fieldType = idx >= 0 ? fi.FieldType.GetElementType() : fi.FieldType;
 
             // Si data _R , converti selon les valeur logique que lon veux fixé Btr_True et Btr_False
             if (rba != null)
             {
                 var btrField = Activator.CreateInstance(fi.FieldType);
 
-                switch (fi.FieldType.Name)
+                switch (fieldType.Name)
                 {
                     case "Char":
                         return value ? rba.TrueValue.ToString()[0] : string.IsNullOrEmpty((string)rba.FalseValue) ? ' ' : rba.FalseValue.ToString()[0];
@@ -129,7 +130,7 @@ namespace BtrNetLib.Converter
             // Si data classique
             else
             {
-                switch (fi.FieldType.Name)
+                switch (fieldType.Name)
                 {
                     case "Char":
                         return value ? 'O' : 'N';
