@@ -212,6 +212,8 @@ namespace Business.Data.BTR
                     {
                         updateDay = _agendaConnection.UpdateExistingDay(d);
                     }
+                    else
+                        updateDay = false;
                 }
                 if (updateDay)
                 {
