@@ -117,15 +117,15 @@ namespace Business.Data.BTR {
                         index = iIndex;
 
                         iStatus = _patientConnection.IndexNumeroFiche(iOp, iIndex);
-                        // Commit only on a successful insert; after an exception the failure is
-                        // returned through the unchanged success status set earlier only if no
-                        // insert ran.
+                        // Commit only on a successful insert; an exception rolls back and is
+                        // reported as a failure.
                         EndSession(iStatus == StatusBtr.successful ? false : true);
                     }
                     catch (Exception e)
                     {
                         OnlineLog.Error("BTRV", "PatientIndexBaseModel.Insert - Crash unexpected", e);
                         EndSession(true);   //Rollback
+                        iStatus = StatusBtr.fail;
                     }
                 }
 
