@@ -53,15 +53,16 @@ namespace Business.Data.Helpers
                     };
                     rowList.Add(data);
                 }
-                // The loop also runs when opening failed, and after the last record the current
-                // row is copied once more before the status is checked, so the final entry may
-                // repeat the previous one.
+                // The loop runs only when the file opened, and after the last record it stops
+                // before the current row is copied again.
                 while (sts == InteropOW_C.StatusBtr.InteropBtr_StsNoError)
                 {
                     // Resetting index to the start day each pass makes the next read depend on the
                     // current day matching the start, and otherwise positions by greater-or-equal.
                     index = jour;
                     sts = modelBtr.NextIndexRecord(ref index);
+                    if (sts != InteropOW_C.StatusBtr.InteropBtr_StsNoError)
+                        break;
                     log = new AGENDALOG_M();
                     log = (AGENDALOG_M)modelBtr.GetCurrentBTRVRow();
                     data = new AGENDALOG_M()
