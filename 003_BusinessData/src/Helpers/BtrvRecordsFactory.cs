@@ -99,9 +99,8 @@ namespace Business.Data.Helpers
                 PropertyBuilder property = myTypeBuilder.DefineProperty(info.Name, PropertyAttributes.HasDefault, info.FieldType, null);
                 FieldBuilder fieldbuilder = myTypeBuilder.DefineField("_" + info.Name, info.FieldType, FieldAttributes.Private);
 
-                // FamANDAssem | Family together form the FamORAssem bits, so the accessors are
-                // protected internal rather than public. Callers reach them only through
-                // reflection binding.
+                // FamANDAssem | Family (2 | 4) together form the Public bits (6), so the accessors are
+                // public. Callers reach them only through reflection binding.
                 MethodBuilder methodGetter = myTypeBuilder.DefineMethod("get_" + info.Name,
                 MethodAttributes.FamANDAssem | MethodAttributes.Family | MethodAttributes.HideBySig | MethodAttributes.SpecialName, info.FieldType, Type.EmptyTypes);
                 ILGenerator getterIL = methodGetter.GetILGenerator();
