@@ -118,6 +118,7 @@ namespace Business.Data.Sync
                         // If this is an am exception and we have am slot
                         // complicated check is to retrieve exception created by other instances.
                         if (((item.Value & ProviderInfo.PlanningExceptions.ClosedAM) == ProviderInfo.PlanningExceptions.ClosedAM &&
+                            ((item.Value & ProviderInfo.PlanningExceptions.OpenedPM) != ProviderInfo.PlanningExceptions.OpenedPM || cabInf.ClosedAMDays.Contains(current)) &&
                             slot.Starting.ToString("tt", CultureInfo.InvariantCulture) == "AM") || 
                             ((item.Value & ProviderInfo.PlanningExceptions.ClosedPM) == ProviderInfo.PlanningExceptions.ClosedPM &&
                             slot.Starting.ToString("tt", CultureInfo.InvariantCulture) == "PM") )

@@ -67,6 +67,14 @@ namespace BusinessData.Tests
         }
 
         [Fact]
+        public void OpeningTheAfternoonKeepsTheUsualMorning()
+        {
+            // Wednesday 5 June 2030 (15630) is usually open in the morning only.
+            _practice.Settings("Nb fauteuil=1\r\nMercredi=8h00, Ouvert, 12h00, 14h00, Fermé, 18h00\r\nOuvre PM cour=15630\r\n");
+            Assert.Equal("0:050800-1200 0:051400-1800", string.Join(" ", Free(Monday.AddDays(2), Monday.AddDays(2))));
+        }
+
+        [Fact]
         public void SettingsEditedWhileTheAgendaIsOpenAreReloaded()
         {
             var agenda = _practice.Agenda();

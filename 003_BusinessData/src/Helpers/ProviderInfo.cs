@@ -67,6 +67,8 @@ namespace Business.Data.Helpers
         public Dictionary<DayOfWeek, List<Slot>> ClosedHours { get; set; }
         public List<DateTime> SpecialDaysClosed { get; set; } // date completed
         public Dictionary<DateTime, PlanningExceptions> PlanExceptions { get; set; } // date completed
+        // Days with an explicit "Ferme AM": OpenedPM already carries the ClosedAM bit.
+        public List<DateTime> ClosedAMDays { get; private set; }
         public Dictionary<string, Acte> Actes { get; set; }
         #endregion Properties
 
@@ -136,7 +138,8 @@ namespace Business.Data.Helpers
                         }
                         else
                         {
-                            if ((e & PlanningExceptions.ClosedAM) == PlanningExceptions.None)  // on ne ferme pas le matin
+                            if ((e & PlanningExceptions.ClosedAM) == PlanningExceptions.None
+                                || ((e & PlanningExceptions.OpenedPM) == PlanningExceptions.OpenedPM && !ClosedAMDays.Contains(day)))  // on ne ferme pas le matin
                             {
                                 res.Add(opens[0]);
                             }
@@ -316,6 +319,7 @@ namespace Business.Data.Helpers
                                               PlanningExceptions.ClosedAM, PlanningExceptions.ClosedAM, PlanningExceptions.ClosedAM,
                                               PlanningExceptions.ClosedPM, PlanningExceptions.ClosedPM, PlanningExceptions.ClosedPM,  };
             PlanExceptions = new Dictionary<DateTime, PlanningExceptions>();
+            ClosedAMDays = new List<DateTime>();
             for (int i = 0; i < excepKeys.Length; ++i)
             {
                 string key = excepKeys[i];
@@ -332,6 +336,8 @@ namespace Business.Data.Helpers
                         {
                             // Several keys for one date are OR-ed together, e.g. open AM and close
                             // PM on the same day.
+                            if (action == PlanningExceptions.ClosedAM)
+                                ClosedAMDays.Add((DateTime)datetime);
                             if (!PlanExceptions.ContainsKey((DateTime)datetime))
                                 PlanExceptions.Add((DateTime)datetime, action);
                             else
