@@ -45,8 +45,8 @@ namespace Business.Data.Helpers
 
 
         /// <summary>
-        /// Returns true even when the file fails to open or the insert result is false; only an
-        /// exception yields false.
+        /// Returns true only when the file opens and the insert result is true; otherwise, or on
+        /// an exception, yields false.
         /// </summary>
         public static bool HistoriserSMS(string strConnection, int indexPraticien, uint idPatient, DateTime heureRDV, DateTime JourRDV, string nomSansFiche = "", string prenomSansFiche = "", string numTel = "")
         {
@@ -66,6 +66,7 @@ namespace Business.Data.Helpers
             try {
                 OnlineLog.Info("ok 2");
                 InteropOW_C.StatusBtr sts = modelBtr.Open(OpenModeBtr.Normal);
+                bool inserted = false;
 
                 if (sts == InteropOW_C.StatusBtr.InteropBtr_StsNoError)
                 {
@@ -73,9 +74,10 @@ namespace Business.Data.Helpers
                     // run contiguously from 1.
                     numero = (uint)(modelBtr.NumberOfRecords + 1);
                     var a = modelBtr.InsertBTRVRow(data, ref numero);
+                    inserted = a;
                 }
                 OnlineLog.Info("Agenda :" + indexPraticien + " -  - " + numero + strConnection + " : " + sts);
-                return true;
+                return inserted;
             }
             catch (Exception ex)
             {
