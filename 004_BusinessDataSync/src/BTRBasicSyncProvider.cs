@@ -71,9 +71,11 @@ namespace Business.Data.Sync {
 
         public SyncId GenerateNewItemId(ItemFieldDictionary keyAndVersion)
         {
-            // Item ids produced here are GUIDs, which are 16 bytes, while the item id format
-            // declared in the constructor is 24 bytes.
-            return new SyncId(Guid.NewGuid());
+            // Item ids produced here are GUIDs of 16 bytes, zero-padded to the 24-byte item id
+            // format declared in the constructor.
+            byte[] id = new byte[24];
+            Guid.NewGuid().ToByteArray().CopyTo(id, 0);
+            return new SyncId(id, false);
         }
 
         private void BTRVBasicSyncProvider_ItemConflicting(object sender, SimpleSyncItemConflictingEventArgs e)
