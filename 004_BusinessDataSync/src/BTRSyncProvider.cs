@@ -146,9 +146,11 @@ namespace Business.Data.Sync
             {
                 keyAndUpdatedVersion = null;
                 Boolean insertResult = _dataStore.InsertBTRVRow(ref item);
-                // When the insert fails, keyAndUpdatedVersion stays null and no error is recorded.
+                // When the insert fails, keyAndUpdatedVersion stays null and a recoverable error is recorded.
                 if (insertResult == true)
                     keyAndUpdatedVersion = _dataStore.CreateItemFieldDictionary(item);
+                else
+                    recoverableErrorReportingContext.RecordRecoverableErrorForChange(new RecoverableErrorData(new Exception("Item insert failed")));
             }
             else
             {
