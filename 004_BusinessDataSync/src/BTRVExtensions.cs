@@ -931,13 +931,13 @@ namespace Business.Data.Sync
             // 41, doctor from bit 33, urgency at bit 32, patient id in the low bits.
             long ticks = (long)(key >> 49);
 
-            byte fauteuil = (byte)((key >> 41) & 0x0F);
+            byte fauteuil = (byte)((key >> 41) & 0xFF);
 
-            byte docId = (byte)((key >> 33) & 0x0F);
+            byte docId = (byte)((key >> 33) & 0xFF);
 
             byte isurgence = (byte)((key >> 32) & 0x01);
 
-            uint nFiche = (uint)(key & 0xFFFF);
+            uint nFiche = (uint)(key & 0xFFFFFFFF);
 
             // filter unknow docId
             if (docId != agenda.DoctorId)
@@ -1081,13 +1081,13 @@ namespace Business.Data.Sync
             // Same decoding as GetAppointement. Both must follow GenerateExternalId(Appointement).
             long ticks = (long)(key >> 49);
 
-            byte fauteuil = (byte)((key >> 41) & 0x0F);
+            byte fauteuil = (byte)((key >> 41) & 0xFF);
 
-            byte docId = (byte)((key >> 33) & 0x0F);
+            byte docId = (byte)((key >> 33) & 0xFF);
 
             byte isurgence = (byte)((key >> 32) & 0x01);
 
-            uint nFiche = (uint)(key & 0xFFFF);
+            uint nFiche = (uint)(key & 0xFFFFFFFF);
 
             bool bisurgence = (isurgence > 0);
 
@@ -1130,11 +1130,11 @@ namespace Business.Data.Sync
 
             cyvelixSmsKey.Rdv = new DateTime(ticks);
 
-            cyvelixSmsKey.Cabinet = (ushort)((key >> 64) & 0x0F);
+            cyvelixSmsKey.Cabinet = (ushort)((key >> 64) & 0xFF);
 
-            cyvelixSmsKey.FauteuilId = (byte)((key >> 72) & 0x0F);
+            cyvelixSmsKey.FauteuilId = (byte)((key >> 72) & 0xFF);
 
-            cyvelixSmsKey.Fiche = (uint)((key >> 80) & 0xFFFF);
+            cyvelixSmsKey.Fiche = (uint)((key >> 80) & 0xFFFFFFFF);
 
             OnlineLog.Info($"ContainsSms- Date: { cyvelixSmsKey.Rdv.ToString() }, Doctor: { cyvelixSmsKey.Cabinet }, Fauteuil: { cyvelixSmsKey.FauteuilId }, Patient:{ cyvelixSmsKey.Fiche }");
 
@@ -1276,7 +1276,7 @@ namespace Business.Data.Sync
 
             bool bSuccess = false;
 
-            // (uint)rdv.PatientId throws InvalidOperationException when PatientId is null. An
+            // A null PatientId is written as Fiche 0. An
             // urgent request is written with a zero Duration.
             RV_AGENDA_M btrRdv = new RV_AGENDA_M
             {
@@ -1286,7 +1286,7 @@ namespace Business.Data.Sync
                 Duration = (rdv.EstUrgence) ? new TimeSpan(0) : rdv.EndRv - rdv.DateRv,
                 DelaiSms = rdv.EstRappelSMS ? (byte)1 : (byte)0,
                 Fauteuil = (sbyte)rdv.FauteuilId,
-                Fiche = (uint)rdv.PatientId,
+                Fiche = (uint)(rdv.PatientId ?? 0),
                 PhoneNumber = rdv.Telephone,
                 Remark = rdv.Observation,
 
@@ -1586,6 +1586,11 @@ namespace Business.Data.Sync
                     if (BigInteger.TryParse(contract.SmsExterneId, out BigInteger k))
                     {
                         var ks = k.GetCyvelixSmsKey();
+                        if (ks == null)
+                        {
+                            OnlineLog.Warning("InsertSms - Try to insert a corrupted Web smsItem.");
+                            return false;
+                        }
                         contract.PraticienId = (int)ks.Cabinet;
                         contract.Rdv = ks.Rdv;
                         contract.PatientId = (int?)ks.Fiche;
@@ -1882,11 +1887,11 @@ namespace Business.Data.Sync
 
             // The offsets 64, 72 and 80 follow from the shifts of 64, 8 and 8 bits in
             // GenerateExternalId.
-            cyvelixSmsKey.Cabinet = (ushort)((key >> 64) & 0x0F);
+            cyvelixSmsKey.Cabinet = (ushort)((key >> 64) & 0xFF);
 
-            cyvelixSmsKey.FauteuilId = (byte)((key >> 72) & 0x0F);
+            cyvelixSmsKey.FauteuilId = (byte)((key >> 72) & 0xFF);
 
-            cyvelixSmsKey.Fiche = (uint)((key >> 80) & 0xFFFF);
+            cyvelixSmsKey.Fiche = (uint)((key >> 80) & 0xFFFFFFFF);
 
             return cyvelixSmsKey;
         }

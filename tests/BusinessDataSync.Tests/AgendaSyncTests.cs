@@ -91,6 +91,14 @@ namespace BusinessDataSync.Tests
             Assert.Equal("down 0/0 up 0/0", Sync(SyncDirectionOrder.Download));
         }
 
+        [Fact]
+        public void AnAppointmentOfAPatientNumberedAbove65535IsPushedToThePlatform()
+        {
+            OnAgenda(a => a.InsertAppointement(Rdv(Monday.AddHours(9), 30, 1, 70000, "MARTIN")));
+            Assert.Equal("down 1/1 up 0/0", Sync(SyncDirectionOrder.Download));
+            Assert.Equal(70000, _platform.Rows.Single().PatientId);
+        }
+
         // ---- the job: the agenda takes the platform's appointments in (Upload) with their remark rows ----
 
         [Fact]

@@ -84,5 +84,13 @@ namespace BusinessDataSync.Tests
             Assert.Equal("12::70", Files());
             Assert.Equal("down 0/0 up 0/0", Sync(SyncDirectionOrder.Upload));
         }
+
+        [Fact]
+        public void TheSmsOfAPatientNumberedAbove65535IsPushedToThePlatform()
+        {
+            Assert.True(SmsModel.HistoriserSMS(_practice.Path, 1, 70000, Monday.AddHours(9), Monday));
+            Assert.Equal("down 1/1 up 0/0", Sync(SyncDirectionOrder.Download));
+            Assert.Equal("70000::030900:69", Platform());
+        }
     }
 }

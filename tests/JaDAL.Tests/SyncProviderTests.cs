@@ -173,6 +173,11 @@ namespace JaDAL.Tests
             Assert.Equal((byte)2, key.CyvelixFauteuilFromKey());
             Assert.Equal(date, key.CyvelixRdvDateFromKey());
             Assert.False((key ^ (BigInteger.One << 32)).CyvelixIsEmergencyFromKey());
+            // Patient numbers above 65535 and chairs or doctors above 15 keep all their bits.
+            BigInteger wide = (new BigInteger(date.Ticks) << 49) | (new BigInteger(16) << 41) | (new BigInteger(17) << 33) | 70000;
+            Assert.Equal(70000u, wide.CyvelixPatientIdFromKey());
+            Assert.Equal((byte)17, wide.CyvelixDoctorIdFromKey());
+            Assert.Equal((byte)16, wide.CyvelixFauteuilFromKey());
         }
     }
 }

@@ -6,18 +6,17 @@ namespace JaSyncProviderServices.Extensions
     public static class AppKeyExtension
     {
         /// <summary>
-        /// Key layout: bits 0-15 patient, 32 emergency, 33-36 doctor, 41-44 chair, and from 49
+        /// Key layout: bits 0-31 patient, 32 emergency, 33-40 doctor, 41-48 chair, and from 49
         /// upward the appointment DateTime ticks.
         /// </summary>
         public static byte CyvelixDoctorIdFromKey(this System.Numerics.BigInteger key)
         {
-            return (byte)((key >> 33) & 15);
+            return (byte)((key >> 33) & 255);
         }
 
         public static uint CyvelixPatientIdFromKey(this System.Numerics.BigInteger key)
         {
-            // Only 16 bits are kept, so the patient id is at most 65535 despite the uint result.
-            return (uint)(key & 65535);
+            return (uint)(key & 0xFFFFFFFF);
         }
 
         public static bool CyvelixIsEmergencyFromKey(this System.Numerics.BigInteger key)
@@ -27,7 +26,7 @@ namespace JaSyncProviderServices.Extensions
 
         public static byte CyvelixFauteuilFromKey(this System.Numerics.BigInteger key)
         {
-            return (byte)((key >> 41) & 15);
+            return (byte)((key >> 41) & 255);
         }
 
         public static DateTime CyvelixRdvDateFromKey(this System.Numerics.BigInteger key)
