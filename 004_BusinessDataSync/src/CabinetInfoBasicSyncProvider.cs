@@ -67,9 +67,11 @@ namespace Business.Data.Sync
         public SyncId GenerateNewItemId(ItemFieldDictionary keyAndVersion)
         {
             // The framework calls this only when it must mint an id for an item that is being
-            // created here; a fresh random Guid is used, which fits the fixed 16-byte replica
-            // format rather than the 24-byte item id format.
-            return new SyncId(Guid.NewGuid());
+            // created here; a fresh random Guid is placed in a zero-padded buffer so it fits the
+            // fixed 24-byte item id format.
+            var id = new byte[24];
+            Guid.NewGuid().ToByteArray().CopyTo(id, 0);
+            return new SyncId(id, false);
         }
 
         // When on initialisation the item is always exists we take the remote version
