@@ -58,6 +58,8 @@ namespace Business.Data.Sync
                         // which produce a record with EstJourneeFermee set.
                         oh = cabInf.GetCloseTime(day);
                     }
+                    if (oh == null)
+                        continue;
                     for (int i = 0; i < cabInf.NumberOfRoom; ++i)
                     {
                         // One contract instance is reused for every chair. Its fields are built
@@ -113,7 +115,7 @@ namespace Business.Data.Sync
                     DateTime current = item.Key;
                     // The "tt" format with the invariant culture always yields "AM" or "PM"
                     // whatever the machine culture, so slots are classed by half-day reliably.
-                    foreach (Slot slot in cabInf.OpenHours[current.DayOfWeek])
+                    foreach (Slot slot in cabInf.OpenHours.Keys.Contains(current.DayOfWeek) ? cabInf.OpenHours[current.DayOfWeek] : new List<Slot>())
                     {
                         // If this is an am exception and we have am slot
                         // complicated check is to retrieve exception created by other instances.
@@ -140,7 +142,7 @@ namespace Business.Data.Sync
                         }
                     }
                     // Is there some hours closed for this day?
-                    foreach (Slot slot in cabInf.ClosedHours[current.DayOfWeek])
+                    foreach (Slot slot in cabInf.ClosedHours.Keys.Contains(current.DayOfWeek) ? cabInf.ClosedHours[current.DayOfWeek] : new List<Slot>())
                     {
                         // If this is an am exception and we have am closed exception
                         // complicated check is to retrieve exception created by other instances.
@@ -619,7 +621,7 @@ namespace Business.Data.Sync
             }
             else if (o is PraticienDataContract)
             {
-                return (o as PraticienDataContract).PraticienId;
+                return (uint)(o as PraticienDataContract).PraticienId;
             }
             else if( o is ExtraWorkTimeDataContract)
             {
@@ -658,13 +660,13 @@ namespace Business.Data.Sync
         public static byte ExtractFauteuilIndex( this byte[] byKey)
         {
             BigInteger bkey = new BigInteger(byKey);
-            return (byte)( bkey & (BigInteger)((1u << 4) - 1));
+            return (byte)( bkey & (BigInteger)((1u << 8) - 1));
         }
 
         public static ushort ExtractPratIndex(this byte[] byKey)
         {
             BigInteger bkey = new BigInteger(byKey);
-            return (ushort)((bkey >> 8) & (BigInteger)((1u << 8) - 1));
+            return (ushort)((bkey >> 8) & (BigInteger)((1u << 16) - 1));
         }
 
         public static bool ExtractIsClosed(this byte[] byKey)
@@ -708,7 +710,7 @@ namespace Business.Data.Sync
 
         public static byte ExtractFauteuil(this uint key)
         {
-            return (byte)((key >> 0) & ((1u << 4) - 1));
+            return (byte)((key >> 0) & ((1u << 8) - 1));
         }
 
         public static DayOfWeek ExtractDayOfWeek(this uint key)
@@ -718,7 +720,7 @@ namespace Business.Data.Sync
 
         public static ushort ExtractPratIndex(this uint key)
         {
-            return (ushort)((key >> 16) & ((1u << 8) - 1));
+            return (ushort)((key >> 16) & ((1u << 16) - 1));
         }
 
         public static string CreateKey(this ActeDataContract contract)
