@@ -595,10 +595,10 @@ namespace Business.Data.Sync
                     if (thisId != null && thisId is int)
                         Id = (int)thisId;
                 }
-                else
-                    int.TryParse(id.ToString(), out Id);
+                else if (!int.TryParse(id.ToString(), out Id))
+                    Id = -1;
 
-                // An id of 0 from a failed TryParse still passes this test.
+                // A failed parse of a non-byte key resets Id to -1, so it does not pass this test.
                 if (Id > -1)
                 {
                     if (rDP.Update(Id, (Appointement)data))
@@ -818,8 +818,8 @@ namespace Business.Data.Sync
                     if (thisIdAppointment != null && thisIdAppointment is int)
                         Id = (int)thisIdAppointment;
                 }
-                else
-                    int.TryParse(id.ToString(), out Id);
+                else if (!int.TryParse(id.ToString(), out Id))
+                    Id = -1;
 
                 if (Id > -1)
                 {
