@@ -180,10 +180,10 @@ namespace Business.Data.Sync
         public override void EnumerateChanges(byte[] anchor, AnchorEnumerationContext context)
         {
             OnlineLog.Info("DataProviderServiceSyncProvider.EnumerateChanges - Begin.");
-            // Changes are read before the current anchor is taken. Anything written between the
-            // two calls is covered by the new anchor without being reported.
-            List<Microsoft.Synchronization.SimpleProviders.LocalItemChange> Changes = _dataProvider.GetItemChanges(anchor);
+            // The current anchor is taken before the changes are read. Anything written between the
+            // two calls may be reported again on the next run, but it does not fall behind the anchor.
             byte[] CurrentAnchor = _dataProvider.GetAnchor();
+            List<Microsoft.Synchronization.SimpleProviders.LocalItemChange> Changes = _dataProvider.GetItemChanges(anchor);
             // A failure while reporting is logged and swallowed, so the session goes on and the
             // anchor passed to ReportChanges may not be stored.
             try

@@ -107,9 +107,10 @@ namespace Business.Data.Sync
 
         public override void EnumerateChanges(byte[] anchor, AnchorEnumerationContext context)
         {
-            // The anchor is read after the changes are collected. A row changed between the two
-            // calls can therefore fall behind the reported anchor and not be sent on the next run.
-            context.ReportChanges(_dbSet.GetItemChanges(anchor), _dbSet.GetAnchor());
+            // The anchor is read before the changes are collected. A row changed between the two
+            // calls may be sent again on the next run, but it does not fall behind the anchor.
+            byte[] newAnchor = _dbSet.GetAnchor();
+            context.ReportChanges(_dbSet.GetItemChanges(anchor), newAnchor);
         }
 
         public override byte[] GetEnumerationAnchor()
