@@ -666,7 +666,7 @@ namespace Business.Data.Sync
             string sEmail = "";
             if (patient.Email != null)
             {
-                sEmail = patient.Email.Substring(0, Math.Min(20, patient.Email.Length)).Trim();
+                sEmail = patient.Email.Substring(0, Math.Min(128, patient.Email.Length)).Trim();
             }
             itemFieldDico.Add(new ItemField(patient.GetType().CUSTOM_FIELD_EMAIL(), typeof(string), sEmail));
 
