@@ -25,20 +25,24 @@ namespace WpfCClient.Converters
 
                 if(dd != null && dd.Count() == 2)
                 {
-                    // Only the first two decimals are kept, so 7,756 is treated as 7,75.
+                    // Only the first two decimals are kept, so 7,756 is treated as 7,75; a single
+                    // decimal is tenths, so 7,5 is treated as 7,50.
                     if (dd[1].Length > 2)
                     {
                         dd[1] = dd[1].Substring(0, 2);
                     }
-                    // Hundredths of an hour become minutes with integer division: 75 gives 45, 5
+                    else if (dd[1].Length == 1)
+                    {
+                        dd[1] = dd[1] + "0";
+                    }
+                    // Hundredths of an hour become minutes with integer division: 75 gives 45, 05
                     // gives 3.
                     string res = ((int.Parse(dd[1]) * 60) / 100).ToString();
 
-                    // A one-digit result is padded on the right, so 3 minutes shows as "30", not
-                    // "03".
+                    // A one-digit result is padded on the left, so 3 minutes shows as "03".
                     if(res.Length == 1)
                     {
-                        res = res + "0";
+                        res = "0" + res;
                     }
                     return dd[0] + "." + res;
                 }
