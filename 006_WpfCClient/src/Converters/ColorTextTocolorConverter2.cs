@@ -14,60 +14,60 @@ namespace WpfCClient.Converters
             try
             {
 
-                ((string)value).ToLower();
-                // The match is case-sensitive on the original value, because the lowercased string
-                // above is discarded. "Vert clair" matches but "vert clair" falls to the default.
+                value = ((string)value).ToLower();
+                // The match is case-insensitive, because the value is lowercased above.
+                // "Vert clair" and "vert clair" both match.
                 switch ((string)value)
                 {
-                    case "Noir":
+                    case "noir":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Black);
 
-                    case "Rouge":
+                    case "rouge":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red);
 
-                    case "Vert":
+                    case "vert":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Green);
 
-                    case "Vert clair":
+                    case "vert clair":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.LightGreen);
 
-                    case "Marron":
+                    case "marron":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Brown);
 
-                    case "Bleu":
+                    case "bleu":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Blue);
 
-                    case "Magenta":
+                    case "magenta":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Purple);
 
-                    case "Cyan":
+                    case "cyan":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Cyan);
 
-                    case "Gris":
+                    case "gris":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Gray);
 
-                    case "Blanc":
+                    case "blanc":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.White);
 
-                    case "Cyan clair":
+                    case "cyan clair":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.LightCyan);
 
-                    // This case and the next expect a capital C, unlike the other two-word names;
-                    // "Magenta clair" falls to the default.
-                    case "Magenta Clair":
+                    // This case and the next match any capitalisation, like the other two-word names;
+                    // "Magenta clair" and "Magenta Clair" both match.
+                    case "magenta clair":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.MediumPurple);
 
-                    case "Bleu Clair":
+                    case "bleu clair":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.LightBlue);
 
-                    case "Jaune":
+                    case "jaune":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Yellow);
 
                     // Gives the same brush as "Rouge".
-                    case "Rouge clair":
+                    case "rouge clair":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Red);
 
-                    case "Gris clair":
+                    case "gris clair":
                         return new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.LightGray);
 
 
