@@ -118,5 +118,25 @@ namespace Wpf.Tests
             UpdateManager.SetVersionInRegedit(UpdateManager.VersionCurrent.ToString());
             Assert.False(UpdateManager.IsNewVersion());
         }
+
+        [Fact]
+        public void ServerInstall_IntoAChosenFolder_LeavesTheServerMarkerThere()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "rdv-install-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            try
+            {
+                var installer = new WpfCClient.Install.InstallerCustomActions();
+                installer.Context = new System.Configuration.Install.InstallContext();
+                installer.Context.Parameters["assemblypath"] = Path.Combine(folder, "WpfCClient.exe");
+                installer.Context.Parameters["MyCustomParameter"] = "1";
+                installer.Install(new System.Collections.Hashtable());
+                Assert.True(File.Exists(Path.Combine(folder, "IsServer.txt")));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
     }
 }

@@ -32,18 +32,18 @@ namespace WpfCClient.Install
 
             if (customParameters.MyCustomParameter == "1")
             {
+                string installDir = Path.GetDirectoryName(Context.Parameters["assemblypath"]);
                 if (Environment.Is64BitOperatingSystem)
                 {
-                    // The path chosen depends on whether the operating system is 64-bit, not on
-                    // the process, so a 32-bit installer on a 64-bit machine still writes here.
-                    File.Create(@"C:\Program Files (x86)\Cyvelix Software\Cyvelix.RDV\IsServer.txt").Dispose();
+                    // Either way the marker is written into the folder the product was installed to.
+                    File.Create(Path.Combine(installDir, "IsServer.txt")).Dispose();
                 }
                 else
                 {
                     // Only an exact value of "1" marks the machine as server; a missing parameter
                     // leaves it null and nothing is written. File.Create overwrites an existing
                     // marker, and Dispose releases the handle at once.
-                    File.Create(@"C:\Program Files\Cyvelix Software\Cyvelix.RDV\IsServer.txt").Dispose();
+                    File.Create(Path.Combine(installDir, "IsServer.txt")).Dispose();
                 }
 
             }
