@@ -84,12 +84,16 @@ namespace WpfCClient.View
         /// </summary>
         private void textinput(object sender, System.Windows.Input.TextCompositionEventArgs e)
         {
-            // The tooltip opens only once the text already exceeds 3 characters; it is never
-            // closed here, so it stays open after that.
-            if (Actb.Text.Length > 3)
+            // The tooltip opens while the text, including the incoming characters, is shorter
+            // than 3 characters, and closes once it reaches that length.
+            if (Actb.Text.Length + e.Text.Length < 3)
             {
                 ((ToolTip)Actb.ToolTip).Content = "Au moins 3 caractères";
                 ((ToolTip)Actb.ToolTip).IsOpen = true;
+            }
+            else
+            {
+                ((ToolTip)Actb.ToolTip).IsOpen = false;
             }
         }
     }
