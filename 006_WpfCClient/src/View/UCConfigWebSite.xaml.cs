@@ -176,7 +176,15 @@ namespace WpfCClient.View
 
         private void GetQrcode(object sender, RoutedEventArgs e)
         {
-            Switcher.Switch(new UCQRCode(StructureManager.getStructureJSON().miniSiteUrl)); 
+            try
+            {
+                Switcher.Switch(new UCQRCode(StructureManager.getStructureJSON().miniSiteUrl));
+            }
+            catch (Exception er)
+            {
+                CyvelixLog.Error("Echec lors de la récupération de l'url", er);
+                Switcher.Switch(new UCQRCode("Inconnu"));
+            }
         }
 
         /// <summary>

@@ -54,7 +54,7 @@ namespace WpfCClient.View
                 if (name != "")
                 {
                    
-                     string frenchName =  ManagerDAL.RequestHelper.AddMiniUrl(ManagerDAL.Manager.StructureManager.getStructureJSON().organizationId, ManagerDAL.Manager.RootManager.GetIDCabinet(), name);
+                     string frenchName =  ManagerDAL.RequestHelper.AddMiniUrl(ManagerDAL.Manager.StructureManager.getStructureJSON()?.organizationId, ManagerDAL.Manager.RootManager.GetIDCabinet(), name);
                     this.UrlWebShort.Text = frenchName;
                     // On a null result the short URL is requested once more, after warning if the
                     // city is missing.
@@ -65,7 +65,7 @@ namespace WpfCClient.View
                             // The warning does not stop the retry below.
                             MessageBox.Show("Veuillez saisir votre ville dans la fiche du cabinet de cyvelix").ToString();
                         }
-                        this.UrlWebShort.Text = ManagerDAL.RequestHelper.AddMiniUrl(ManagerDAL.Manager.StructureManager.getStructureJSON().organizationId, ManagerDAL.Manager.RootManager.GetIDCabinet(), name);
+                        this.UrlWebShort.Text = ManagerDAL.RequestHelper.AddMiniUrl(ManagerDAL.Manager.StructureManager.getStructureJSON()?.organizationId, ManagerDAL.Manager.RootManager.GetIDCabinet(), name);
 
                     }
                 }
