@@ -195,7 +195,7 @@ namespace WpfCClient.View
             {
                 // Builds an iframe snippet around widgetUrl; the structure is fetched again at
                 // click time rather than reusing the QR text.
-                System.Windows.Clipboard.SetText(String.Format("< iframe width = 'auto' height = 'auto' src = '{0}' frameborder = '0' allowfullscreen ></ iframe >", ManagerDAL.Manager.StructureManager.getStructureJSON().widgetUrl));
+                System.Windows.Clipboard.SetText(String.Format("<iframe width='auto' height='auto' src='{0}' frameborder='0' allowfullscreen></iframe>", ManagerDAL.Manager.StructureManager.getStructureJSON().widgetUrl));
             }
             catch (Exception ex)
             {
