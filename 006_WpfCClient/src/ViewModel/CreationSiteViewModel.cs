@@ -93,11 +93,18 @@ namespace WpfCClient.ViewModel
 
         /// <summary>
         /// Sends all reasons for this cabinet and the organisation from a fresh structure fetch.
-        /// Nothing catches failures here, and BackReason is never turned green.
+        /// Failures are only traced here, and BackReason is never turned green.
         /// </summary>
         void CreateReasonExecute()
         {
-            RequestHelper.SendreasonsBooking(reasonsManager.getreasonsFull(), CabinetManager.GetIdCabinet(), StructureManager.getStructureJSON().organizationId);
+            try
+            {
+                RequestHelper.SendreasonsBooking(reasonsManager.getreasonsFull(), CabinetManager.GetIdCabinet(), StructureManager.getStructureJSON().organizationId);
+            }
+            catch (Exception e)
+            {
+                Trace.WriteLine(e.Message);
+            }
         }
 
         #endregion
