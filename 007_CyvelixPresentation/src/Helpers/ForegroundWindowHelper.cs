@@ -36,7 +36,7 @@ namespace Cyvelix.Presentation.Helpers
             UpdateTextProgression(  info.MsgStatus + " " + string.Concat(Enumerable.Repeat(". ", progressionIndex / 4)));
             // Once the worker has ended, the timer stops and hiding the window ends the ShowDialog
             // call in Show.
-            if (_runningThread != null && !_runningThread.IsAlive)
+            if (sender == progression && _runningThread != null && !_runningThread.IsAlive)
             {
                 progression.Stop();
                 AttachedScreen.Hide();
