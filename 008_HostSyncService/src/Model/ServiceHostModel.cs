@@ -103,18 +103,20 @@ namespace HostSyncService.Model
 
         public virtual void AddServiceEndpoint(ServiceEndpoint endPoint)
         {
-            if (_svcHost != null)
+            if (_svcHost == null)
             {
-                _svcHost.AddServiceEndpoint(endPoint);
+                _svcHost = new ServiceHost(ServiceType, baseAddress);
             }
+            _svcHost.AddServiceEndpoint(endPoint);
         }
 
         public virtual void AddServiceEndpoint(Type contractType, System.ServiceModel.Channels.Binding binding, string endPointAdd)
         {
-            if(_svcHost != null)
+            if(_svcHost == null)
             {
-                _svcHost.AddServiceEndpoint(contractType, binding, endPointAdd);
+                _svcHost = new ServiceHost(ServiceType, baseAddress);
             }
+            _svcHost.AddServiceEndpoint(contractType, binding, endPointAdd);
         }
         public virtual void StopManual()
         {

@@ -111,20 +111,20 @@ namespace HostTaskLauncherService.Model
 
         public void AddServiceEndpoint(ServiceEndpoint endPoint)
         {
-            // Calls are silently ignored when no host exists, as with the two-argument constructor
-            // before a start.
-            if(_svcHost != null)
+            if(_svcHost == null)
             {
-                _svcHost.AddServiceEndpoint(endPoint);
+                _svcHost = new ServiceHost(ServiceType, baseAddress);
             }
+            _svcHost.AddServiceEndpoint(endPoint);
         }
 
         public virtual void AddServiceEndpoint(Type contractType, Binding binding, string endPointAdd)
         {
-            if(_svcHost != null)
+            if(_svcHost == null)
             {
-                _svcHost.AddServiceEndpoint(contractType, binding, endPointAdd);
+                _svcHost = new ServiceHost(ServiceType, baseAddress);
             }
+            _svcHost.AddServiceEndpoint(contractType, binding, endPointAdd);
         }
 
         public virtual void StopManual()
