@@ -37,6 +37,7 @@ namespace HostSyncService.Model
 
         public override void StartManual()
         {
+            _bExit = false;
             base.StartManual();
 
             if (!string.IsNullOrWhiteSpace(_endPoint) && _taskServerBinding != null)
@@ -45,7 +46,7 @@ namespace HostSyncService.Model
                 {
                     try
                     {
-                        using(ChannelFactory<ITokenManagerService> cf = new ChannelFactory<ITokenManagerService>(_taskServerBinding, _endPoint))
+                        ChannelFactory<ITokenManagerService> cf = new ChannelFactory<ITokenManagerService>(_taskServerBinding, _endPoint);
                         {
                             _channel = cf.CreateChannel();
                             if (_channel != null)
@@ -108,6 +109,7 @@ namespace HostSyncService.Model
                 if (_channel != null)
                 {
                     _channel.Close();
+                    _channel = null;
                 }
             }
             catch(Exception ex)
