@@ -2,7 +2,13 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.ServiceModel;
 using System.Threading;
+using Cyvelix.TaskService;
+using Cyvelix.TaskService.Contract;
+using HostTaskLauncherService.Model;
+using Online.Framework;
 using Xunit;
 
 namespace TaskService.Tests
@@ -50,6 +56,40 @@ namespace TaskService.Tests
             Directory.Delete(dir, true);
             Assert.Contains("SamplePluginTask released", content);
             Assert.DoesNotContain("ERROR", content);
+        }
+
+        /// <summary>
+        /// 009's host stopped and then started again by the service manager in the same process: the host
+        /// opens again on its endpoint and its self-client connects again and sets the tasks to recur.
+        /// </summary>
+        [Fact]
+        public void StoppedAndStartedAgainItSetsItsTasksToRecurAgain()
+        {
+            string tasks = Path.Combine(Helpers.Bin, "Tasks");
+            string log = Path.Combine(Path.GetTempPath(), "tasklog-" + Guid.NewGuid().ToString("N") + ".log");
+            OnlineLog.Logger = new LogManager(log);
+            Helpers.BuildPlugin(Path.Combine(tasks, "SamplePluginTask.dll"));
+            var host = new ServiceTaskHostModel(typeof(TaskServer));
+            host.AddServiceEndpoint(typeof(ITaskServer), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + Helpers.FreePort() + "/TaskLauncherManager");
+            MethodInfo onStart = typeof(ServiceTaskHostModel).GetMethod("OnStart", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo onStop = typeof(ServiceTaskHostModel).GetMethod("OnStop", BindingFlags.NonPublic | BindingFlags.Instance);
+            // An hour: the task server of the stopped host may keep its task, which must not run in later tests.
+            string every = "SamplePluginTask every " + TimeSpan.FromHours(1);
+            try
+            {
+                onStart.Invoke(host, new object[] { new[] { "Delay=3600000" } });
+                Helpers.WaitFor(log, every);
+                onStop.Invoke(host, null);
+                onStart.Invoke(host, new object[] { new[] { "Delay=3600000" } });
+                Assert.DoesNotContain("ERROR", Helpers.WaitFor(log, every, 2));
+            }
+            finally
+            {
+                host.StopManual();
+                Directory.Delete(tasks, true);
+            }
+            ((LogManager)OnlineLog.Logger).Close();
+            File.Delete(log);
         }
     }
 }

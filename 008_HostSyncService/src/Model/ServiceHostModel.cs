@@ -57,6 +57,8 @@ namespace HostSyncService.Model
 
         private ServiceHost _svcHost;
 
+        private ServiceDescription _stoppedDescription;
+
         public ServiceHostModel()
         {
         }
@@ -89,6 +91,10 @@ namespace HostSyncService.Model
         protected override void OnStop()
         {
             StopManual();
+            if (_svcHost != null)
+            {
+                _stoppedDescription = _svcHost.Description;
+            }
             _svcHost = null;
         }
 
@@ -96,7 +102,22 @@ namespace HostSyncService.Model
         {
             if (_svcHost == null)
             {
-                _svcHost = new ServiceHost(ServiceType, baseAddress);
+                // After a stop, the new host gets the endpoints and behaviors of the stopped one.
+                _svcHost = new ServiceHost(ServiceType, baseAddress == null ? new Uri[] { } : new Uri[] { baseAddress });
+                if (_stoppedDescription != null)
+                {
+                    foreach (ServiceEndpoint endPoint in _stoppedDescription.Endpoints)
+                    {
+                        _svcHost.AddServiceEndpoint(endPoint);
+                    }
+                    foreach (IServiceBehavior behavior in _stoppedDescription.Behaviors)
+                    {
+                        if (!_svcHost.Description.Behaviors.Contains(behavior.GetType()))
+                        {
+                            _svcHost.Description.Behaviors.Add(behavior);
+                        }
+                    }
+                }
             }
             _svcHost.Open();
         }

@@ -96,11 +96,6 @@ namespace HostSyncService.Model
             }
         }
 
-        protected override void OnStop()
-        {
-            StopManual();
-        }
-
         public override void StopManual()
         {
             try

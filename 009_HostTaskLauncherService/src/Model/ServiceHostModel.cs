@@ -31,10 +31,12 @@ namespace HostTaskLauncherService.Model
         }
 
         /// <summary>
-        /// Null after OnStop; StartManual then builds a new host from baseAddress, which drops the
-        /// endpoints added earlier.
+        /// Null after OnStop; StartManual then builds a new host and adds the endpoints of the
+        /// stopped host again.
         /// </summary>
         protected ServiceHost _svcHost;
+
+        private ServiceEndpointCollection _stoppedEndpoints;
 
         public Uri baseAddress
         {
@@ -95,6 +97,10 @@ namespace HostTaskLauncherService.Model
         protected override void OnStop()
         {
             StopManual();
+            if(_svcHost != null)
+            {
+                _stoppedEndpoints = _svcHost.Description.Endpoints;
+            }
             _svcHost = null;
         }
 
@@ -102,9 +108,16 @@ namespace HostTaskLauncherService.Model
         {
             if(_svcHost == null)
             {
-                // Used only when the single-argument constructor did not create a host;
-                // baseAddress must not be null here.
-                _svcHost = new ServiceHost(ServiceType, new Uri[] { baseAddress });
+                // Used when no host exists yet or after a stop; without a baseAddress the
+                // endpoints must use absolute addresses.
+                _svcHost = new ServiceHost(ServiceType, baseAddress == null ? new Uri[] { } : new Uri[] { baseAddress });
+                if(_stoppedEndpoints != null)
+                {
+                    foreach(ServiceEndpoint endPoint in _stoppedEndpoints)
+                    {
+                        _svcHost.AddServiceEndpoint(endPoint);
+                    }
+                }
             }
             _svcHost.Open();
         }

@@ -53,6 +53,7 @@ namespace HostTaskLauncherService.Model
         /// </summary>
         public override void StartManual(string[] args = null)
         {
+            _bExit = false;
             base.StartManual(args);
             //init delay
             TimeSpan delay = TimeSpan.FromMilliseconds(30000);
@@ -123,6 +124,7 @@ namespace HostTaskLauncherService.Model
                     // The client is released before the host closes, so the service can finish the
                     // call while it is still listening.
                     _channel.Release();
+                    _channel = null;
                 }
             }
             catch(Exception e)
