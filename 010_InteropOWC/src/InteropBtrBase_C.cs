@@ -226,8 +226,8 @@ namespace InteropOW_C
                     || stat == StatusBtr.B_LOCK_ERROR /* IB Tracker # 3389 */
                     || stat == StatusBtr.B_NOT_CONCURRENT_IN_TRANSACTION))
                     {
-                        // Retries always pass open mode 0, whatever mode the first attempt used.
-                        stat = BTRCALL(OpBtr.BOPEN, m_posblk, m_pRowData, m_pRowDataLen, ipKey, 255, (sbyte)0);
+                        // Retries pass the same open mode as the first attempt.
+                        stat = BTRCALL(OpBtr.BOPEN, m_posblk, m_pRowData, m_pRowDataLen, ipKey, 255, (sbyte)openMode);
                     }
                 }
                 // ipKey is the same allocation as ipFileName, so it is freed exactly once here,
