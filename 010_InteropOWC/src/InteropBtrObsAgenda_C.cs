@@ -65,8 +65,13 @@ namespace InteropOW_C
 
                         // Conversion de l'objet OBSAGENDARDV_M dans une structure OBSAGENDARDV passee en parametre a Btrieve.
                         byte* bptr_data = (byte*)m_pRowData.ToPointer();
-                        // The result of Fill is not checked here, unlike in the other files.
-                        m_obsM.Fill((OBSAGENDARDV*)bptr_data);
+                        // The result of Fill is checked here, as in the other files.
+                        if (!m_obsM.Fill((OBSAGENDARDV*)bptr_data))
+                        {
+                            Marshal.FreeHGlobal(pNumero);
+                            pNumero = (IntPtr)0;
+                            return StatusBtr.NonDefini;
+                        }
                     }
                     else
                     {
