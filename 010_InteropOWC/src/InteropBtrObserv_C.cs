@@ -65,7 +65,7 @@ namespace InteropOW_C
 
                     // Pointer sur data native
                     observW* pData = (observW*)m_pRowData.ToPointer();
-                    observW* pTaille = (observW*)((Int32)pData + 4);
+                    observW* pTaille = (observW*)((Byte*)pData + 4);
                     UInt16 Taille = pTaille->taille;
 
                     // Détruire allocation data
@@ -105,7 +105,7 @@ namespace InteropOW_C
                 {
                     // Remettre les 0 de fin de chaine
                     observW* pData = (observW*)m_pRowData.ToPointer();
-                    observW* pTaille = (observW*)((Int32)pData + 4);
+                    observW* pTaille = (observW*)((Byte*)pData + 4);
 
                     // Checked before writing the terminators, since they go at offsets taille+6
                     // and taille+7, the last two bytes of a taille+8 buffer.
@@ -180,13 +180,13 @@ namespace InteropOW_C
                 // Fiche
                 ObservM.Client = (uint)pData->numveto;
                 // Texte
-                observW* pTaille = (observW*)((Int32)pData + 4);
+                observW* pTaille = (observW*)((Byte*)pData + 4);
                 if (pTaille->taille + 8 > m_iRowDataLen)
                     return false;
                 ObservM.Lng = pTaille->taille;
                 // Reads taille+2 bytes from offset 6, so the two zero bytes written by ReadObservs
                 // close the string.
-                ObservM.Txt = InteropOWUtils_C.GetDefaultStringFromChars((System.SByte*)((Int32)pData + 6), pTaille->taille + 2);
+                ObservM.Txt = InteropOWUtils_C.GetDefaultStringFromChars((System.SByte*)((Byte*)pData + 6), pTaille->taille + 2);
                 return true;
             }
 
