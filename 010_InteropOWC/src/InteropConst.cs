@@ -90,7 +90,7 @@ namespace InteropOW_C
             {
                 try
                 {
-                    fileStreamLocal = new FileStream(m_strFilepath, FileMode.Open);
+                    fileStreamLocal = new FileStream(m_strFilepath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
 
                     // This is a single Read call. A file shorter than the row length returns false
                     // and leaves Const unchanged.

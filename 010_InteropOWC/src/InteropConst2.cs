@@ -68,7 +68,7 @@ namespace InteropOW_C
             {
                 byte[] mFileMem = new byte[m_iRowDataLen];
                 int iBytesRead;
-                using (FileStream fileStreamLocal = new FileStream(m_strFilepath, FileMode.Open, FileAccess.Read))
+                using (FileStream fileStreamLocal = new FileStream(m_strFilepath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     iBytesRead = fileStreamLocal.Read(mFileMem, 0, m_iRowDataLen);
                 }
