@@ -221,6 +221,12 @@ namespace TorleZa.JaDAL
 						query = query.Include(navigationProperty);
 					}
 
+					if (typeof(T).BaseType == typeof(BaseModel))
+					{
+						var cabinetId = ((BaseModel)CurrentSession.CabinetPrat).CabinetId;
+						where = CombineExpressions.CombineWithAndAlso<T>(x => x.CabinetId == cabinetId, where);
+					}
+
 					item = query.AsNoTracking().Where(where).FirstOrDefault<T>();
 
 					var myModel = typeof(T);
@@ -403,7 +409,15 @@ namespace TorleZa.JaDAL
 					//PROCESS ALL MANY TO MANY RELATIONS
 					foreach (var x in items)
 					{
-						_updateDataManyToMany(x);
+						if (typeof(T).BaseType == typeof(BaseModel) && x.CabinetId != ((BaseModel)CurrentSession.CabinetPrat).CabinetId)
+						{
+							continue;
+						}
+
+						if (!_updateDataManyToMany(x))
+						{
+							return false;
+						}
 
 						//init all states
 						foreach (DbEntityEntry<BaseModel> entry in ctx.ChangeTracker.Entries<BaseModel>())
