@@ -293,7 +293,7 @@ namespace TorleZa.JaDAL.Migrations
                  CompJourFerieIntraZone,
                  new SpecialDay
                  {
-                     StartsAt = new DateTime(2016,3,27),
+                     StartsAt = new DateTime(2016,3,28),
                      Group = CompJourFerieIntraZone
                  },
                  new SpecialDay
