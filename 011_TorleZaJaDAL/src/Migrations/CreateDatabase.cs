@@ -393,6 +393,7 @@ namespace TorleZa.JaDAL.Migrations
                         FauteuilId = c.Int(nullable: false),
                         OpenMon = c.Boolean(nullable: false),
                         OpenMonAm = c.Boolean(nullable: false),
+                        HMonAm = c.String(nullable: false),
                         DureeHMonAm = c.Short(nullable: false),
                         OpenMonPm = c.Boolean(nullable: false),
                         HMonPm = c.String(nullable: false),
