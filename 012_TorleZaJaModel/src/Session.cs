@@ -60,13 +60,12 @@ namespace TorleZa.JaModel
         }
 
         /// <summary>
-        /// Resets the fields, then reads each claim. Principal must be assigned first, because the
-        /// position lookup reads the static property.
+        /// Resets the fields, then reads each claim from the given principal. The shared Principal
+        /// is also assigned.
         /// </summary>
         private void CreateFromPrincipal(ClaimsPrincipal claimsPrincipal)
         {
-            // Must precede GetPraticienPositionFromClaims, which reads position_prat through
-            // Session.Principal.
+            // Shared copy of the last principal used to build a session.
             Principal = claimsPrincipal;
             this.CabinetGuid = Guid.Empty;
             this.UserGuid = Guid.Empty;
@@ -193,7 +192,7 @@ namespace TorleZa.JaModel
             {
                 if (claim.Value == "Praticien")
                 {
-                    var claimPosition = Session.Principal.Claims.FirstOrDefault(c => c.Type == "position_prat");
+                    var claimPosition = claimsPrincipal.Claims.FirstOrDefault(c => c.Type == "position_prat");
                     if (claimPosition != null)
                     {
                         short position;
