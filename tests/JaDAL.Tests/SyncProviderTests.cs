@@ -163,6 +163,17 @@ namespace JaDAL.Tests
         }
 
         [Fact]
+        public void ActeWithAColourOutsideTheRegisteredOnesStillConverts()
+        {
+            // A colour outside the 16 registered ones gives no key name instead of throwing.
+            var contract = (ActeDataContract)new RdvType { RdvTypeId = 5, Couleur = 0x123456, Libelle = "Détartrage", Duree = 30 };
+            Assert.Null(contract.ColorKeyName);
+            Assert.Equal(5, contract.RdvTypeId);
+            Assert.Equal("Détartrage", contract.Libelle);
+            Assert.Equal("Bleu", ((ActeDataContract)new RdvType { Couleur = 0x80 }).ColorKeyName);
+        }
+
+        [Fact]
         public void AppointmentKeyFields()
         {
             var date = new DateTime(2024, 7, 1, 14, 30, 0);

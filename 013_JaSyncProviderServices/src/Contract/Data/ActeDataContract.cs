@@ -33,10 +33,10 @@ namespace JaSyncProviderServices.Contract.Data
                 index = rt.Praticien.IndexPraticienCabinet;
             }
 
-            // Colours that are not registered make FirstOrDefault return null, and reading .Name
-            // then throws.
+            // Colours that are not registered make FirstOrDefault return null, and the key name
+            // is then null.
             var kName = CyvelixColor.CyvelixRegisteredColors.FirstOrDefault(c => c.Value == rt.Couleur)
-                        .Name;
+                        ?.Name;
 
             // PraticienId carries the practitioner's index within the practice, or -1 if none, not
             // the database id.
