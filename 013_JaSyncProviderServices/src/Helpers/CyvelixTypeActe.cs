@@ -39,8 +39,8 @@ namespace JaSyncProviderServices.Helpers
         }
 
         /// <summary>
-        /// Accepts only a colour whose Value is registered. The caller's instance is stored as
-        /// given, and a duplicate is not rejected.
+        /// Accepts only a colour whose Value is registered. The registered instance with that
+        /// Value is stored, and a duplicate is not rejected.
         /// </summary>
         public bool AddColor(CyvelixColor color)
         {
@@ -49,7 +49,7 @@ namespace JaSyncProviderServices.Helpers
 
             if (resultColor != null)
             {
-                this._colors.Add(color);
+                this._colors.Add(resultColor);
                 return true;
             }
 
