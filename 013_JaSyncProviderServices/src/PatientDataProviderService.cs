@@ -114,10 +114,11 @@ namespace JaSyncProviderServices
 
                 using (TorleZaContext ctx = new TorleZaContext())
                 {
-                    // The returned contract is converted from the entity that Add returns, before
-                    // SaveChanges runs.
-                    pdcRet = (PatientDataContract)ctx.Patients.Add(patient);
+                    // The returned contract is converted from the added entity after
+                    // SaveChanges runs, so it carries the generated id.
+                    ctx.Patients.Add(patient);
                     ctx.SaveChanges();
+                    pdcRet = (PatientDataContract)patient;
                 }
             }
             return pdcRet;

@@ -119,8 +119,9 @@ namespace JaSyncProviderServices
                     newPrat.EntityState = JaEntityState.Added;
                     using (var dataContext = new TorleZaContext())
                     {
-                        result = (PraticienDataContract)dataContext.Praticiens.Add(newPrat);
+                        dataContext.Praticiens.Add(newPrat);
                         dataContext.SaveChanges();
+                        result = (PraticienDataContract)newPrat;
                     }
                 }
             }

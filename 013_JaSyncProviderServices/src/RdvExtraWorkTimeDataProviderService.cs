@@ -213,8 +213,9 @@ namespace JaSyncProviderServices
                                 RdvExtraWorkTime newItem = (RdvExtraWorkTime)dataToInsert;
                                 newItem.EntityState = JaEntityState.Added;
 
-                                objToReturn = (ExtraWorkTimeDataContract)db.RdvExtraWorkTimes.Add(newItem);
+                                db.RdvExtraWorkTimes.Add(newItem);
                                 db.SaveChanges();
+                                objToReturn = (ExtraWorkTimeDataContract)newItem;
                             }
                         }
                     }
