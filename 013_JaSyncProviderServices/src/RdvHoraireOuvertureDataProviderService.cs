@@ -197,8 +197,9 @@ namespace JaSyncProviderServices {
                             if (existingOt == null || existingOt.Count() < 1) {
                                 var newOt = (RdvHoraireOuverture)dataToInsert;
                                 newOt.EntityState = JaEntityState.Added;
-                                dataInserted = (OpeningTimeDataContract)_dataContext.RdvHoraireOuvertures.Add(newOt);
+                                _dataContext.RdvHoraireOuvertures.Add(newOt);
                                 _dataContext.SaveChanges();
+                                dataInserted = (OpeningTimeDataContract)newOt;
                             }
                         }
                     }
