@@ -184,8 +184,9 @@ namespace JaSyncProviderServices
 
                             RdvType appointmentType = (RdvType)dataToInsert;
                             appointmentType.EntityState = JaEntityState.Added;
-                            result = (ActeDataContract)ctx.RdvTypes.Add(appointmentType);
+                            ctx.RdvTypes.Add(appointmentType);
                             ctx.SaveChanges();
+                            result = (ActeDataContract)appointmentType;
                         }
                     }
                 }
