@@ -128,13 +128,13 @@ namespace JaSyncProviderServices
                     if (prat != null)
                     {
                         SmsConfiguration smsConfing = ctx.SmsConfigurations.FirstOrDefault(sc => sc.PraticienId == prat.PraticienId);
-                        // Default delay is 24 hours, so an appointment at 10:00 on one day gets
-                        // SendAt_utc of 10:00 the day before.
+                        // Default delay is 24 hours, so SendAt_utc is the appointment time in UTC
+                        // minus 24 hours.
                         int reminderHour = 24;
                         if (smsConfing != null)
                             reminderHour = smsConfing.ReminderDelay_hour;
 
-                        dataToInsert.SendAt_utc = dataToInsert.Rdv.AddHours(-reminderHour);
+                        dataToInsert.SendAt_utc = dataToInsert.Rdv.ToUniversalTime().AddHours(-reminderHour);
                         // we add the new item that has just been recieved
                         SmsItem itemToInsert = dataToInsert;
                         itemToInsert.EntityState = JaEntityState.Added;// pour cascade
@@ -214,9 +214,11 @@ namespace JaSyncProviderServices
                 SmsItem itemToUpdate = null;
                 using (var ctx = new TorleZaContext())
                 {
-                    // An id not found in the current cabinet gives null here and the following
-                    // assignment throws.
+                    // An id not found in the current cabinet gives null here and the call
+                    // returns false.
                     itemToUpdate = ctx.SmsItems.Where(sms => sms.CabinetId == cab.CabinetId).FirstOrDefault(sms => sms.SmsItemId == nId);
+                    if (itemToUpdate == null)
+                        return false;
                     itemToUpdate.SmsExterneId = withDataContract.SmsExterneId;
                     itemToUpdate.Status = withDataContract.CyvelixEncodedStatus.FromCyvelixStatusCode();
                     itemToUpdate.DelayBeforeEvent_hour = withDataContract.DelayBeforeEvent_hour;
@@ -352,6 +354,8 @@ namespace JaSyncProviderServices
                         // Delete only marks the item and stamps the update date, so GetItemChanges
                         // still reports it to the partner.
                         SmsItem smsToUpdate = ctx.SmsItems.Where(sms => sms.CabinetId == cab.CabinetId).FirstOrDefault(sms => sms.SmsItemId == nId);
+                        if (smsToUpdate == null)
+                            return false;
                         smsToUpdate.IsDeleted = true;
                         smsToUpdate.DateUpdated = System.DateTime.Now.ToUniversalTime();
                         smsToUpdate.UserIdUpdated = user.UserGuid;
