@@ -60,10 +60,16 @@ namespace CYVORIAClient.Model
       // stopping the timer makes the next 60 s count from the end of the scan.
       if (Monitor.TryEnter(_askTimer))
       {
-        _askTimer.Stop();
-        FindServices();   // re-scan network
-        _askTimer.Start();
-        Monitor.Exit(_askTimer);
+        try
+        {
+          _askTimer.Stop();
+          FindServices();   // re-scan network
+        }
+        finally
+        {
+          _askTimer.Start();
+          Monitor.Exit(_askTimer);
+        }
       }
     }
 
