@@ -159,6 +159,8 @@ namespace CYVORIAClient.ViewModel
                         }
                     }
                 }
+                if (tokenService == null)
+                    return;
                 var ret = tokenService.ResetCreditential(e.Login, e.Password,e.DontForget);
                 if (ret == CYVORIA.Contract.Data.OpenReturn.Invalid)
                 {                    
