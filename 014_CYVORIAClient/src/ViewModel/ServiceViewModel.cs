@@ -26,6 +26,9 @@ namespace CYVORIAClient.ViewModel
 
     private LoginBalloonViewModel _loginBallon;
 
+    // The service whose request last opened the shared login balloon.
+    private static ServiceViewModel _loginTarget;
+
     private readonly ITrayIconService _trayService;
 
     private RelayCommand _syncCommand;
@@ -86,6 +89,7 @@ namespace CYVORIAClient.ViewModel
       if((bm != null) &&(_trayService != null))
       {
         var timeOut = 5000;  // it's balloon timeout in MS 
+        _loginTarget = this;
         _trayService.ShowCustomBalloon(bm, PopupAnimation.Fade, timeOut);
       }
     }
@@ -110,9 +114,11 @@ namespace CYVORIAClient.ViewModel
 
     private void _loginBallon_Login(object sender, LogEventArgs e)
     {
-      // Forwards only when both login and password are non-empty. From carries this service's
-      // address so the handler knows which service to sign in to.
-      if (!string.IsNullOrEmpty(e.Login) && 
+      // Forwards only when this service opened the balloon and both login and password are
+      // non-empty. From carries this service's address so the handler knows which service to
+      // sign in to.
+      if (_loginTarget == this &&
+          !string.IsNullOrEmpty(e.Login) && 
           !string.IsNullOrEmpty(e.Password) &&
           LoginOn != null)
         LoginOn(this,new LogOnWithEventArgs { Login = e.Login, Password = e.Password, DontForget = e.DontForget, From = _service.Info.Address});
@@ -163,7 +169,10 @@ namespace CYVORIAClient.ViewModel
                                   () =>
                                   {
                                     if(_loginBallon != null)
+                                    {
+                                      _loginTarget = this;
                                       _loginBallon.ShowLogPopupCmd.Execute(this);
+                                    }
                                   });
       }
     }
