@@ -35,6 +35,10 @@ namespace Cyvelix.TaskService.Model.Discovery
             foreach (var oDiscoverer in _discoverers)
             {
                 oDiscoverer.TaskFind += TaskDiscoverer_TaskFind;
+                foreach (var oTask in oDiscoverer.Tasks ?? new List<IBaseTask>())
+                {
+                    TaskDiscoverer_TaskFind(oDiscoverer, new TaskEventArgs { Task = oTask });
+                }
                 oDiscoverer.Refresh();
             }
         }
