@@ -104,6 +104,7 @@ namespace Cyvelix.Core.Diagnostic
                 {
                     Console.Error.WriteLine("Erreur de fermeture du fichier de log. Ex : " + ex.Message);
                 }
+                sw = null;
             }
         }
 
