@@ -63,5 +63,14 @@ namespace Core.Tests
             created.IniWriteValue("Agenda", "Fauteuils", "3");
             Assert.Equal("[Agenda]\r\nFauteuils=3\r\n", System.IO.File.ReadAllText(Path.Combine(dir, "CABINET2.INI")));
         }
+
+        [Fact]
+        public void SectionsAndKeysOfTheIniFileAreListed()
+        {
+            var ini = new IniFile(WinPath("CABINET1.INI"));
+            Assert.Equal(new[] { "Agenda", "SMS" }, ini.GetCategories());
+            Assert.Equal(new[] { "Fauteuils", "Nom", "Vide" }, ini.GetKeys("agenda"));
+            Assert.Empty(ini.GetKeys("Absente"));
+        }
     }
 }

@@ -70,16 +70,20 @@ namespace Cyvelix.Core.File
         /// </summary>
         /// <param name="strPath">File name</param>
         public IniFile(string strPath) : base(strPath) { }
+
+        [DllImport("kernel32")]
+        private static extern int GetPrivateProfileString(string section, string key, string def, IntPtr retVal, int size, string filePath);
         /// <summary>
         /// Obtains all categories of the file
         /// </summary>
         /// <returns>All categories of the file</returns>
         public List<string> GetCategories()
         {
-            StringBuilder categories = new StringBuilder(65536);
-            GetPrivateProfileString(null, null, null, categories, 65536, path);
-            List<string> result = new List<string>(categories.ToString().Split('\0'));
-            result.RemoveRange(result.Count - 2, 2);
+            IntPtr categories = Marshal.AllocHGlobal(65536);
+            int length = GetPrivateProfileString(null, null, null, categories, 65536, path);
+            List<string> result = new List<string>(Marshal.PtrToStringAnsi(categories, length).Split('\0'));
+            Marshal.FreeHGlobal(categories);
+            result.RemoveRange(result.Count - 1, 1);
             return result;
         }
         /// <summary>
@@ -89,10 +93,11 @@ namespace Cyvelix.Core.File
         /// <returns>All keys of the specified category</returns>
         public List<string> GetKeys(string category)
         {
-            StringBuilder keys = new StringBuilder(32768);
-            GetPrivateProfileString(category, null, null, keys, 32768, path);
-            List<string> result = new List<string>(keys.ToString().Split('\0'));
-            result.RemoveRange(result.Count - 2, 2);
+            IntPtr keys = Marshal.AllocHGlobal(32768);
+            int length = GetPrivateProfileString(category, null, null, keys, 32768, path);
+            List<string> result = new List<string>(Marshal.PtrToStringAnsi(keys, length).Split('\0'));
+            Marshal.FreeHGlobal(keys);
+            result.RemoveRange(result.Count - 1, 1);
             return result;
         }
         /// <summary>
