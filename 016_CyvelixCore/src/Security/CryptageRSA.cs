@@ -36,7 +36,7 @@ namespace Cyvelix.Core.Security
 
             if (byEncodé != null)
             {
-                return uniEncodeur.GetString(byEncodé);
+                return System.Convert.ToBase64String(byEncodé);
             }
 
             sMsgErreur = "[Code] - erreur d'encodage: résultat vide";
