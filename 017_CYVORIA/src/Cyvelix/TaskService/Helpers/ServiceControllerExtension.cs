@@ -25,7 +25,12 @@ namespace Cyvelix.TaskService.Helpers
                 {
                     foreach (var srvc in service.Get())
                     {
-                        if (Enum.TryParse<ServiceStartMode>(((ManagementObject)srvc).GetPropertyValue("StartMode").ToString(), out sMode))
+                        string mode = ((ManagementObject)srvc).GetPropertyValue("StartMode").ToString();
+                        if (string.Equals(mode, "Auto", StringComparison.OrdinalIgnoreCase))
+                        {
+                            mode = "Automatic";
+                        }
+                        if (Enum.TryParse<ServiceStartMode>(mode, out sMode))
                         {
                             rtrn = sMode;
                         }
