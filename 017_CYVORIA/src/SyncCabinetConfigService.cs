@@ -118,7 +118,7 @@ namespace CYVORIA
                 {
                     strTestOpenRDVHoraireDataProvider += "OpeningTimeProvider.svc";
                     strTestRdvTypeDataProvider += "RDVTypeProvider.svc";
-                    strTestRdvExtraWorkTime += "ExtraWorkTimeProvider.svc";
+                    strTestRdvExtraWorkTime += "ExtraWorkProvider.svc";
                     strTestPraticienData += "PraticienProvider.svc";
                 }
 
@@ -316,7 +316,7 @@ namespace CYVORIA
 
                 if (_nClients < 1)
                 {
-                    _callBackStatus.Clear();
+                    if (_callBackStatus != null) _callBackStatus.Clear();
 
                     // Waits for any running sync to finish before the providers are dropped under
                     // it.

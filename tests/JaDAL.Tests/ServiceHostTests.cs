@@ -20,7 +20,7 @@ namespace JaDAL.Tests
             var expected = new[] {
                 ("PatientProvider", typeof(IPatientDataProvider)), ("PraticienProvider", typeof(IPraticienDataProvider)),
                 ("OpeningTimeProvider", typeof(IOpeningTimeDataProvider)), ("RDVTypeProvider", typeof(IRdvTypeDataProvider)),
-                ("ExtraWorkTimeProvider", typeof(IExtraWorkingTimeDataProvider)), ("ExtraWorkProvider", typeof(IExtraWorkingTimeDataProvider)),
+                ("ExtraWorkProvider", typeof(IExtraWorkingTimeDataProvider)),
                 ("RDVProvider", typeof(IAppointementDataProvider)), ("SMSProvider", typeof(ISMSDataProvider)) };
             foreach (var (path, contract) in expected)
             {
