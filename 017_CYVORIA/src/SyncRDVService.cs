@@ -323,10 +323,13 @@ namespace CYVORIA
                 }
 
                 // When the last client leaves, every callback is dropped and the providers are
-                // released under the sync lock. This assumes a callback list exists.
+                // released under the sync lock. The callback list may not exist yet.
                 if (_nClients < 1)
                 {
-                    _callBackStatus.Clear();
+                    if (_callBackStatus != null)
+                    {
+                        _callBackStatus.Clear();
+                    }
 
                     Monitor.Enter(_syncInProgress);
 

@@ -326,9 +326,12 @@ namespace CYVORIA
                 if (_nClients < 1)
                 {
                     // When the last client leaves, every callback is dropped and both providers
-                    // are released under the sync lock, so a running sync finishes first. This
-                    // assumes a callback list was created by an earlier Open.
-                    _callBackStatus.Clear();
+                    // are released under the sync lock, so a running sync finishes first. The
+                    // callback list may not exist yet.
+                    if (_callBackStatus != null)
+                    {
+                        _callBackStatus.Clear();
+                    }
 
                     Monitor.Enter(_syncInProgress);
 
