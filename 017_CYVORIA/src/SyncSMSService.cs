@@ -440,8 +440,8 @@ namespace CYVORIA
                     RegisterCallbacks(SMSlSyncProvider);
                     orchestrator.LocalProvider = SMSlSyncProvider;
 
-                    // Download only: changes flow from the web provider, set as LocalProvider,
-                    // into the local database provider, set as RemoteProvider.
+                    // Download only: changes flow from the practice's Btrieve provider, set as
+                    // RemoteProvider, into the web provider, set as LocalProvider.
                     orchestrator.Direction = SyncDirectionOrder.Download;
 
                     stats = orchestrator.Synchronize();
