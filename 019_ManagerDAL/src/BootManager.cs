@@ -67,14 +67,15 @@ namespace ManagerDAL
           
         }
         /// <summary>
-        /// Returns the result of the last successful send; createSite is static, so a failed
-        /// GetRootJSON or an exception returns the previous call's value.
+        /// Returns the result of this call's send; false when GetRootJSON fails or an
+        /// exception occurs.
         /// </summary>
         public static bool CreateWebSiteExecute()
         {
             try
             {
 
+                createSite = false;
                 RootManager rootManager = new RootManager();
                 numberOfPraticien = Manager.PraticienManager.getNumberOfPraticien();
 
