@@ -224,6 +224,16 @@ namespace ManagerDAL.Tests
             Assert.Single(_p.Mails(), m => m.Contains("Subject: Annulation Rendez-vous"));
         }
 
+        [Fact]
+        public void APullBeforeTheSitesReasonsAreSavedKeepsTheBuiltInReasons()
+        {
+            Book(Booking("LEROY", "Anne", Monday.AddDays(15).AddHours(15)));
+
+            Assert.True(AppointementManager.getandaddappointement(Cabinet));
+
+            Assert.Equal(6, BookingreasonsManager.getBookingreasonsGeneral().Count);
+        }
+
         internal static string Value(XElement element, string name)
         {
             return element.Descendants().First(e => e.Name.LocalName == name).Value;

@@ -142,9 +142,9 @@ namespace ManagerDAL.Manager
 
                 MemoryStream ms = new MemoryStream();
                 DataContractJsonSerializer js2 = new DataContractJsonSerializer(typeof(List<JsonModel.Booking>));
-                // This stream is closed by hand but not on exceptions; FileMode.OpenOrCreate would
-                // create the file if it were missing.
-                FileStream stream = new FileStream(PathManager.PathDirectoryJSon + "\\ListBooking.json", FileMode.OpenOrCreate) { Position = 0 };
+                // This stream is closed by hand but not on exceptions; FileMode.Open fails if the
+                // file is missing.
+                FileStream stream = new FileStream(PathManager.PathDirectoryJSon + "\\ListBooking.json", FileMode.Open) { Position = 0 };
 
                 StreamReader reader = new StreamReader(stream);
                 MemoryStream ms2 = new MemoryStream(Encoding.UTF8.GetBytes(reader.ReadToEnd()));
@@ -167,11 +167,10 @@ namespace ManagerDAL.Manager
             try
             {
 
-                // The check looks at the general file, but the read below uses the per-id file,
-                // which OpenOrCreate creates empty when it is absent.
-                if (!File.Exists(PathManager.PathDirectoryJSon + "\\ListBooking.json"))
+                // The check and the read below both use the per-id file.
+                if (!File.Exists(PathManager.PathDirectoryJSon + "\\ListBooking" + id + ".json"))
                 {
-                    CyvelixLog.Error("Le fichier n'existe pas : ListBooking.json");
+                    CyvelixLog.Error("Le fichier n'existe pas : ListBooking" + id + ".json");
                     return null;
 
                 }
@@ -333,7 +332,7 @@ namespace ManagerDAL.Manager
                 // saving the booking-app list does not drop them.
                 if (ifJsonExist(-1))
                 {
-                    foreach (var book in getBookingreasonsGeneral())
+                    foreach (var book in getBookingreasonsJsonGeneral())
                     {
                         if (book.dayMiddle != DayMiddle.JULIEMAILAPP)
                         {
