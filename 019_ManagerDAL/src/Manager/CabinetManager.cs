@@ -64,6 +64,10 @@ namespace ManagerDAL.Manager
             try
             {
                 CabinetInfo = GetInfoCabinet(nameCabinet);
+                if (CabinetInfo == null)
+                {
+                    return false;
+                }
 
                 if (paramWebsite != null)
                 {
