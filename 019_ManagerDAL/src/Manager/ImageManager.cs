@@ -98,8 +98,8 @@ namespace ManagerDAL.Manager
         /// </summary>
         public static Bitmap ReductionImage(string pathImage)
         {
-            Bitmap img = (Bitmap)Image.FromFile(pathImage);
             Bitmap resized = new Bitmap(200, 200);
+            using (Bitmap img = (Bitmap)Image.FromFile(pathImage))
             using (Graphics g = Graphics.FromImage(resized))
             {
 
