@@ -81,6 +81,25 @@ namespace ManagerDAL.Manager
         }
 
         /// <summary>
+        /// Returns every stored entry; a missing file gives an empty list and a read error is thrown.
+        /// </summary>
+        private static List<SETTINGS> ReadAllOptions()
+        {
+            List<SETTINGS> options = new List<SETTINGS>();
+            if (File.Exists(PathManager.PathDirectoryJSon + "\\optionsRdv.json"))
+            {
+                DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(List<SETTINGS>));
+                using (FileStream fileStream = new FileStream(PathManager.PathDirectoryJSon + "\\optionsRdv.json", FileMode.OpenOrCreate))
+                {
+                    StreamReader file = new StreamReader(fileStream);
+                    MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(file.ReadToEnd()));
+                    options = (List<SETTINGS>)jsonSerializer.ReadObject(stream);
+                }
+            }
+            return options;
+        }
+
+        /// <summary>
         /// Replaces the entry with the same IdPraticien, or adds one, then rewrites the whole file.
         /// Entry order is not kept: the saved entry moves to the end.
         /// </summary>
@@ -93,7 +112,7 @@ namespace ManagerDAL.Manager
 
             try
             {
-                var setting = GetAllOptions();
+                var setting = ReadAllOptions();
                 var option = setting?.Find(i => i.IdPraticien == options.IdPraticien.ToString());
                 if (option != null)
                 {
