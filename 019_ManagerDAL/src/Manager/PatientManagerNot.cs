@@ -17,6 +17,7 @@ namespace ManagerDAL.Manager
     {
         public static List<Patient> Listpatient;
         public static List<Patient> ListpatientNot;
+        private static bool lastReadPatientNotFailed;
         /// <summary>
         /// Reloads Listpatient from the database file and returns the open status as text; the file
         /// is closed even when reading throws.
@@ -92,6 +93,10 @@ namespace ManagerDAL.Manager
 
             List<JsonModel.Patient> patients = new List<JsonModel.Patient>();
             patients = GetPatientNot();
+            if (lastReadPatientNotFailed)
+            {
+                return false;
+            }
             if (ContainsPerso(patients, patient))
             {
                 return false;
@@ -105,6 +110,7 @@ namespace ManagerDAL.Manager
                 {
                     jsonSerializer.WriteObject(patientFileStream, patients);
                 }
+                ListpatientNot = patients;
                 return true;
             }
             catch (Exception ex)
@@ -151,6 +157,7 @@ namespace ManagerDAL.Manager
         /// <returns>la liste des patients indésirables</returns>
         public static List<JsonModel.Patient> GetPatientNot()
         {
+            lastReadPatientNotFailed = false;
             try
             {
                 if (System.IO.File.Exists(PathManager.PathDirectoryJSon + "\\ListPatientNot.json"))
@@ -174,6 +181,7 @@ namespace ManagerDAL.Manager
             catch (Exception ex)
             {
                 Cyvelix.Core.Diagnostic.CyvelixLog.Error("Impossible de récupérer la liste des patients indésirables", ex);
+                lastReadPatientNotFailed = true;
                 return new List<JsonModel.Patient>();
             }
         }
