@@ -234,6 +234,22 @@ namespace ManagerDAL.Tests
             Assert.Equal(6, BookingreasonsManager.getBookingreasonsGeneral().Count);
         }
 
+        [Fact]
+        public void PublishingReportsAFailureWhenThePortalCannotBeReached()
+        {
+            IntervalManager.SaveInterval(new Interval { NbrJour = 1, DateTimeStart = Monday, DateTimeEnd = Monday });
+            string upload = UrlManager.UrlUploadConfigTime;
+            UrlManager.UrlUploadConfigTime = "http://127.0.0.1:1/cyvelix/scheduling/v1/slots/upload/";
+            try
+            {
+                Assert.False(ManagerDAL.BootManager.CreateWebSiteExecute());
+            }
+            finally
+            {
+                UrlManager.UrlUploadConfigTime = upload;
+            }
+        }
+
         internal static string Value(XElement element, string name)
         {
             return element.Descendants().First(e => e.Name.LocalName == name).Value;

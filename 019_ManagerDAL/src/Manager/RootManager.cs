@@ -244,6 +244,7 @@ namespace ManagerDAL.Manager
             catch (Exception e)
             {
                 CyvelixLog.Error("Problème lors l'envoi du modelUpload et des slots", e);                
+                return false;
             }
             return true;
         }
@@ -445,7 +446,7 @@ namespace ManagerDAL.Manager
 
             RootObject rootold = new RootObject();
             rootold = RootManager.GetRootWithSlot();
-            var temp = root.providers[idPraticien].dates;
+            var temp = root.providers?[idPraticien].dates;
             CyvelixLog.Info("Debut de la mise à jour du json");
             try
             {
