@@ -118,13 +118,12 @@ namespace ManagerDAL.Manager
                         // search if there is opening time and starting setting the stopping slot and filter time with this setting, if not will jump to the next day item till the interval of the days requested is done
                         if (_openingSlot?.ListOpening!=null)
                         {                            
-                            // The first opening range only narrows the agenda query; each range is
-                            // then cut separately from that result, so later ranges outside the
-                            // first one get no slots.
-                            _filterParam.Starting = refdate.AddHours(_openingSlot.ListOpening[0].debut);
+                            // The agenda query spans from the earliest opening to the latest closing;
+                            // each range is then cut separately from that result.
+                            _filterParam.Starting = refdate.AddHours(_openingSlot.ListOpening.Min(o => o.debut));
                             // Opening bounds are added as hours from midnight, e.g. debut 8.5
                             // gives 08:30.
-                            _filterParam.Stoping = refdate.AddHours(_openingSlot.ListOpening[0].fin);
+                            _filterParam.Stoping = refdate.AddHours(_openingSlot.ListOpening.Max(o => o.fin));
                             allOpenSlotsbyDay.AddRange(AppointementsModel.AllOpenSlots(PathManager.PathCyvelix, _filterParam, providerIndex, room));
                             if (allOpenSlotsbyDay != null)
                             {
