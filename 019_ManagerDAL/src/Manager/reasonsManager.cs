@@ -27,8 +27,8 @@ namespace ManagerDAL.Manager
                 if (listAllreasons == null)
                 {
                     CyvelixLog.Error("Echec lors du test de la liste des motifs");
-                    // Returns null here, but an exception later returns the partly filled object;
-                    // SaveToJson only rejects the null case.
+                    // Returns null here, as an exception later does too;
+                    // SaveToJson rejects the null case.
                     return null;
                 }
                 int index = 1;
@@ -62,7 +62,7 @@ namespace ManagerDAL.Manager
             catch (Exception ex)
             {
                 CyvelixLog.Error("Echec lors de la création des motifs", ex);
-                return motifs;
+                return null;
             }
         }
 
