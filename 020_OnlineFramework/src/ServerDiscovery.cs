@@ -64,6 +64,7 @@ namespace Online.Framework
             try
             {
                 ips = new List<string>();
+                Endpoints = null;
                 OnlineLog.Info("Recherche automatique des hôtes sur le réseau");
 
                 UdpDiscoveryEndpoint endpoint = new UdpDiscoveryEndpoint();
