@@ -33,7 +33,7 @@ namespace RegJCompoV3Com {
                 var p = new Process();
                 {
                     p.StartInfo.FileName = regAsmPath;
-                    p.StartInfo.Arguments = dllComPath;
+                    p.StartInfo.Arguments = "\"" + dllComPath + "\"";
                     // UseShellExecute must be false for output redirection to work.
                     p.StartInfo.UseShellExecute = false;
                     p.StartInfo.RedirectStandardOutput = true;
