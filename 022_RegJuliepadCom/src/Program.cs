@@ -31,13 +31,18 @@ namespace RegJuliepadCom
                 if (!File.Exists(DllCyvelixPad)) { throw new Exception(@"La dll communication avec CyvelixTab non trouvée (CyvelixPadCOM.dll)."); }
                 ProcessStartInfo ProcessInfo = new ProcessStartInfo();
                 ProcessInfo.FileName = regasmexe;
-                ProcessInfo.Arguments = DllCyvelixPad;
+                ProcessInfo.Arguments = "\"" + DllCyvelixPad + "\"";
                 ProcessInfo.UseShellExecute = false;
                 ProcessInfo.RedirectStandardOutput = true;
                 ProcessInfo.RedirectStandardError = true;
-                // Started without waiting for it, so "Done" is printed whatever RegAsm later
-                // reports.
-                Process.Start(ProcessInfo);
+                // Waits for RegAsm and shows its messages before "Done" is printed.
+                using (Process RegAsm = Process.Start(ProcessInfo))
+                {
+                    RegAsm.ErrorDataReceived += (s, e) => { if (e.Data != null) Console.Error.WriteLine(e.Data); };
+                    RegAsm.BeginErrorReadLine();
+                    Console.WriteLine(RegAsm.StandardOutput.ReadToEnd());
+                    RegAsm.WaitForExit();
+                }
                
             }
             catch (Exception ex)
