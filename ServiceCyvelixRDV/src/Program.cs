@@ -8,7 +8,7 @@ using ManagerDAL.Manager;
 namespace ServiceCyvelixRDV
 {
     /// <summary>
-    /// The booking service that the Checker (005) keeps running and the tray program (006) starts
+    /// The booking service that the Checker keeps running and the tray program (WpfCClient) starts
     /// and stops: it pulls the practice's online bookings into the diary when the relay finds the
     /// practice's licence valid (refused, it logs it and pulls nothing), then waits PullInterval
     /// seconds, until it is killed.

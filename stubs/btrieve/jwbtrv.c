@@ -2,8 +2,8 @@
  * jwbtrv.c - a stand-in for the Btrieve engine, written for this project (stubs/btrieve).
  *
  * The practice software keeps its data in Btrieve files reached through a native engine that
- * cannot be had on Linux: 010_InteropOWC imports "JWBtrdll.dll" by ordinals (#1 BTRCALL,
- * #5 WBTRVINIT, #6 WBTRVSTOP; mapped here by InteropOW_C.dll.config), 002_BtrNetLib imports
+ * cannot be had on Linux: InteropOW_C imports "JWBtrdll.dll" by ordinals (#1 BTRCALL,
+ * #5 WBTRVINIT, #6 WBTRVSTOP; mapped here by InteropOW_C.dll.config), BtrNetLib imports
  * btrInit/btrStop/btrCall. This library exports those names and does the engine's job with a
  * file format of its own (it cannot read files made by the real Btrieve):
  *
@@ -23,7 +23,7 @@
  *
  * Key lengths come from the key specs, never from the keyLen argument. A zero-terminated string
  * key (type 11) is read from the caller's key buffer only up to its zero and, when it is the last
- * segment, written back only up to its zero: 010 passes names in buffers of strlen+1 bytes.
+ * segment, written back only up to its zero: InteropOW_C passes names in buffers of strlen+1 bytes.
  *
  * Dup/insertion order of a record whose key changes on update is kept (real Btrieve moves it to
  * the end of its duplicates). Null keys, ACS, locks (+100..+400 biases are accepted and ignored)
@@ -789,7 +789,7 @@ API int WBTRVSTOP(void) {
     pthread_mutex_unlock(&mu);
     return rc;
 }
-/* 002_BtrNetLib's names; its length cell is 4 bytes, read and written here as its low 2 bytes. */
+/* BtrNetLib's names; its length cell is 4 bytes, read and written here as its low 2 bytes. */
 API short btrInit(const char *initString) { return (short)WBTRVINIT(initString); }
 API short btrStop(void) { return (short)WBTRVSTOP(); }
 API int btrCall(short op, void *pos, void *data, unsigned short *len, void *key, unsigned char keyLen, signed char keyNum) {

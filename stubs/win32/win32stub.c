@@ -335,7 +335,7 @@ API int GetPrivateProfileStringA(const char *app, const char *key, const char *d
 API int GetPrivateProfileStringW(const uint16_t *app, const uint16_t *key, const uint16_t *def, uint16_t *buf, int size, const uint16_t *file)
 { return get_profile(app, key, def, buf, size, file, W); }
 
-/* BOOL on Windows; 016 and 019 declare it returning Int64, so all of the register is set. */
+/* BOOL on Windows; Cyvelix.Core and ManagerDAL declare it returning Int64, so all of the register is set. */
 API long WritePrivateProfileStringA(const char *app, const char *key, const char *val, const char *file)
 { return write_profile(app, key, val, file, A); }
 

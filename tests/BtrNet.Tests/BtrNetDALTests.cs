@@ -15,7 +15,7 @@ using static BtrNetLib.Interop.InteropBtrieve;
 
 namespace BtrNet.Tests
 {
-    /// <summary>001 BtrNetDAL: the repositories and file tools on a data folder made by mkbtrdata.</summary>
+    /// <summary>BtrNetDAL: the repositories and file tools on a data folder made by mkbtrdata.</summary>
     public class BtrNetDALTests : IDisposable
     {
         private readonly string dir = DataFolder.Create();

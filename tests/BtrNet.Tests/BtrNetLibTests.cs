@@ -10,7 +10,7 @@ using static BtrNetLib.Interop.InteropBtrieve;
 
 namespace BtrNet.Tests
 {
-    /// <summary>002 BtrNetLib: engine, typed files, whole-file tools, conversions, codecs, Clients2 zone.</summary>
+    /// <summary>BtrNetLib: engine, typed files, whole-file tools, conversions, codecs, Clients2 zone.</summary>
     public class BtrNetLibTests : IDisposable
     {
         private readonly string dir = DataFolder.Create();

@@ -21,7 +21,7 @@ namespace BusinessData.Tests
         private static string Show(AGENDA_M day) =>
             string.Join(" ", day.RDV.Select(r => string.Format("{0}:{1:HHmm}:{2}", r.Fauteuil, (DateTime)r.Hour, r.nom)));
 
-        // ---- the job: 017's sync and 019's booking write the agenda through AdvanceAgendaBaseModel ----
+        // ---- the job: CYVORIA's sync and ManagerDAL's booking write the agenda through AdvanceAgendaBaseModel ----
 
         [Fact]
         public void AppointmentsAreAddedMovedAndDeletedWithTheirRemarksAndChangeLog()

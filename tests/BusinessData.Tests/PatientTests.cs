@@ -38,7 +38,7 @@ namespace BusinessData.Tests
             return (uint)index;
         }
 
-        // ---- the job: 017's patient sync and 019's booking site read and add patients ----
+        // ---- the job: CYVORIA's patient sync and ManagerDAL's booking site read and add patients ----
 
         [Fact]
         public void PatientsAreAddedToBothFilesAndFoundByNumberAndName()
@@ -54,7 +54,7 @@ namespace BusinessData.Tests
             Assert.NotEqual(0, dupont.cli.jwCheck);
             Assert.Equal(1u, ((Client_M)_patients.GetBTRVRow("MARTIN")).cli.etCiv.numero);
 
-            // 019 lists them as PatientHelper.All does: one step per record, key passed back.
+            // ManagerDAL lists them as PatientHelper.All does: one step per record, key passed back.
             var all = PatientHelper.All(_practice.Path, null);
             Assert.Equal(new[] { "1 MARTIN Paul", "2 DUPONT Anne" }, all.Select(p => p.PatientId + " " + p.Name + " " + p.FirstName));
             Assert.Equal(new uint[] { 2 }, PatientHelper.All(_practice.Path, new PatientHelper { PatientId = 99, FirstName = "ann" }).Select(p => p.PatientId));

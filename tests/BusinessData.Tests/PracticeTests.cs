@@ -22,7 +22,7 @@ namespace BusinessData.Tests
         [Fact]
         public void SmsSentAreKeptInTheHistoryAndAllReadBack()
         {
-            // As 019's SmsManager writes and lists them (its paths join with a backslash).
+            // As ManagerDAL's SmsManager writes and lists them (its paths join with a backslash).
             string file = _practice.Path + @"\SMSCLIEN.DAT";
             Assert.True(SmsModel.HistoriserSMS(file, 1, 7, Monday.AddHours(14.5), Monday.AddDays(2)));
             Assert.True(SmsModel.HistoriserSMS(file, 1, 0, Monday.AddHours(9), Monday, "LEROY", "Anne", "0611223344"));
@@ -67,7 +67,7 @@ namespace BusinessData.Tests
         [Fact]
         public void PracticeDetailsKeepTheTokensOfThePractice()
         {
-            // As 004's AuthentificatioHelper stores and renews them.
+            // As Business.Data.Sync's AuthentificatioHelper stores and renews them.
             using (var details = new CabinetDetailsModel())
             {
                 details.SetConnectionPath(_practice["CABDETAI.DAT"]);
@@ -114,7 +114,7 @@ namespace BusinessData.Tests
         [Fact]
         public void PractitionersArePairedAcrossTheTwoConstantFiles()
         {
-            // As 017's sync services list them.
+            // As CYVORIA's sync services list them.
             Constants();
             ConstHelper.GetConstData(_practice.Path, out Cabinet cab, out var prats);
             Assert.Equal(new[] { "1 place du Marché", "25000", "Besançon" }, new[] { cab.Mail, cab.ZipCode, cab.City });
@@ -146,7 +146,7 @@ namespace BusinessData.Tests
             Assert.Equal(new object[] { "Détartrage", 45 }, new object[] { settings.Actes["Bleu"].Description, settings.Actes["Bleu"].Duration });
             Assert.False(settings.Actes.ContainsKey("Rouge"));
             Assert.Equal(15, settings.Actes.Count);
-            // 019 reads its SMS flag from the same file.
+            // ManagerDAL reads its SMS flag from the same file.
             Assert.Equal("1", new IniFile(_practice["CABINET1.INI"]).GetStringValue("SMS", "smsconfig", "0"));
         }
 

@@ -25,7 +25,7 @@ namespace BusinessData.Tests
             finally { agenda.Close(); agenda.Dispose(); }
         }
 
-        // As 019's SlotManager asks for them: one practitioner, a range of days, one chair or all.
+        // As ManagerDAL's SlotManager asks for them: one practitioner, a range of days, one chair or all.
         private IEnumerable<string> Free(DateTime from, DateTime to, byte room = 0)
         {
             List<Slot> slots = AppointementsModel.AllOpenSlots(_practice.Path, new Slot { Starting = from, Stoping = to }, 1, room);

@@ -17,7 +17,7 @@ namespace BusinessDataSync.Tests
 
         public void Dispose() => _practice.Dispose();
 
-        /// <summary>Agenda of practitioner 1 from a week before the Monday of the tests, as 017's SyncRDVService opens it.</summary>
+        /// <summary>Agenda of practitioner 1 from a week before the Monday of the tests, as CYVORIA's SyncRDVService opens it.</summary>
         private AdvanceAgendaBaseModel Agenda()
         {
             var agenda = new AdvanceAgendaBaseModel();
@@ -67,7 +67,7 @@ namespace BusinessDataSync.Tests
             finally { obs.Close(); }
         }
 
-        // ---- the job: a practitioner's agenda is pushed to the platform (Download, as 017 asks) ----
+        // ---- the job: a practitioner's agenda is pushed to the platform (Download, as CYVORIA asks) ----
 
         [Fact]
         public void TheAgendaIsPushedToThePlatformAndASyncWithoutChangeMovesNothing()

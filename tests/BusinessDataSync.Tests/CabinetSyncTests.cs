@@ -38,7 +38,7 @@ namespace BusinessDataSync.Tests
             File.WriteAllBytes(_practice["CONST_W2.DAT"], Bytes(&w2, sizeof(CONST_W2)));
         }
 
-        /// <summary>As 017's SyncCabinetConfigService runs it for practitioner 1 and one kind of settings.</summary>
+        /// <summary>As CYVORIA's SyncCabinetConfigService runs it for practitioner 1 and one kind of settings.</summary>
         private string Sync(IBaseDataProvider platform, Type type)
         {
             SyncOperationStatistics s = new SyncOrchestrator

@@ -7,7 +7,7 @@ namespace BusinessDataSync.Tests
 {
     public class EngineTests
     {
-        // ---- the job: 008 starts the engine with the service and stops it with the service ----
+        // ---- the job: HostSyncService starts the engine with the service and stops it with the service ----
 
         [Fact]
         public void TheEngineIsStartedAndItsStopClosesTheFilesOpen()

@@ -16,7 +16,7 @@ namespace BusinessDataSync.Tests
 
         public void Dispose() => _practice.Dispose();
 
-        /// <summary>As 017's SyncPatientService runs it: the practice's files remote, the platform local, both ways.</summary>
+        /// <summary>As CYVORIA's SyncPatientService runs it: the practice's files remote, the platform local, both ways.</summary>
         private string Sync()
         {
             var patients = new PatientBTRModel();

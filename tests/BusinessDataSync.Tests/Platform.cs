@@ -10,8 +10,8 @@ using JaSyncProviderServices.Contract.Data;
 namespace BusinessDataSync.Tests
 {
     /// <summary>
-    /// In-process stand-in for the platform's data provider services (013's contracts), which need
-    /// SQL Server: the records of one type, kept as 013's services keep them. Records have a local id
+    /// In-process stand-in for the platform's data provider services (JaSyncProviderServices's contracts), which need
+    /// SQL Server: the records of one type, kept as JaSyncProviderServices's services keep them. Records have a local id
     /// and the external id of the practice's record; deletes are soft (IsDeleted); the anchor is the
     /// stamp of the last change and GetItemChanges gives the records changed after an anchor. Each
     /// call works on a copy, as a call over the wire does.

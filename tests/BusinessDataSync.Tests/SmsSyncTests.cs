@@ -28,7 +28,7 @@ namespace BusinessDataSync.Tests
             finally { sms.Close(); sms.Dispose(); }
         }
 
-        /// <summary>As 017's SyncSMSService runs it (Download), or the other way.</summary>
+        /// <summary>As CYVORIA's SyncSMSService runs it (Download), or the other way.</summary>
         private string Sync(SyncDirectionOrder direction) => OnFile(sms =>
         {
             SyncOperationStatistics s = new SyncOrchestrator
@@ -53,7 +53,7 @@ namespace BusinessDataSync.Tests
 
         private string Platform() => string.Join(" ", _platform.Rows.Where(s => !s.IsDeleted).Select(s => $"{s.PatientId}:{s.PatientLastName}:{s.Rdv:ddHHmm}:{s.CyvelixEncodedStatus}"));
 
-        // ---- the job: the SMS history goes to the platform (Download, as 017 asks), and takes its changes in ----
+        // ---- the job: the SMS history goes to the platform (Download, as CYVORIA asks), and takes its changes in ----
 
         [Fact]
         public void TheSmsHistoryIsPushedToThePlatformAndTakesItsChangesIn()

@@ -180,7 +180,7 @@ namespace InteropOWC.Tests
             Assert.Equal(new object[] { 5u, "LEROY", "     5", 4u, "Claire", "1750675123456", "3 rue Haute", "75001", "0601020304", "0145454545", (ushort)4242 },
                          new object[] { r.Patient.numero, r.Patient.nom, r.numPerso, r.Payeur.numero, r.Payeur.prenom, r.numSS, r.adresse1, r.codePost, r.NumTel1, r.NumTel3, r.jwCheck });
 
-            // A record built from a contract has no numPerso (004 UpdatePatient): the stored one stays.
+            // A record built from a contract has no numPerso (Business.Data.Sync UpdatePatient): the stored one stays.
             var change = new CliIndx_M { Patient = new EtCivEx_M { numero = 5, nom = "LEROY-DUC" }, NumTel2 = "0699999999" };
             Assert.True(idx.UpdtaExistingCliIndx(change));
             Assert.Equal(StatusBtr.B_NO_ERROR, idx.IndexNumeroFiche(OpBtr.upDate, 5));
@@ -338,7 +338,7 @@ namespace InteropOWC.Tests
             Assert.Equal(StatusBtr.B_NO_ERROR, agenda.IndexDay(OpBtr.GetEqual, day));
             Assert.Equal(new object[] { 3, date.AddHours(11) }, new object[] { agenda.Day.RDV.Count, agenda.Day.RDV[2].Hour });
 
-            // A shorter list than NbRDV (003 removes without lowering NbRDV) stores the list.
+            // A shorter list than NbRDV (Business.Data removes without lowering NbRDV) stores the list.
             agenda.Day.RDV.RemoveAt(0);
             Assert.Equal(StatusBtr.B_NO_ERROR, agenda.IndexDay(OpBtr.Update, day));
             Assert.Equal(StatusBtr.B_NO_ERROR, agenda.IndexDay(OpBtr.GetEqual, day));

@@ -12,7 +12,7 @@ namespace JaDAL.Tests
 {
     public class ServiceHostTests
     {
-        private static readonly string Site = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "013_JaSyncProviderServices", "Web");
+        private static readonly string Site = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "..", "JaSyncProviderServices", "Web");
 
         [Fact]
         public void EachClientPathHasItsSvcAndTheWebConfigNamesRealTypes()

@@ -8,7 +8,7 @@ using Xunit;
 namespace ManagerDAL.Tests
 {
     /// <summary>
-    /// The Checker (005) keeps the booking service running.
+    /// The Checker keeps the booking service running.
     /// </summary>
     [Collection("practice")]
     public class CheckerTests

@@ -27,7 +27,7 @@ namespace SyncServices.Tests
     public class HostCollection : ICollectionFixture<SyncHost> { }
 
     /// <summary>
-    /// 008's five hosts opened as its Program opens them with Binding=net.tcp:// (one port each), over a
+    /// HostSyncService's five hosts opened as its Program opens them with Binding=net.tcp:// (one port each), over a
     /// practice's data folder made by stubs/btrieve and found through the installation's registry key,
     /// with the sign-in stand-in at the address of App.config.
     /// </summary>

@@ -115,7 +115,7 @@ namespace SyncServices.Tests
             MkBtrData.Create(data, 1);
             try
             {
-                // The platform providers' client (004 BaseDataChannelProvider).
+                // The platform providers' client (Business.Data.Sync BaseDataChannelProvider).
                 var client = new TokenClient(new HttpClient(), new TokenClientOptions
                 {
                     Address = ConfigurationManager.AppSettings["TokenEndpoint"],

@@ -16,7 +16,7 @@ namespace TaskService.Tests
     public class HostTaskLauncherTests
     {
         /// <summary>
-        /// 009 started as the README says, from a copy of its program folder with a plugin task in Tasks: the
+        /// HostTaskLauncherService started as the README says, from a copy of its program folder with a plugin task in Tasks: the
         /// host opens on net.tcp and connects to itself (Initialize, SetAllTaskRecurring with Delay), the plugin
         /// runs every Delay, and a stop releases it through the self-client's Release.
         /// </summary>
@@ -59,7 +59,7 @@ namespace TaskService.Tests
         }
 
         /// <summary>
-        /// 009's host stopped and then started again by the service manager in the same process: the host
+        /// HostTaskLauncherService's host stopped and then started again by the service manager in the same process: the host
         /// opens again on its endpoint and its self-client connects again and sets the tasks to recur.
         /// </summary>
         [Fact]

@@ -14,7 +14,7 @@ using TaskFactory = Cyvelix.TaskService.Model.Factory.TaskFactory;
 namespace TaskService.Tests
 {
     /// <summary>
-    /// A patient sync service on loopback net.tcp, as 008 hosts them with Binding=net.tcp://: it answers
+    /// A patient sync service on loopback net.tcp, as HostSyncService hosts them with Binding=net.tcp://: it answers
     /// Open and IsAlive as told, reports a status to its caller on Synchronize and keeps the calls it got.
     /// </summary>
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single, ConcurrencyMode = ConcurrencyMode.Multiple)]
@@ -113,7 +113,7 @@ namespace TaskService.Tests
         }
 
         /// <summary>
-        /// 008's own patient service, hosted as its Program hosts it with Binding=net.tcp://: the task opens it
+        /// HostSyncService's own patient service, hosted as its Program hosts it with Binding=net.tcp://: the task opens it
         /// and asks whether it is alive. Without the platform (Mono can't make its issued-token channels) Open
         /// answers No and IsAlive false, so the task reports it not alive and never synchronizes.
         /// </summary>

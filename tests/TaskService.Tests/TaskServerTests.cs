@@ -10,7 +10,7 @@ namespace TaskService.Tests
     public class TaskServerTests
     {
         /// <summary>
-        /// The task server as 009's self-client drives it, with a plugin put in its Tasks folder after the start:
+        /// The task server as HostTaskLauncherService's self-client drives it, with a plugin put in its Tasks folder after the start:
         /// a refresh finds it and gives it the all-task recurrence; one task's recurrence is set by name.
         /// </summary>
         [Fact]

@@ -13,8 +13,8 @@ using Xunit;
 namespace Wpf.Tests
 {
     /// <summary>
-    /// 014's ServiceModel, the tray client's connection to one sync service, over loopback net.tcp: a patient
-    /// sync service on this side answers Open as the 017 services do and reports its work through the callback.
+    /// CYVORIAClient's ServiceModel, the tray client's connection to one sync service, over loopback net.tcp: a patient
+    /// sync service on this side answers Open as the CYVORIA services do and reports its work through the callback.
     /// </summary>
     public class CyvoriaServiceModelTests : IDisposable
     {

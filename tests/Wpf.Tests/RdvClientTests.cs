@@ -18,8 +18,8 @@ namespace Wpf.Tests
     public class RdvCollection : ICollectionFixture<RdvPractice> { }
 
     /// <summary>
-    /// A practice for 006's pages: a data folder made by the engine stand-in's tool with one patient, named
-    /// by the registry value that 019's PathManager reads (Mono's registry, under MONO_REGISTRY_PATH).
+    /// A practice for WpfCClient's pages: a data folder made by the engine stand-in's tool with one patient, named
+    /// by the registry value that ManagerDAL's PathManager reads (Mono's registry, under MONO_REGISTRY_PATH).
     /// </summary>
     public sealed class RdvPractice : IDisposable
     {
@@ -56,7 +56,7 @@ namespace Wpf.Tests
     }
 
     /// <summary>
-    /// 006's pages as their view models join them to 019: the list of unwanted patients, the appointment
+    /// WpfCClient's pages as their view models join them to ManagerDAL: the list of unwanted patients, the appointment
     /// history, the new-version marker of the header.
     /// </summary>
     [Collection("rdv")]

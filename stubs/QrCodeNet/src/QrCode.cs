@@ -1,5 +1,5 @@
 // Stand-in for QrCode.Net (assembly Gma.QrCodeNet.Encoding), written for this project because the package
-// is not served. It holds only what 006's QR page uses: the QrCodeImgControl showing its Text as a QR
+// is not served. It holds only what WpfCClient's QR page uses: the QrCodeImgControl showing its Text as a QR
 // code, its GetQrMatrix(), and the DrawingBrushRenderer that turns the matrix into a bitmap. The code is
 // encoded by the served QRCoder package.
 using System.Windows;

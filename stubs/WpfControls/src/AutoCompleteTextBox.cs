@@ -1,5 +1,5 @@
 // Stand-in for the WpfControls assembly's auto-complete editor (namespace WpfControls.Editors), written for
-// this project because the package is not served. It holds only what 006 uses: ISuggestionProvider, and
+// this project because the package is not served. It holds only what WpfCClient uses: ISuggestionProvider, and
 // an AutoCompleteTextBox with Provider, DisplayMember and SelectedItem; typing asks the provider and lists
 // its suggestions below the box by their DisplayMember, and picking one sets SelectedItem.
 using System;

@@ -1,5 +1,5 @@
 // Stand-in for the WpfControls assembly's colour picker (namespace Customcontrols), written for this
-// project because the package is not served. It holds only what 006 uses: a drop-down of the named
+// project because the package is not served. It holds only what WpfCClient uses: a drop-down of the named
 // colours with SelectedIndex and SelectedColor (the web colour the mini-site is given).
 using System.Linq;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// Stand-in (stubs/online): the online booking portal that 019 ManagerDAL publishes to
+// Stand-in (stubs/online): the online booking portal that ManagerDAL publishes to
 // (UrlManager's Hote). It keeps what the practice sends (slots per practitioner and day, booking
 // reasons, short addresses) and the bookings patients make, and answers from them.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in (stubs/online): the relay server of 019 ManagerDAL (UrlManager's serverNodeJs and
+// Stand-in (stubs/online): the relay server of ManagerDAL (UrlManager's serverNodeJs and
 // serverNodeJsTrace). It keeps the actions the practices log, and answers licence requests: no
 // licence was ever issued by this stand-in, so every licence is refused.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in (stubs/online): the SMS SOAP service (IEnvoiSMS) that 019 ManagerDAL's SmsManager calls
+// Stand-in (stubs/online): the SMS SOAP service (IEnvoiSMS) that ManagerDAL's SmsManager calls
 // through its "ClientSMS" endpoint, hosted with WCF on a BasicHttpBinding. It keeps the recipients
 // (TraiteDestinataires) and the SMS sends (TraiteEnvoi) it receives, as their XML, and accepts them;
 // the other operations of the contract are refused with a fault.
