@@ -220,11 +220,11 @@ namespace BtrNetLib.Converter
                 {
                     // Retries through GetRuntimeFields when the public-field lookup fails, for
                     // example when the field is not public.
-                    var annoye = btrData.GetType().GetRuntimeFields().Where(c => c.Name == convAttr.BtrField1).FirstOrDefault();
+                    var runtimeField = btrData.GetType().GetRuntimeFields().Where(c => c.Name == convAttr.BtrField1).FirstOrDefault();
 
-                    if (annoye != null)
+                    if (runtimeField != null)
                     {
-                        btrClass = (ValueType)annoye.GetValue(btrData);
+                        btrClass = (ValueType)runtimeField.GetValue(btrData);
                     }
                     else
                     {
