@@ -1243,29 +1243,29 @@ namespace Business.Data.Sync
             }
 
             // filter unknowed operation.
-            var searchor = agenda.GetAppointement(intid.Value);
+            var storedAppointment = agenda.GetAppointement(intid.Value);
 
             // pastRdv is rebuilt from the stored entry found by key. It tells the agenda which
             // entry to replace or delete. GetAppointement returns null when the doctor in the key
             // differs or no entry matches.
             RV_AGENDA_M pastRdv = null;
 
-            if (searchor != null)
+            if (storedAppointment != null)
             {
                 pastRdv = new RV_AGENDA_M
                 {
-                    nom = searchor.Nom,
-                    prenom = searchor.Prenom,
-                    Hour = searchor.DateRv,
-                    Duration = searchor.EndRv - searchor.DateRv,
-                    DelaiSms = searchor.EstRappelSMS ? (byte)1 : (byte)0,
-                    Fauteuil = (sbyte)searchor.FauteuilId,
-                    Fiche = (uint)searchor.PatientId,
-                    PhoneNumber = searchor.Telephone,
-                    Remark = searchor.Observation,
+                    nom = storedAppointment.Nom,
+                    prenom = storedAppointment.Prenom,
+                    Hour = storedAppointment.DateRv,
+                    Duration = storedAppointment.EndRv - storedAppointment.DateRv,
+                    DelaiSms = storedAppointment.EstRappelSMS ? (byte)1 : (byte)0,
+                    Fauteuil = (sbyte)storedAppointment.FauteuilId,
+                    Fiche = (uint)storedAppointment.PatientId,
+                    PhoneNumber = storedAppointment.Telephone,
+                    Remark = storedAppointment.Observation,
 
-                    Colors = searchor.ColorCode,
-                    Flags = (sbyte)searchor.RdvStatusEncoded
+                    Colors = storedAppointment.ColorCode,
+                    Flags = (sbyte)storedAppointment.RdvStatusEncoded
                 };
             }
             else
@@ -1667,29 +1667,29 @@ namespace Business.Data.Sync
                 return false;
             }
 
-            var searchor = agenda.GetAppointement(intid.Value);
+            var storedAppointment = agenda.GetAppointement(intid.Value);
 
             RV_AGENDA_M rdv = null;
 
-            if (searchor != null)
+            if (storedAppointment != null)
             {
                 // An appointment from another doctor's agenda is never deleted here.
-                if (agenda.DoctorId != searchor.PraticienId)
+                if (agenda.DoctorId != storedAppointment.PraticienId)
                 {
                     return false;
                 }
 
                 rdv = new RV_AGENDA_M
                 {
-                    nom = searchor.Nom,
-                    prenom = searchor.Prenom,
-                    Hour = searchor.DateRv,
-                    Duration = searchor.EndRv - searchor.DateRv,
-                    DelaiSms = searchor.EstRappelSMS ? (byte)1 : (byte)0,
-                    Fauteuil = (sbyte)searchor.FauteuilId,
-                    Fiche = (uint)searchor.PatientId,
-                    PhoneNumber = searchor.Telephone,
-                    Remark = searchor.Observation
+                    nom = storedAppointment.Nom,
+                    prenom = storedAppointment.Prenom,
+                    Hour = storedAppointment.DateRv,
+                    Duration = storedAppointment.EndRv - storedAppointment.DateRv,
+                    DelaiSms = storedAppointment.EstRappelSMS ? (byte)1 : (byte)0,
+                    Fauteuil = (sbyte)storedAppointment.FauteuilId,
+                    Fiche = (uint)storedAppointment.PatientId,
+                    PhoneNumber = storedAppointment.Telephone,
+                    Remark = storedAppointment.Observation
                 };
             }
             else
