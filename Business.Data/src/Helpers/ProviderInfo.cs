@@ -259,12 +259,12 @@ namespace Business.Data.Helpers
                 string[] dates = strDate.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var strNoSpaces in dates)
                 {
-                    ushort datetusho = 0;
+                    ushort packedDate = 0;
                     // Dates are packed into a ushort and converted by the interop helper;
                     // unparsable entries are skipped.
-                    if (ushort.TryParse(strNoSpaces, out datetusho))
+                    if (ushort.TryParse(strNoSpaces, out packedDate))
                     {
-                        ValueType date = InteropOWUtils_C.DateJJJAAToDateTime(datetusho);
+                        ValueType date = InteropOWUtils_C.DateJJJAAToDateTime(packedDate);
                         if (date != null)
                             SpecialDaysClosed.Add((DateTime)date);
                     }
@@ -278,13 +278,13 @@ namespace Business.Data.Helpers
                 string[] dates = strDate.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var strNoSpaces in dates) // Dates ou périodes : x , jours1 - jours2 , ...
                 {
-                    ushort datetusho = 0;
+                    ushort packedDate = 0;
                     if (!strNoSpaces.Contains('-'))
                     {
                         // Unlike the holiday loop, a failed parse here passes 0 and the cast
                         // throws if the helper returns null.
-                        ushort.TryParse(strNoSpaces, out datetusho);
-                        SpecialDaysClosed.Add((DateTime)InteropOWUtils_C.DateJJJAAToDateTime(datetusho));
+                        ushort.TryParse(strNoSpaces, out packedDate);
+                        SpecialDaysClosed.Add((DateTime)InteropOWUtils_C.DateJJJAAToDateTime(packedDate));
                     }
                     else
                     {
@@ -292,9 +292,9 @@ namespace Business.Data.Helpers
                         List<ValueType> dt = new List<ValueType>();
                         foreach (var dtStr in array)
                         {
-                            ushort.TryParse(dtStr, out datetusho);
-                            if (datetusho > 0)
-                                dt.Add(InteropOWUtils_C.DateJJJAAToDateTime(datetusho));
+                            ushort.TryParse(dtStr, out packedDate);
+                            if (packedDate > 0)
+                                dt.Add(InteropOWUtils_C.DateJJJAAToDateTime(packedDate));
                         }
                         // A range needs two valid dates; one valid end leaves dt[1] out of range
                         // and throws. Each day is added inclusively, e.g. a 3-day gap adds 4
@@ -328,10 +328,10 @@ namespace Business.Data.Helpers
                 string[] dates = strDate.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (var strNoSpaces in dates)
                 {
-                    ushort datetusho = 0;
-                    if (ushort.TryParse(strNoSpaces, out datetusho))
+                    ushort packedDate = 0;
+                    if (ushort.TryParse(strNoSpaces, out packedDate))
                     {
-                        ValueType datetime = InteropOWUtils_C.DateJJJAAToDateTime(datetusho);
+                        ValueType datetime = InteropOWUtils_C.DateJJJAAToDateTime(packedDate);
                         if (datetime != null)
                         {
                             // Several keys for one date are OR-ed together, e.g. open AM and close
