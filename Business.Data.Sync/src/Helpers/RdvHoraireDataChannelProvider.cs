@@ -84,9 +84,9 @@ namespace Business.Data.Sync.Helpers
             // If no token can be obtained, _serviceChanell stays null. Every method then takes its
             // "null service channel" branch and returns null, false or -1 without contacting the
             // service.
-            var dwm = GetToken();
-            if (dwm != null)
-                _serviceChanell = _factory.CreateChannelWithIssuedToken(dwm);
+            var token = GetToken();
+            if (token != null)
+                _serviceChanell = _factory.CreateChannelWithIssuedToken(token);
         }
         #region IBaseDataProvider actions
 
@@ -113,12 +113,12 @@ namespace Business.Data.Sync.Helpers
                     if (ex.GetType() == typeof(System.ServiceModel.Security.MessageSecurityException) || ex.GetType() == typeof(System.ServiceModel.CommunicationObjectFaultedException))
                     {
                         OnlineLog.Warning("RdvHoraireDataChannelProvider.IsAuthentified - Token needs to be updated.");
-                        var dwm = GetToken();
-                        if (dwm != null)
+                        var token = GetToken();
+                        if (token != null)
                         {
                             // The channel is replaced, not the factory. The faulted channel is
                             // simply dropped by reassigning the field.
-                            _serviceChanell = _factory.CreateChannelWithIssuedToken(dwm);
+                            _serviceChanell = _factory.CreateChannelWithIssuedToken(token);
                             Online.Framework.OnlineLog.Info("RdvHoraireDataChannelProvider.IsAuthentified - End.");
                             // The retry sits outside any try block. If the second call fails too,
                             // its exception propagates to the caller instead of being turned into
@@ -165,10 +165,10 @@ namespace Business.Data.Sync.Helpers
                     if (ex.GetType() == typeof(System.ServiceModel.Security.MessageSecurityException) || ex.GetType() == typeof(System.ServiceModel.CommunicationObjectFaultedException))
                     {
                         OnlineLog.Warning("RdvHoraireDataChannelProvider.GetOpeningTimeAnchor - Token needs to be updated.");
-                        var dwm = GetToken();
-                        if (dwm != null)
+                        var token = GetToken();
+                        if (token != null)
                         {
-                            _serviceChanell = _factory.CreateChannelWithIssuedToken(dwm);
+                            _serviceChanell = _factory.CreateChannelWithIssuedToken(token);
                             Online.Framework.OnlineLog.Info(string.Format("RdvHoraireDataChannelProvider.GetOpeningTimeAnchor - End For Doc {0}.", nDoctorFilter));
                             return _serviceChanell.GetOpeningTimeAnchor(DoctorId);
                         }
@@ -208,10 +208,10 @@ namespace Business.Data.Sync.Helpers
                     if (ex.GetType() == typeof(System.ServiceModel.Security.MessageSecurityException) || ex.GetType() == typeof(System.ServiceModel.CommunicationObjectFaultedException))
                     {
                         OnlineLog.Warning("RdvHoraireDataChannelProvider.GetOpeningTimeChange - Token needs to be updated.");
-                        var dwm = GetToken();
-                        if (dwm != null)
+                        var token = GetToken();
+                        if (token != null)
                         {
-                            _serviceChanell = _factory.CreateChannelWithIssuedToken(dwm);
+                            _serviceChanell = _factory.CreateChannelWithIssuedToken(token);
                             Online.Framework.OnlineLog.Info(string.Format("RdvHoraireDataChannelProvider.GetOpeningTimeChange - End For Doc {0}.", nDoctorFilter));
                             return _serviceChanell.GetOpeningTimeChange(anchor, DoctorId);
                         }
@@ -279,10 +279,10 @@ namespace Business.Data.Sync.Helpers
                     if (ex.GetType() == typeof(System.ServiceModel.Security.MessageSecurityException) || ex.GetType() == typeof(System.ServiceModel.CommunicationObjectFaultedException))
                     {
                         OnlineLog.Warning("RdvHoraireDataChannelProvider.Insert - Token needs to be updated.");
-                        var dwm = GetToken();
-                        if (dwm != null)
+                        var token = GetToken();
+                        if (token != null)
                         {
-                            _serviceChanell = _factory.CreateChannelWithIssuedToken(dwm);
+                            _serviceChanell = _factory.CreateChannelWithIssuedToken(token);
                             Online.Framework.OnlineLog.Info(string.Format("RdvHoraireDataChannelProvider.Insert - End opening time: {0} / {1}.", dataToInsert?.OuvertureAM.ToString(), dataToInsert?.FermeturePM.ToString()));
                             return _serviceChanell.Insert(dataToInsert);
                         }
@@ -325,10 +325,10 @@ namespace Business.Data.Sync.Helpers
                     if (ex.GetType() == typeof(System.ServiceModel.Security.MessageSecurityException) || ex.GetType() == typeof(System.ServiceModel.CommunicationObjectFaultedException))
                     {
                         OnlineLog.Warning("RdvHoraireDataChannelProvider.Update - Token needs to be updated.");
-                        var dwm = GetToken();
-                        if (dwm != null)
+                        var token = GetToken();
+                        if (token != null)
                         {
-                            _serviceChanell = _factory.CreateChannelWithIssuedToken(dwm);
+                            _serviceChanell = _factory.CreateChannelWithIssuedToken(token);
                             Online.Framework.OnlineLog.Info(string.Format("RdvHoraireDataChannelProvider.Update - End opening time: {0} / {1}.", withOpeningTime?.OuvertureAM.ToString(), withOpeningTime?.FermeturePM.ToString()));
                             return _serviceChanell.Update(nId, withOpeningTime);
                         }
@@ -370,10 +370,10 @@ namespace Business.Data.Sync.Helpers
                     if (ex.GetType() == typeof(System.ServiceModel.Security.MessageSecurityException) || ex.GetType() == typeof(System.ServiceModel.CommunicationObjectFaultedException))
                     {
                         OnlineLog.Warning("RdvHoraireDataChannelProvider.Contains - Token needs to be updated.");
-                        var dwm = GetToken();
-                        if (dwm != null)
+                        var token = GetToken();
+                        if (token != null)
                         {
-                            _serviceChanell = _factory.CreateChannelWithIssuedToken(dwm);
+                            _serviceChanell = _factory.CreateChannelWithIssuedToken(token);
                             OnlineLog.Info(string.Format("RdvHoraireDataChannelProvider.Contains - End with {0}", strExternalID));
                             // The retry passes the same out parameter again, so Id reflects only
                             // the second call.
@@ -415,10 +415,10 @@ namespace Business.Data.Sync.Helpers
                     if (ex.GetType() == typeof(System.ServiceModel.Security.MessageSecurityException) || ex.GetType() == typeof(System.ServiceModel.CommunicationObjectFaultedException))
                     {
                         OnlineLog.Warning("RdvHoraireDataChannelProvider.Get - Token needs to be updated.");
-                        var dwm = GetToken();
-                        if (dwm != null)
+                        var token = GetToken();
+                        if (token != null)
                         {
-                            _serviceChanell = _factory.CreateChannelWithIssuedToken(dwm);
+                            _serviceChanell = _factory.CreateChannelWithIssuedToken(token);
                             Online.Framework.OnlineLog.Info(string.Format("RdvHoraireDataChannelProvider.Get - End with {0}", Id));
                             return _serviceChanell.Get(Id);
                         }
@@ -456,10 +456,10 @@ namespace Business.Data.Sync.Helpers
                     if (ex.GetType() == typeof(System.ServiceModel.Security.MessageSecurityException) || ex.GetType() == typeof(System.ServiceModel.CommunicationObjectFaultedException))
                     {
                         OnlineLog.Warning("RdvHoraireDataChannelProvider.Delete - Token needs to be updated.");
-                        var dwm = GetToken();
-                        if (dwm != null)
+                        var token = GetToken();
+                        if (token != null)
                         {
-                            _serviceChanell = _factory.CreateChannelWithIssuedToken(dwm);
+                            _serviceChanell = _factory.CreateChannelWithIssuedToken(token);
                             Online.Framework.OnlineLog.Info(string.Format("RdvHoraireDataChannelProvider.End - Begin with {0}", nId));
                             return _serviceChanell.Delete(nId);
                         }
@@ -500,10 +500,10 @@ namespace Business.Data.Sync.Helpers
                     if (ex.GetType() == typeof(System.ServiceModel.Security.MessageSecurityException) || ex.GetType() == typeof(System.ServiceModel.CommunicationObjectFaultedException))
                     {
                         // Renewal happens without the warning log the other operations emit.
-                        var dwm = GetToken();
-                        if (dwm != null)
+                        var token = GetToken();
+                        if (token != null)
                         {
-                            _serviceChanell = _factory.CreateChannelWithIssuedToken(dwm);
+                            _serviceChanell = _factory.CreateChannelWithIssuedToken(token);
                             return _serviceChanell.GetModelType();
                         }
                     }
