@@ -534,8 +534,8 @@ namespace Business.Data.Sync
             if (provider is IPraticienDataProvider && data.GetType() == typeof(PraticienDataContract))
             {
                 var pDCP = provider as IPraticienDataProvider;
-                var eleve = (PraticienDataContract)data;
-                return pDCP.Insert(eleve);
+                var praticien = (PraticienDataContract)data;
+                return pDCP.Insert(praticien);
             }
             else
             if (provider is IExtraWorkingTimeDataProvider && data.GetType() == typeof(ExtraWorkTimeDataContract))
@@ -654,15 +654,15 @@ namespace Business.Data.Sync
             else
             if (provider is IPraticienDataProvider && data is PraticienDataContract)
             {
-                var eleve = provider as IPraticienDataProvider;
+                var praticienProvider = provider as IPraticienDataProvider;
                 int Id = -1;
                 string docID = id.ToString();
 
-                if (eleve.Contains(docID, out Id))
+                if (praticienProvider.Contains(docID, out Id))
                 {
                     if (Id > -1)
                     {
-                        if (eleve.Update(Id, (PraticienDataContract)data))
+                        if (praticienProvider.Update(Id, (PraticienDataContract)data))
                         {
                             return Id;
                         }
@@ -852,16 +852,16 @@ namespace Business.Data.Sync
             else
             if (provider is IPraticienDataProvider)
             {
-                var eleve = provider as IPraticienDataProvider;
+                var praticienProvider = provider as IPraticienDataProvider;
                 int Id = -1;
 
                 string docID = id.ToString();
 
-                if (eleve.Contains(docID, out Id))
+                if (praticienProvider.Contains(docID, out Id))
                 {
                     if (Id > -1)
                     {
-                        return eleve.Delete(Id);
+                        return praticienProvider.Delete(Id);
                     }
                 }
             }
