@@ -351,7 +351,6 @@ namespace BtrNetDAL
             {
                 // CLOSE / REOPEN ==> reconstruction INDEX
                 BtrFileBase<btrClients3Data> btrF = new BtrFileBase<btrClients3Data>(BtrNetDALManager.FILE_CLIENTS_DAT);
-                var toto = new BtrFileBase<btrClients3Data>(BtrNetDALManager.FILE_CLIENTS_DAT);
                 var retOp = (short)btrF.Open();
                 if (retOp != (short)BtrErrorEnum.ERR_NO)
                 {
