@@ -321,7 +321,7 @@ namespace BtrNetDAL
                 BtrieveFileInfo info = null;
                 var data = new btrFileSpec();
                 var btrFile = new BtrFileBase<btrFileSpec>(fileFullName);
-                if ((short)BtrErrorEnum.ERR_NO == (short)btrFile.Open())
+                if ((short)BtrErrorEnum.ERR_NO == btrFile.Open())
                 {
                     // B_GET_STAT with key number -1 fills data with the file specification.
                     if (BtrErrorEnum.ERR_NO == btrFile.Index(BtrOperationEnum.B_GET_STAT, -1, ref data, null))
@@ -351,7 +351,7 @@ namespace BtrNetDAL
             {
                 // CLOSE / REOPEN ==> reconstruction INDEX
                 BtrFileBase<btrClients3Data> btrF = new BtrFileBase<btrClients3Data>(BtrNetDALManager.FILE_CLIENTS_DAT);
-                var retOp = (short)btrF.Open();
+                var retOp = btrF.Open();
                 if (retOp != (short)BtrErrorEnum.ERR_NO)
                 {
                     Logger.Error(string.Format("Erreur addPatient3: Open file {0}", BtrNetDALManager.FILE_CLIENTS_DAT));

@@ -146,7 +146,7 @@ namespace BtrNetDAL.Repository
 
                 BtrErrorEnum op = BtrErrorEnum.NoError;
                 var btrAgenda = new BtrFileBase<btrAgendaDay>(string.Format(BtrNetDALManager.FILE_AGENDA_DAT, numCab));
-                short retOp = (short)btrAgenda.Open(0); // Btrieve.B_NORMAL
+                short retOp = btrAgenda.Open(0); // Btrieve.B_NORMAL
                 if (retOp != 0)
                 {
                     throw new Exception(string.Format("Erreur Open file:{0}", string.Format(BtrNetDALManager.FILE_AGENDA_DAT, numCab)));
@@ -233,7 +233,7 @@ namespace BtrNetDAL.Repository
             btrAgendaDay dataAgenda = new btrAgendaDay();
 
             var btrAgenda = new BtrFileBase<btrAgendaDay>(string.Format(BtrNetDALManager.FILE_AGENDA_DAT, numCab));
-            short retOp = (short)btrAgenda.Open(0);
+            short retOp = btrAgenda.Open(0);
             if (retOp != 0)
             {
                 throw BtrNetDALManager.GetBtrNetException((BtrErrorEnum)retOp, string.Format("Erreur getAgendaDay: Open file {0}", string.Format(BtrNetDALManager.FILE_AGENDA_DAT, numCab)));
@@ -310,7 +310,7 @@ namespace BtrNetDAL.Repository
             // Each practitioner has a separate agenda file, named from FILE_AGENDA_DAT and
             // NumeroCabinet.
             var btrAgenda = new BtrFileBase<btrAgendaDay>(string.Format(BtrNetDALManager.FILE_AGENDA_DAT, item.NumeroCabinet));
-            short retOp = (short)btrAgenda.Open(0);
+            short retOp = btrAgenda.Open(0);
             if (retOp != 0)
             {
                 throw BtrNetDALManager.GetBtrNetException((BtrErrorEnum)retOp, string.Format("Erreur getAgendaDay: Open file {0}", string.Format(BtrNetDALManager.FILE_AGENDA_DAT, item.NumeroCabinet)));
@@ -437,7 +437,7 @@ namespace BtrNetDAL.Repository
             btrAgendaDay dataAgenda = new btrAgendaDay();
 
             var btrAgenda = new BtrFileBase<btrAgendaDay>(string.Format(BtrNetDALManager.FILE_AGENDA_DAT, item.NumeroCabinet));
-            short retOp = (short)btrAgenda.Open(0);
+            short retOp = btrAgenda.Open(0);
             if (retOp != 0)
             {
                 throw BtrNetDALManager.GetBtrNetException((BtrErrorEnum)retOp, string.Format("Erreur removeRdv: Open file {0}", string.Format(BtrNetDALManager.FILE_AGENDA_DAT, item.NumeroCabinet)));
@@ -529,7 +529,7 @@ namespace BtrNetDAL.Repository
             btrAgendaDay dataAgenda = new btrAgendaDay();
 
             var btrAgenda = new BtrFileBase<btrAgendaDay>(string.Format(BtrNetDALManager.FILE_AGENDA_DAT, item.NumeroCabinet));
-            short retOp = (short)btrAgenda.Open(0);
+            short retOp = btrAgenda.Open(0);
             if (retOp != 0)
             {
                 throw BtrNetDALManager.GetBtrNetException((BtrErrorEnum)retOp, string.Format("Erreur removeRdv: Open file {0}", string.Format(BtrNetDALManager.FILE_AGENDA_DAT, item.NumeroCabinet)));

@@ -66,7 +66,7 @@ namespace BtrNetDAL.Repository
 
                 // Ouverture fichier QuestMedData
                 BtrFileBase<btrQuestMed> btrFile = new BtrFileBase<btrQuestMed>(BtrNetDALManager.FILE_QMEDICAL_DAT);
-                if ((short)btrFile.Open(0) != (short)BtrErrorEnum.Success)
+                if (btrFile.Open(0) != (short)BtrErrorEnum.Success)
                 {
                     Logger.Error($"Erreur Open file:{BtrNetDALManager.FILE_QMEDICAL_DAT}");
                     return null;

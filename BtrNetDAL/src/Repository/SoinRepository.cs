@@ -119,7 +119,7 @@ namespace BtrNetDAL.Repository
             btrFileSpec btrFileSpec = new btrFileSpec();
 
             BtrFileBase<btrFileSpec> btrFile = new BtrFileBase<btrFileSpec>(BtrNetDALManager.FILE_SOINS_DAT);
-            short status = (short)btrFile.Open(0);
+            short status = btrFile.Open(0);
             if (status == (short)BtrErrorEnum.Success)
             {
                 if (btrFile.Index(BtrOperationEnum.GetFileSpecification, ref btrFileSpec) != BtrErrorEnum.Success)
@@ -182,7 +182,7 @@ namespace BtrNetDAL.Repository
 
                 // Ouverture fichier SoinsData
                 BtrFileBase<btrSoinsData> btrFile = new BtrFileBase<btrSoinsData>(BtrNetDALManager.FILE_SOINS_DAT);
-                if ((short)btrFile.Open(0) != (short)BtrErrorEnum.Success)
+                if (btrFile.Open(0) != (short)BtrErrorEnum.Success)
                 {
                     Logger.Error($"Erreur Open file:{BtrNetDALManager.FILE_SOINS_DAT}");
                     return null;
@@ -232,7 +232,7 @@ namespace BtrNetDAL.Repository
                 btrSoins2Data donnee = new btrSoins2Data();
 
                 BtrFileBase<btrSoins2Data> btrFile = new BtrFileBase<btrSoins2Data>(BtrNetDALManager.FILE_SOINS2_DAT);
-                if ((short)btrFile.Open(0) != (short)BtrErrorEnum.Success)
+                if (btrFile.Open(0) != (short)BtrErrorEnum.Success)
                 {
                     Logger.Error($"Erreur Open file:{BtrNetDALManager.FILE_SOINS2_DAT}");
                     return null;
@@ -266,7 +266,7 @@ namespace BtrNetDAL.Repository
             }
 
             BtrFileBase<btrSoinsData> btrFile = new BtrFileBase<btrSoinsData>(BtrNetDALManager.FILE_SOINS_DAT);
-            short returnStatus = (short)btrFile.Open(0);
+            short returnStatus = btrFile.Open(0);
             if (returnStatus != (short)BtrErrorEnum.Success)
             {
                 Logger.Error($"Erreur addSoin: Open file {BtrNetDALManager.FILE_SOINS_DAT}");
@@ -336,7 +336,7 @@ namespace BtrNetDAL.Repository
             }
 
             BtrFileBase<btrSoins2Data> btrFile = new BtrFileBase<btrSoins2Data>(BtrNetDALManager.FILE_SOINS2_DAT);
-            short btrStatus = (short)btrFile.Open(0);
+            short btrStatus = btrFile.Open(0);
             if (btrStatus != (short)BtrErrorEnum.Success)
             {
                 Logger.Error($"Erreur addSoin2: Open file {BtrNetDALManager.FILE_SOINS2_DAT}");
@@ -383,7 +383,7 @@ namespace BtrNetDAL.Repository
             }
 
             BtrFileBase<btrSoinsData> btrFile = new BtrFileBase<btrSoinsData>(BtrNetDALManager.FILE_SOINS_DAT);
-            var btrStatus = (short)btrFile.Open(0);
+            var btrStatus = btrFile.Open(0);
             if (btrStatus != (short)BtrErrorEnum.Success)
             {
                 Logger.Error($"Erreur updateSoin: Open file {BtrNetDALManager.FILE_SOINS_DAT}");
@@ -426,7 +426,7 @@ namespace BtrNetDAL.Repository
             }
 
             BtrFileBase<btrSoins2Data> btrFile = new BtrFileBase<btrSoins2Data>(BtrNetDALManager.FILE_SOINS2_DAT);
-            var btrStatus = (short)btrFile.Open(0);
+            var btrStatus = btrFile.Open(0);
             if (btrStatus != (short)BtrErrorEnum.Success)
             {
                 Logger.Error($"Erreur updateSoin2: Open file {BtrNetDALManager.FILE_SOINS2_DAT}");
@@ -464,7 +464,7 @@ namespace BtrNetDAL.Repository
             btrSoinsData donnee = BtrHelper.ConversionNetToBtr<Soin1V3, btrSoinsData>(soin.Soin1);
 
             BtrFileBase<btrSoinsData> btrFile = new BtrFileBase<btrSoinsData>(BtrNetDALManager.FILE_SOINS_DAT);
-            short btrStatus = (short)btrFile.Open(0);
+            short btrStatus = btrFile.Open(0);
             if (btrStatus != (short)BtrErrorEnum.Success)
             {
                 Logger.Error($"Erreur removeSoin: Open file {BtrNetDALManager.FILE_SOINS_DAT}");
@@ -504,7 +504,7 @@ namespace BtrNetDAL.Repository
             btrSoins2Data donnee = BtrHelper.ConversionNetToBtr<Soin2V3, btrSoins2Data>(soin.Soin2);
 
             BtrFileBase<btrSoins2Data> btrFile = new BtrFileBase<btrSoins2Data>(BtrNetDALManager.FILE_SOINS2_DAT);
-            short btrStatus = (short)btrFile.Open(0);
+            short btrStatus = btrFile.Open(0);
             if (btrStatus != (short)BtrErrorEnum.Success)
             {
                 Logger.Error($"Erreur removeSoin2: Open file {BtrNetDALManager.FILE_SOINS2_DAT}");
