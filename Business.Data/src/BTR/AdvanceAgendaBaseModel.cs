@@ -780,8 +780,8 @@ namespace Business.Data.BTR
                                 JourLog = InteropOWUtils_C.DateTimeToDay(runDateTime),
                                 HeureLog = runDateTime.ToString("HHmmss"),
                                 TypeLog = (sbyte)runActionType,
-                                JourRDV = (ushort)jour,
-                                JourDEP = (ushort)jourNew,
+                                JourRDV = jour,
+                                JourDEP = jourNew,
                                 RDV = rdvCyvelix,
                                 RDVold = rdvToModify
                             };
@@ -852,8 +852,8 @@ namespace Business.Data.BTR
                                         JourLog = InteropOWUtils_C.DateTimeToDay(runDateTime),
                                         HeureLog = runDateTime.ToString("HHmmss"),
                                         TypeLog = (sbyte)runActionType,
-                                        JourRDV = (ushort)jourOld,
-                                        JourDEP = (ushort)jourNew,
+                                        JourRDV = jourOld,
+                                        JourDEP = jourNew,
                                         RDV = rdvCyvelix,
                                         RDVold = rdvToModify
                                     };
