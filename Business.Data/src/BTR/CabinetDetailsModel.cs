@@ -179,7 +179,7 @@ namespace Business.Data.BTR
                         }
                         // Update des id dans le rowModel
                         _cabinetDetails.CabDetails.CabinetDetailsId = i;
-                        index = (object)i;
+                        index = i;
                         status = _cabinetDetails.IndexCabinetId(operation, i);
                         EndSession(status != InteropOW_C.StatusBtr.B_NO_ERROR);
                     }
