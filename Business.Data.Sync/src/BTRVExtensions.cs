@@ -734,7 +734,7 @@ namespace Business.Data.Sync
                         new ItemField(rowPatientModelType.CUSTOM_FIELD_CIV(), typeof(string), civil),
                         new ItemField(rowPatientModelType.CUSTOM_FIELD_LASTNAME(), typeof(string), nom),
                         new ItemField(rowPatientModelType.CUSTOM_FIELD_FIRSTNAME(), typeof(string), prenom),
-                        new ItemField(rowPatientModelType.CUSTOM_FIELD_DOB(), typeof(uint), (uint)cliM.dateNais),
+                        new ItemField(rowPatientModelType.CUSTOM_FIELD_DOB(), typeof(uint), cliM.dateNais),
                         new ItemField(rowPatientModelType.CUSTOM_FIELD_PHONE(), typeof(string), phone1),
                         new ItemField(rowPatientModelType.CUSTOM_FIELD_IS_SMS_REMIND(), typeof(byte), (byte)cliM.IsSMS),
                         new ItemField(rowPatientModelType.CUSTOM_FIELD_IS_TREATEMENT_PLANED(), typeof(byte), (byte)cliM.planTrait),
@@ -902,7 +902,7 @@ namespace Business.Data.Sync
                         // a positive delay, the same rule as the list builder.
                         return new Appointement
                         {
-                            PraticienId = (int)agenda.DoctorId,
+                            PraticienId = agenda.DoctorId,
                             Nom = orig.nom,
                             Prenom = orig.prenom,
                             DateRv = (DateTime)orig.Hour,

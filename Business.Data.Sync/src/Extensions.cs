@@ -638,7 +638,7 @@ namespace Business.Data.Sync
 
             // Dates are sent as the uint returned by DatetTimeTolDate, and a missing date is sent
             // as 0.
-            itemFieldDico.Add(new ItemField(patient.GetType().CUSTOM_FIELD_DOB(), typeof(uint), patient.DateNaissance.HasValue ? (uint)(patient.DateNaissance.Value.DatetTimeTolDate()) : 0));
+            itemFieldDico.Add(new ItemField(patient.GetType().CUSTOM_FIELD_DOB(), typeof(uint), patient.DateNaissance.HasValue ? patient.DateNaissance.Value.DatetTimeTolDate() : 0));
             string phone = "";
             if (patient.Telephone1 != null)
             {
@@ -656,11 +656,11 @@ namespace Business.Data.Sync
             itemFieldDico.Add(new ItemField(patient.GetType().CUSTOM_FIELD_IS_TREATEMENT_PLANED(), typeof(byte), (byte)(patient.EstPlanTraitement ? 'O' : 'N')));
             // The plan flag above is stored as the character byte 'O' (79) or 'N' (78), not as 1
             // or 0.
-            itemFieldDico.Add(new ItemField(patient.GetType().CUSTOM_FIELD_QUOTATION_DATE(), typeof(uint), patient.DateDevis.HasValue ? (uint)(patient.DateDevis.Value.DatetTimeTolDate()) : 0));
+            itemFieldDico.Add(new ItemField(patient.GetType().CUSTOM_FIELD_QUOTATION_DATE(), typeof(uint), patient.DateDevis.HasValue ? patient.DateDevis.Value.DatetTimeTolDate() : 0));
 
             // tag current treatement day and last 
             itemFieldDico.Add(new ItemField(patient.GetType().CUSTOM_FIELD_IS_CURRENTLY_IN_TREATEMENT(), typeof(byte), (byte)(patient.EstEnCoursSoin ? 'O' : 'N')));
-            itemFieldDico.Add(new ItemField(patient.GetType().CUSTOM_FIELD_IS_LAST_TREATEMENT_DATE(), typeof(uint), patient.DateDernierSoin.HasValue ? (uint)(patient.DateDernierSoin.Value.DatetTimeTolDate()) : 0));
+            itemFieldDico.Add(new ItemField(patient.GetType().CUSTOM_FIELD_IS_LAST_TREATEMENT_DATE(), typeof(uint), patient.DateDernierSoin.HasValue ? patient.DateDernierSoin.Value.DatetTimeTolDate() : 0));
 
             // add email - phone2 - phone3
             string sEmail = "";
