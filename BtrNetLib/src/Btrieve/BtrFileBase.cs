@@ -82,7 +82,7 @@ namespace BtrNetLib.Btrieve
                 ptrBuf += 2;
                 Marshal.WriteInt16(ptrBuf, specFile.PageSize);
                 ptrBuf += 2;
-                Marshal.WriteInt16(ptrBuf, (short)specFile.NumberIndex);
+                Marshal.WriteInt16(ptrBuf, specFile.NumberIndex);
                 ptrBuf += 2;
                 Marshal.WriteInt32(ptrBuf, specFile.NumberRecords);
                 ptrBuf += 4;
