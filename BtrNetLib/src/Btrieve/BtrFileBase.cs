@@ -102,7 +102,7 @@ namespace BtrNetLib.Btrieve
                 // without calling the engine.
                 return BtrErrorEnum.ERROR_BUFFER_INIT;
             }
-            return (BtrErrorEnum)InteropBtrieve.btrCall(14, ptrPosBlock, ptrBuffer, ptrDataLen, ptrKey, 255, (char)0xFF);
+            return (BtrErrorEnum)InteropBtrieve.btrCall((short)BtrOperationEnum.BCREATE, ptrPosBlock, ptrBuffer, ptrDataLen, ptrKey, 255, (char)0xFF);
         }
 
         public short Open(int cle = 0)
@@ -257,7 +257,7 @@ namespace BtrNetLib.Btrieve
                 Marshal.StructureToPtr(keys[i], ptrBuf, false);
                 ptrBuf += 16;
             }
-            return (BtrErrorEnum)InteropBtrieve.btrCall(31, ptrPosBlock, ptrBuffer, ptrDataLen, ptrKey, 255, (char)0);
+            return (BtrErrorEnum)InteropBtrieve.btrCall((short)BtrOperationEnum.BCRTSUPIDX, ptrPosBlock, ptrBuffer, ptrDataLen, ptrKey, 255, (char)0);
         }
 
         /// <summary>
