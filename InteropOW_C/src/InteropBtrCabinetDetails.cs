@@ -45,7 +45,7 @@ namespace InteropOW_C
             int Id = 0;
             try
             {
-                if (IndexBtr((OpBtr)63, 0, m_kbuf) == StatusBtr.OK)
+                if (IndexBtr(OpBtr.BGETKEYLAST, 0, m_kbuf) == StatusBtr.OK)
                 {
                     // Only the first 4 bytes of the key buffer are read, because the key is an
                     // Int32.

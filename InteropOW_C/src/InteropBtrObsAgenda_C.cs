@@ -137,7 +137,7 @@ namespace InteropOW_C
             UInt32 NextID = 0;
             try
             {
-                if (IndexBtr((OpBtr)63, 0, m_kbuf) == StatusBtr.OK)
+                if (IndexBtr(OpBtr.BGETKEYLAST, 0, m_kbuf) == StatusBtr.OK)
                 {
                     NextID = (UInt32)Marshal.ReadInt32(m_kbuf, 0);
                 }
