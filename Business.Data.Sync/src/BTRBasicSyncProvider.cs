@@ -233,7 +233,6 @@ namespace Business.Data.Sync {
             // The item is not there.  This could be a constraint conflict:
             // firing constraint conflict events and handling it here is outlined as an alternative in 
             // http://msdn.microsoft.com/en-us/library/microsoft.synchronization.synccallbacks.itemconstraint.aspx
-            // #9 
             recoverableException = new Exception("BTRBasicSyncProvider.UpdateItem - End Item to update not found!");
             recoverableErrorReportingContext.RecordRecoverableErrorForChange(new RecoverableErrorData(recoverableException));
             keyAndUpdatedVersion = null;
