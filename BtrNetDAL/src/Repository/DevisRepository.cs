@@ -78,9 +78,8 @@ namespace BtrNetDAL.Repository
                     status = devisFile.Index(BtrOperationEnum.Next, 0, ref devisRead, cabinetId, clientId, numDevis, devisRead.numProp, devisRead.date, devisRead.numLigne);
                     if (status == BtrErrorEnum.OK && devisRead.cabinet == cabinetId && devisRead.numPatient == clientId && devisRead.numDev == numDevis)
                     {
-                        Devis1V3 d1 = new Devis1V3();
                         // converti en structure C#
-                        d1 = BtrHelper.ConversionBtrToNet<InteropBtrieve.btrDevis, Devis1V3>(devisRead);
+                        Devis1V3 d1 = BtrHelper.ConversionBtrToNet<InteropBtrieve.btrDevis, Devis1V3>(devisRead);
                         Devis2V3 d2 = null;
                         DevisObsV3 obs = null;
 
@@ -173,9 +172,8 @@ namespace BtrNetDAL.Repository
                             // group. That record then seeds the next outer pass.
                             if (status == BtrErrorEnum.OK && (devisRead.cabinet == cabinetId && devisRead.numPatient == clientId && devisRead.numDev == numDevis))
                             {
-                                Devis1V3 d1 = new Devis1V3();
                                 // converti en structure C#
-                                d1 = BtrHelper.ConversionBtrToNet<InteropBtrieve.btrDevis, Devis1V3>(devisRead);
+                                Devis1V3 d1 = BtrHelper.ConversionBtrToNet<InteropBtrieve.btrDevis, Devis1V3>(devisRead);
 
                                 // Classe les Devis1 par proposition
                                 DevisPropositionV3 prop = devis.Propositions.Where(x => x.NumeroProposition == d1.NumeroProposition).FirstOrDefault();
