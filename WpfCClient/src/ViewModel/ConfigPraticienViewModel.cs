@@ -234,19 +234,19 @@ namespace WpfCClient.ViewModel
         {
             try
             {
-                Purge onePeace = new Purge();
-                onePeace.id = Manager.CabinetManager.GetIdCabinet();
-                onePeace.providers = new List<PurgeId>();
+                Purge purge = new Purge();
+                purge.id = Manager.CabinetManager.GetIdCabinet();
+                purge.providers = new List<PurgeId>();
                 // The count and the list are read from the manager on each pass, so the loop
                 // relies on both agreeing.
                 for (int i = 0; i < Manager.PraticienManager.getNumberOfPraticien(); i++)
                 {
-                    onePeace.providers.Add(new PurgeId()
+                    purge.providers.Add(new PurgeId()
                     {
                         id = Manager.PraticienManager.GetAllPraticiens()[i].id
                     });
                 }
-                RequestHelper.PurgeTime(onePeace);
+                RequestHelper.PurgeTime(purge);
             }
             catch (Exception e) { CyvelixLog.Error("Impossible de vider les horaires", e); }
         }
