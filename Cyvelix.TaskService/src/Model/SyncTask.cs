@@ -135,17 +135,17 @@ namespace Cyvelix.TaskService.Model
         public void Stop(bool disable = false)
         {
             // Stop service
-            var sInterest = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == Info.ServiceName);
-            if (sInterest != null)
+            var service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == Info.ServiceName);
+            if (service != null)
             {
-                if (sInterest.Status != ServiceControllerStatus.Stopped && sInterest.Status != ServiceControllerStatus.StopPending)
+                if (service.Status != ServiceControllerStatus.Stopped && service.Status != ServiceControllerStatus.StopPending)
                 {
-                    sInterest.Stop();
+                    service.Stop();
                 }
 
                 if (disable)
                 {
-                    ServiceHelper.ChangeStartMode(sInterest, ServiceStartMode.Disabled);
+                    ServiceHelper.ChangeStartMode(service, ServiceStartMode.Disabled);
                 }
 
                 OnlineLog.Warning("TL_SYNC", string.Format("SyncTask.Stop - {0} Need to be stopped. Disable : {1}.", Info.Description, disable));
@@ -170,17 +170,17 @@ namespace Cyvelix.TaskService.Model
                 }
             }
 
-            var sInterest = services.FirstOrDefault(s => s.ServiceName == Info.ServiceName);
-            if (sInterest != null)
+            var syncService = services.FirstOrDefault(s => s.ServiceName == Info.ServiceName);
+            if (syncService != null)
             {
-                if (sInterest.Status == ServiceControllerStatus.Stopped || sInterest.Status == ServiceControllerStatus.StopPending)
+                if (syncService.Status == ServiceControllerStatus.Stopped || syncService.Status == ServiceControllerStatus.StopPending)
                 {
-                    sInterest.Start();
+                    syncService.Start();
                 }
 
-                if (sInterest.GetServiceStartMode() == ServiceStartMode.Disabled)
+                if (syncService.GetServiceStartMode() == ServiceStartMode.Disabled)
                 {
-                    ServiceHelper.ChangeStartMode(sInterest, ServiceStartMode.Automatic);
+                    ServiceHelper.ChangeStartMode(syncService, ServiceStartMode.Automatic);
                 }
 
                 NeedToBeReset = false;
@@ -193,8 +193,8 @@ namespace Cyvelix.TaskService.Model
         {
             get
             {
-                var sInterest = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == Info.ServiceName);
-                return (sInterest != null && sInterest.Status == ServiceControllerStatus.Stopped);
+                var service = ServiceController.GetServices().FirstOrDefault(s => s.ServiceName == Info.ServiceName);
+                return (service != null && service.Status == ServiceControllerStatus.Stopped);
             }
         }
 
