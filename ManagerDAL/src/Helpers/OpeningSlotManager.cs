@@ -62,7 +62,7 @@ namespace ManagerDAL.Helpers
         /// </summary>
         public static List<OpeningSlot> GetOpeningSlotinJson(int providerIndex)
         {
-            List<OpeningSlot> soummaire = new List<OpeningSlot>();
+            List<OpeningSlot> openingSlots = new List<OpeningSlot>();
             if (File.Exists(PathManager.PathDirectoryJSon + "\\ListOpeningSlot" + providerIndex + ".json"))
             {
                 DataContractJsonSerializer objDataContracDisponibilte = new DataContractJsonSerializer(typeof(List<OpeningSlot>));
@@ -71,10 +71,10 @@ namespace ManagerDAL.Helpers
                 {
                     StreamReader reader = new StreamReader(opensJsonFile);
                     MemoryStream ms1 = new MemoryStream(Encoding.UTF8.GetBytes(reader.ReadToEnd()));
-                    soummaire = (List<OpeningSlot>)objDataContracDisponibilte.ReadObject(ms1);
+                    openingSlots = (List<OpeningSlot>)objDataContracDisponibilte.ReadObject(ms1);
                 }
             }
-            return soummaire;
+            return openingSlots;
         }
     }
 }
