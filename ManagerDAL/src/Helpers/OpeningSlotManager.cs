@@ -41,11 +41,11 @@ namespace ManagerDAL.Helpers
         {
             try
             {
-                DataContractJsonSerializer objDataContracBooking = new DataContractJsonSerializer(typeof(List<OpeningSlot>));
+                DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(List<OpeningSlot>));
 
                 using (FileStream opensJsonFile = File.Create(PathManager.PathDirectoryJSon+"\\ListOpeningSlot"+providerIndex + ".json"))
                 {
-                    objDataContracBooking.WriteObject(opensJsonFile, openingSlot);
+                    serializer.WriteObject(opensJsonFile, openingSlot);
                 }
             } catch
             {
@@ -65,13 +65,13 @@ namespace ManagerDAL.Helpers
             List<OpeningSlot> openingSlots = new List<OpeningSlot>();
             if (File.Exists(PathManager.PathDirectoryJSon + "\\ListOpeningSlot" + providerIndex + ".json"))
             {
-                DataContractJsonSerializer objDataContracDisponibilte = new DataContractJsonSerializer(typeof(List<OpeningSlot>));
+                DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(List<OpeningSlot>));
 
                 using (FileStream opensJsonFile = new FileStream(PathManager.PathDirectoryJSon + "\\ListOpeningSlot" + providerIndex + ".json", FileMode.OpenOrCreate))
                 {
                     StreamReader reader = new StreamReader(opensJsonFile);
                     MemoryStream ms1 = new MemoryStream(Encoding.UTF8.GetBytes(reader.ReadToEnd()));
-                    openingSlots = (List<OpeningSlot>)objDataContracDisponibilte.ReadObject(ms1);
+                    openingSlots = (List<OpeningSlot>)serializer.ReadObject(ms1);
                 }
             }
             return openingSlots;

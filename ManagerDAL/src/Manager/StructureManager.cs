@@ -20,14 +20,14 @@ namespace ManagerDAL.Manager
                 JsonModel.UploadStructure structure = new JsonModel.UploadStructure();
                 if (File.Exists(PathManager.PathDirectoryJSon + "\\Structure.json"))
                 {
-                    DataContractJsonSerializer objDataContracDisponibilte = new DataContractJsonSerializer(typeof(JsonModel.UploadStructure));
+                    DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(JsonModel.UploadStructure));
 
                     // OpenOrCreate only reads here because File.Exists was checked just before.
                     using (FileStream opensJsonFile = new FileStream(PathManager.PathDirectoryJSon + "\\Structure.json", FileMode.OpenOrCreate))
                     {
                         StreamReader reader = new StreamReader(opensJsonFile);
                         MemoryStream ms1 = new MemoryStream(Encoding.UTF8.GetBytes(reader.ReadToEnd()));
-                        structure = (JsonModel.UploadStructure)objDataContracDisponibilte.ReadObject(ms1);
+                        structure = (JsonModel.UploadStructure)serializer.ReadObject(ms1);
                         return structure;
                     }
                     
@@ -56,11 +56,11 @@ namespace ManagerDAL.Manager
         {
             try
             {
-                DataContractJsonSerializer objDataContracBooking = new DataContractJsonSerializer(typeof(JsonModel.UploadStructure));
+                DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(JsonModel.UploadStructure));
 
                 using (FileStream opensJsonFile = File.Create(PathManager.PathDirectoryJSon + "\\Structure.json"))
                 {
-                    objDataContracBooking.WriteObject(opensJsonFile, structure);
+                    serializer.WriteObject(opensJsonFile, structure);
                 }
             }
             catch (Exception ex)
