@@ -303,9 +303,9 @@ namespace ManagerDAL.Manager
         /// <summary>
         /// Writes to a fixed root.json beside the main file, leaving the main JSON untouched.
         /// </summary>
-        public static bool SaveTestRootToJSON(RootObject roott)
+        public static bool SaveTestRootToJSON(RootObject testRoot)
         {
-            if (roott == null)
+            if (testRoot == null)
                 return false;
             try
             {
@@ -313,7 +313,7 @@ namespace ManagerDAL.Manager
 
                 using (FileStream fs = File.Create(PathManager.PathDirectoryJSon + "\\root.json"))
                 {
-                    ser.WriteObject(fs, roott);
+                    ser.WriteObject(fs, testRoot);
                 }
             }
 
