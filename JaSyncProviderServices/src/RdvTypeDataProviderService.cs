@@ -45,21 +45,21 @@ namespace JaSyncProviderServices
                         // raised to 160 seconds.
                         ctx.Database.CommandTimeout = 160;
 
-                        IQueryable<RdvType> _Tres
+                        IQueryable<RdvType> rdvTypes
                             =
                             ctx.RdvTypes.Where(r => r.CabinetId == cab.CabinetId);
 
                         if (nDoctorFilter > -1)
-                            _Tres = _Tres.Include(r => r.Praticien).Where(r => r.Praticien.IndexPraticienCabinet == nDoctorFilter);
+                            rdvTypes = rdvTypes.Include(r => r.Praticien).Where(r => r.Praticien.IndexPraticienCabinet == nDoctorFilter);
 
                         DateTime? updated =
-                            _Tres
+                            rdvTypes
                             .Where(p => p.DateUpdated != null)
                             .OrderByDescending(p => p.DateUpdated)
                             .Select(p => p.DateUpdated).FirstOrDefault();
 
                         DateTime? created =
-                            _Tres
+                            rdvTypes
                                 .Where(p => p.DateCreated != null)
                                 .OrderByDescending(p => p.DateCreated)
                                 .Select(p => p.DateCreated).FirstOrDefault();
