@@ -199,11 +199,11 @@ namespace WpfCClient.ViewModel
 
         void DeletePatientExecute(object param)
         {
-            var test = Listpatient.ToList();
+            var remaining = Listpatient.ToList();
             // Removes only this patient. The list is rebuilt so the view gets a single change
             // notification.
-            test.Remove((Patient)param);
-            Listpatient = new ObservableCollection<Patient>(test);
+            remaining.Remove((Patient)param);
+            Listpatient = new ObservableCollection<Patient>(remaining);
             PatientManagerNot.DeletePatientNot((Patient)param);
         }
         #endregion
