@@ -21,18 +21,18 @@ namespace CYVORIAClient.Helpers
       {
         foreach (NotifyCollectionChangedEventHandler item in CollectionChanged.GetInvocationList())
         {
-          var ncceh = ((NotifyCollectionChangedEventHandler)item);
-          if (ncceh.Target is DispatcherObject dispatcherObject)
+          var handler = ((NotifyCollectionChangedEventHandler)item);
+          if (handler.Target is DispatcherObject dispatcherObject)
           {
             var dispatcher = dispatcherObject.Dispatcher;
             if (dispatcher != null && !dispatcher.CheckAccess())
             {
               dispatcher.BeginInvoke(
-                (Action)(() => ncceh(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset))), DispatcherPriority.DataBind);
+                (Action)(() => handler(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset))), DispatcherPriority.DataBind);
               continue;
             }
           }
-          ncceh(this, e);
+          handler(this, e);
         }
       }
     }

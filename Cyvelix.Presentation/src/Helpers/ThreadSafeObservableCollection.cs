@@ -21,9 +21,9 @@ namespace Cyvelix.Presentation.Helpers
 
             // Each handler is checked separately because listeners may belong to different
             // dispatchers.
-            foreach (NotifyCollectionChangedEventHandler incpc in collectionChanged.GetInvocationList())
+            foreach (NotifyCollectionChangedEventHandler handler in collectionChanged.GetInvocationList())
             {
-                DispatcherObject dispatcherObject = incpc.Target as DispatcherObject;
+                DispatcherObject dispatcherObject = handler.Target as DispatcherObject;
                 if (dispatcherObject != null)
                 {
                     Dispatcher dispatcher = dispatcherObject.Dispatcher;
@@ -32,7 +32,7 @@ namespace Cyvelix.Presentation.Helpers
                         // A cross-thread handler gets a Reset instead of the original args, since
                         // indexes in e may no longer hold by the time it runs.
                         dispatcher.BeginInvoke(
-                            (Action)(() => incpc(this,
+                            (Action)(() => handler(this,
                                 new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset))),
                             DispatcherPriority.DataBind);
                         continue;
@@ -40,7 +40,7 @@ namespace Cyvelix.Presentation.Helpers
                 }
                 // Handlers with no dispatcher, or already on the right thread, receive the
                 // original args synchronously.
-                incpc(this, e);
+                handler(this, e);
             }
         }
     }
