@@ -226,7 +226,7 @@ namespace ManagerDAL.Manager
             return string.Format(ImgMapsUrl, adress);
         }
 
-        private static string zerozero(string minute)
+        private static string PadMinute(string minute)
         {
             if (minute == "0")
                 return minute = "00";
