@@ -89,7 +89,7 @@ namespace JaSyncProviderServices
         }
         #endregion
 
-        #region IPatientDataProvider & IBasedataProvider members
+        #region IPatientDataProvider & IBaseDataProvider members
 
         /// <summary>
         /// Needs a practice and a non-empty user guid, otherwise returns null and writes nothing.

@@ -163,7 +163,7 @@ namespace JaSyncProviderServices
         }
         #endregion
 
-        #region  IWeiDataProvider implementation
+        #region  IExtraWorkingTimeDataProvider implementation
 
         public ExtraWorkTimeDataContract Insert(ExtraWorkTimeDataContract dataToInsert)
         {

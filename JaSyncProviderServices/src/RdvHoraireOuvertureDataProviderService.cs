@@ -31,7 +31,7 @@ namespace JaSyncProviderServices {
 
         #endregion
 
-        #region IRdvHoraireOuvertureDataProvider Membres
+        #region IOpeningTimeDataProvider Membres
 
         /// <summary>
         /// Gets the RdvHoraireOuverture anchor.
