@@ -11,10 +11,10 @@ namespace JaSyncProviderServices
     /// changes.
     /// </summary>
     [ServiceContract]
-    public interface IDataProvider<BaseModel> : IBaseDataProvider
+    public interface IDataProvider<TContract> : IBaseDataProvider
     {
         [OperationContract]
-        List<BaseModel> GetItemChanges(byte[] anchor);
+        List<TContract> GetItemChanges(byte[] anchor);
 
         [OperationContract]
         byte[] GetAnchor();
@@ -23,6 +23,6 @@ namespace JaSyncProviderServices
         /// Returns the inserted item as the provider stored it.
         /// </summary>
         [OperationContract]
-        BaseModel Insert(BaseModel dataToInsert);
+        TContract Insert(TContract dataToInsert);
     }
 }
