@@ -24,7 +24,7 @@ namespace ManagerDAL.Manager
         /// </summary>
         public static List<Appointments> GetAppointement(string IdPraticien)
         {
-            List<Appointments> listAppointements = new List<Appointments>();
+            List<Appointments> listAppointements;
 
             try
             {
@@ -132,10 +132,9 @@ namespace ManagerDAL.Manager
         /// </summary>
         public static bool getandaddappointement(string IdCabinet)
         {
-            List<Appointments> listAppointements = new List<Appointments>();
             int colorActe = 0;
             bool resultAdd = false;
-            listAppointements = GetAppointement(IdCabinet);
+            List<Appointments> listAppointements = GetAppointement(IdCabinet);
 
             if (listAppointements != null && listAppointements.Count > 0)
             {

@@ -33,7 +33,7 @@ namespace ManagerDAL.Manager
         /// </summary>
         public static JsonModel.Info GetInfoCabinet(string nameCabinet)
         {
-            Info CabinetInfo = new Info();
+            Info CabinetInfo;
             try
             {
 
@@ -60,7 +60,7 @@ namespace ManagerDAL.Manager
         /// </summary>
         public static bool SaveInfoCabinet(string nameCabinet, JsonModel.Olbwebsite paramWebsite = null, string countryCode = "FR")
         {
-            Info CabinetInfo = new Info();
+            Info CabinetInfo;
             try
             {
                 CabinetInfo = GetInfoCabinet(nameCabinet);

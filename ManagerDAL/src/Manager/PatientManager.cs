@@ -98,11 +98,9 @@ namespace ManagerDAL.Manager
             // listed (matched by FullName) or the write fails.
             if (patient == null) return false;
 
-            List<Patient> listpatient = new List<Patient>();
-
             // GetPatientNot returns null when the file cannot be read, and ContainsPerso then
             // throws outside the try block.
-            listpatient = GetPatientNot();
+            List<Patient> listpatient = GetPatientNot();
 
             if (ContainsPerso(listpatient, patient))
                 return false;
@@ -186,9 +184,7 @@ namespace ManagerDAL.Manager
         {
             if (patient == null) return false;
 
-            List<Patient> listpatient = new List<Patient>();
-
-            listpatient = GetPatientNot();
+            List<Patient> listpatient = GetPatientNot();
 
             if (!ContainsPerso(listpatient, patient))
                 return false;

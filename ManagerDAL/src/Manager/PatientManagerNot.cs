@@ -91,8 +91,7 @@ namespace ManagerDAL.Manager
                 return false;
             }
 
-            List<JsonModel.Patient> patients = new List<JsonModel.Patient>();
-            patients = GetPatientNot();
+            List<JsonModel.Patient> patients = GetPatientNot();
             if (lastReadPatientNotFailed)
             {
                 return false;
@@ -230,8 +229,7 @@ namespace ManagerDAL.Manager
                 return false;
             }
 
-            var listPatiento = new List<JsonModel.Patient>();
-            listPatiento = GetPatientNot();
+            var listPatiento = GetPatientNot();
             if (!ContainsPerso(listPatiento, patient))
             {
                 return false;

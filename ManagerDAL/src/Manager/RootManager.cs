@@ -444,8 +444,7 @@ namespace ManagerDAL.Manager
             if (root == null)
                 return false;
 
-            RootObject rootold = new RootObject();
-            rootold = RootManager.GetRootWithSlot();
+            RootObject rootold = RootManager.GetRootWithSlot();
             var temp = root.providers?[idPraticien].dates;
             CyvelixLog.Info("Debut de la mise à jour du json");
             try

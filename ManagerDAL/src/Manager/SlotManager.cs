@@ -84,7 +84,7 @@ namespace ManagerDAL.Manager
             List<JsonModel.Date> DatesFinal = new List<JsonModel.Date>();
             List<Business.Data.Helpers.Slot> allOpenSlots = new List<Business.Data.Helpers.Slot>();
             List<Business.Data.Helpers.Slot> allOpenSlotsbyDay = new List<Business.Data.Helpers.Slot>();
-            List<OpeningSlot> listSlot = new List<OpeningSlot>();
+            List<OpeningSlot> listSlot;
 
             Business.Data.Helpers.Slot _filterParam = new Business.Data.Helpers.Slot();
             OpeningSlot _openingSlot = new OpeningSlot();

@@ -17,7 +17,7 @@ namespace ManagerDAL.Manager
         {
             try
             {
-                JsonModel.UploadStructure structure = new JsonModel.UploadStructure();
+                JsonModel.UploadStructure structure;
                 if (File.Exists(PathManager.PathDirectoryJSon + "\\Structure.json"))
                 {
                     DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(JsonModel.UploadStructure));

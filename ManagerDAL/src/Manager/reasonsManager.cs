@@ -109,8 +109,7 @@ namespace ManagerDAL.Manager
         /// </summary>
         public static List<reasons> getListreasonsWithReasonbyday(int IdPraticien)
         {
-            var bookingreasonsByPraticien = new List<Booking>();
-            bookingreasonsByPraticien = BookingreasonsManager.getBookingreasons(IdPraticien);
+            var bookingreasonsByPraticien = BookingreasonsManager.getBookingreasons(IdPraticien);
             if (bookingreasonsByPraticien == null || bookingreasonsByPraticien.Count == 0)
                 return null;
             List<reasons> listreasons = new List<reasons>();
