@@ -318,8 +318,7 @@ namespace ManagerDAL.Manager
 
         public bool RecupererStructureCyvelixData(int praticienId, int idPatient)
         {
-            var listHistoSms = new List<SMSClient_M>();
-            listHistoSms = SmsModel.GetAllSmsHistorique(PathManager.PathCyvelix + @"\SMSCLIEN.DAT", 0);
+            SmsModel.GetAllSmsHistorique(PathManager.PathCyvelix + @"\SMSCLIEN.DAT", 0);
             return true;
         }
     }
