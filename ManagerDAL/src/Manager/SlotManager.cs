@@ -99,7 +99,6 @@ namespace ManagerDAL.Manager
                 //if there's no set opening time, search the whole requested interval
                 if(listSlot.Count==0)
                 {
-                    _filterParam = new Business.Data.Helpers.Slot();
                     _filterParam.Starting = interval.DateTimeStart;
                     _filterParam.Stoping = interval.DateTimeEnd;
                     allOpenSlots = AppointementsModel.AllOpenSlots(PathManager.PathCyvelix, _filterParam, providerIndex, room);
