@@ -109,8 +109,7 @@ namespace ManagerDAL.Manager
                     {
                        
                         allOpenSlotsbyDay.Clear();
-                        DateTime Dt = interval.DateTimeStart;
-                        Dt = Dt.AddDays(i);
+                        DateTime Dt = interval.DateTimeStart.AddDays(i);
                         // refdate is static, so concurrent calls would share and overwrite it.
                         refdate = Dt.Date;
                         _openingSlot = listSlot.Find(f=>f.daysfWeek==refdate.DayOfWeek);
