@@ -229,7 +229,7 @@ namespace ManagerDAL.Manager
         private static string PadMinute(string minute)
         {
             if (minute == "0")
-                return minute = "00";
+                return "00";
             else
                 return minute;
         }
