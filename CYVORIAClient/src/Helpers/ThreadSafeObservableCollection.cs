@@ -19,9 +19,8 @@ namespace CYVORIAClient.Helpers
     {
       if (CollectionChanged != null)
       {
-        foreach (NotifyCollectionChangedEventHandler item in CollectionChanged.GetInvocationList())
+        foreach (NotifyCollectionChangedEventHandler handler in CollectionChanged.GetInvocationList())
         {
-          var handler = ((NotifyCollectionChangedEventHandler)item);
           if (handler.Target is DispatcherObject dispatcherObject)
           {
             var dispatcher = dispatcherObject.Dispatcher;
