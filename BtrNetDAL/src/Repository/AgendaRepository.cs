@@ -377,7 +377,7 @@ namespace BtrNetDAL.Repository
                     // [start, start + Duree), existing emergencies excepted. Example: an existing
                     // 09:00 rdv of 30 minutes rejects a new start at 09:00 or 09:29 but not at
                     // 09:30. A Duree of 0 marks an emergency and skips this test.
-                    if ((item.Duree != 0) && (item.DateRdv.Ticks >= x.DateRdv.Ticks && item.DateRdv.Ticks < x.DateRdv.AddMinutes(x.Duree).Ticks || x.Duree != 0 && item.DateRdv.Ticks < x.DateRdv.Ticks && item.DateRdv.AddMinutes(item.Duree).Ticks > x.DateRdv.Ticks))
+                    if ((item.Duree != 0) && overlaps(item, x))
                     {
                         // The exception leaves ForEach and addRdv, so the file has to be closed
                         // here before throwing.
@@ -513,6 +513,16 @@ namespace BtrNetDAL.Repository
             return true;
         }
 
+        /// <summary>
+        /// True when the timed rdv item, [start, start + Duree), overlaps x: item starts inside x, or
+        /// x, unless it is an emergency (Duree 0), starts inside item.
+        /// </summary>
+        private static bool overlaps(Rdv item, Rdv x)
+        {
+            return item.DateRdv.Ticks >= x.DateRdv.Ticks && item.DateRdv.Ticks < x.DateRdv.AddMinutes(x.Duree).Ticks
+                || x.Duree != 0 && item.DateRdv.Ticks < x.DateRdv.Ticks && item.DateRdv.AddMinutes(item.Duree).Ticks > x.DateRdv.Ticks;
+        }
+
         private bool updateRdv(Rdv item)
         {
             if (item == null)
@@ -570,7 +580,7 @@ namespace BtrNetDAL.Repository
                 // The rdv being updated is found by its exact start time and skipped by the Ticks
                 // inequality, so it is never reported as overlapping itself. A rdv keeps its start
                 // time on update, because the day record and the match both depend on it.
-                if ((item.Duree != 0) && (item.DateRdv.Ticks != x.DateRdv.Ticks && (item.DateRdv.Ticks >= x.DateRdv.Ticks && item.DateRdv.Ticks < x.DateRdv.AddMinutes(x.Duree).Ticks || x.Duree != 0 && item.DateRdv.Ticks < x.DateRdv.Ticks && item.DateRdv.AddMinutes(item.Duree).Ticks > x.DateRdv.Ticks)))
+                if ((item.Duree != 0) && (item.DateRdv.Ticks != x.DateRdv.Ticks && overlaps(item, x)))
                 {
                     btrAgenda.Close();
                     throw new Exception(string.Format("Erreur updateRdv: Chevauchement avec le rdv de {0} à {1}", x.DateRdv.ToShortDateString(), x.DateRdv.ToShortTimeString()));
