@@ -20,16 +20,7 @@ namespace ManagerDAL.Manager
             List<SETTINGS> options = new List<SETTINGS>();
             try
             {
-                if (File.Exists(PathManager.PathDirectoryJSon + "\\optionsRdv.json"))
-                {
-                    DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(List<SETTINGS>));
-                    using (FileStream fileStream = new FileStream(PathManager.PathDirectoryJSon + "\\optionsRdv.json", FileMode.OpenOrCreate))
-                    {
-                        StreamReader file = new StreamReader(fileStream);
-                        MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(file.ReadToEnd()));
-                        options = (List<SETTINGS>)jsonSerializer.ReadObject(stream);
-                    }
-                }
+                options = ReadAllOptions();
 
                 // Ids are stored as strings, so the int is compared through ToString().
                 var patients = options.Find(i => i.IdPraticien == idCabinet.ToString());
@@ -60,16 +51,7 @@ namespace ManagerDAL.Manager
             List<SETTINGS> options = new List<SETTINGS>();
             try
             {
-                if (File.Exists(PathManager.PathDirectoryJSon + "\\optionsRdv.json"))
-                {
-                    DataContractJsonSerializer jsonSerializer = new DataContractJsonSerializer(typeof(List<SETTINGS>));
-                    using (FileStream fileStream = new FileStream(PathManager.PathDirectoryJSon + "\\optionsRdv.json", FileMode.OpenOrCreate))
-                    {
-                        StreamReader file = new StreamReader(fileStream);
-                        MemoryStream stream = new MemoryStream(Encoding.UTF8.GetBytes(file.ReadToEnd()));
-                        options = (List<SETTINGS>)jsonSerializer.ReadObject(stream);
-                    }
-                }
+                options = ReadAllOptions();
 
                 return options;
             }
