@@ -931,13 +931,13 @@ namespace Business.Data.Sync
             // 41, doctor from bit 33, urgency at bit 32, patient id in the low bits.
             long ticks = (long)(key >> 49);
 
-            byte fauteuil = (byte)((key >> 41) & 0xFF);
+            byte fauteuil = key.CyvelixFauteuilFromKey();
 
-            byte docId = (byte)((key >> 33) & 0xFF);
+            byte docId = key.CyvelixDoctorIdFromKey();
 
             byte isurgence = (byte)((key >> 32) & 0x01);
 
-            uint nFiche = (uint)(key & 0xFFFFFFFF);
+            uint nFiche = key.CyvelixPatientIdFromKey();
 
             // filter unknow docId
             if (docId != agenda.DoctorId)
@@ -1081,13 +1081,13 @@ namespace Business.Data.Sync
             // Same decoding as GetAppointement. Both must follow GenerateExternalId(Appointement).
             long ticks = (long)(key >> 49);
 
-            byte fauteuil = (byte)((key >> 41) & 0xFF);
+            byte fauteuil = key.CyvelixFauteuilFromKey();
 
-            byte docId = (byte)((key >> 33) & 0xFF);
+            byte docId = key.CyvelixDoctorIdFromKey();
 
             byte isurgence = (byte)((key >> 32) & 0x01);
 
-            uint nFiche = (uint)(key & 0xFFFFFFFF);
+            uint nFiche = key.CyvelixPatientIdFromKey();
 
             bool bisurgence = (isurgence > 0);
 
