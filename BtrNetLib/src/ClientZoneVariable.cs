@@ -105,7 +105,7 @@ namespace BtrNetLib
             if (iLen > 0)
             {
                 // The stored length counts the trailing '\0', so the byte read is one shorter.
-                return Encoding.GetEncoding(1252).GetString(cli.ArrayData.ToArray(), iPos - 716, iLen - 1);
+                return InteropBtrieve.Ansi.GetString(cli.ArrayData.ToArray(), iPos - 716, iLen - 1);
             }
 
             return null;
@@ -199,14 +199,14 @@ namespace BtrNetLib
 
             // A null string records length 0 and writes no bytes, but it still records a position
             // so the next field can chain from it.
-            var iLen = data == null ? 0 : Encoding.GetEncoding(1252).GetByteCount(data) + 1;
+            var tmpData = data == null ? null : InteropBtrieve.Ansi.GetBytes(data);
+            var iLen = data == null ? 0 : tmpData.Length + 1;
 
             cli.ArrayData[index * 4 + 2] = (byte)(iLen & 0xff);
             cli.ArrayData[index * 4 + 3] = (byte)(iLen / 256);
 
             if (iLen > 0)
             {
-                var tmpData = Encoding.GetEncoding(1252).GetBytes(data);
                 for (int i = 0; i < iLen - 1; i++)
                 {
                     cli.ArrayData[iPos - 716 + i] = tmpData[i];

@@ -28,7 +28,7 @@ namespace BtrNetLib.Interop
 
         #region Marshalling of the char[] fields
 
-        private static readonly Encoding Ansi = Encoding.GetEncoding(1252);
+        internal static readonly Encoding Ansi = Encoding.GetEncoding(1252);
 
         /// <summary>
         /// Marshal.StructureToPtr, with the record zeroed first (arrays left null are written as
