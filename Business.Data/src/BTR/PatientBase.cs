@@ -30,7 +30,7 @@ namespace Business.Data.BTR {
         }
 
         /// <summary>
-        /// Moves to the first record whose number is at or after the patient's own number; a null
+        /// Moves to the first record whose number is after the patient's own number; a null
         /// patient or one without civil data starts from the first record, and on success the ref
         /// argument is replaced by the connection's current record.
         /// </summary>
@@ -83,7 +83,7 @@ namespace Business.Data.BTR {
         }
 
         /// <summary>
-        /// Positions on the first record at or after the given key and rewrites the key to the one
+        /// Positions on the first record after the given key and rewrites the key to the one
         /// found, or to null on failure, so callers can loop by passing it back; a null or zero
         /// number starts from the first record in ascending order.
         /// </summary>
