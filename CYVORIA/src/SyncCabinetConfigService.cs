@@ -391,12 +391,8 @@ namespace CYVORIA
             try
             {
                 int numberOfPrat = 0;
-                // The list is loaded only when absent or empty; once filled, it is kept for later
-                // runs.
-                if (_prats == null || _prats.Count < 1)
-                {
-                    _prats = Business.Data.Helpers.ConstHelper.AllPraticien(_strDataPath);
-                }
+                // The list is reloaded on every run, so a praticien added since is synced too.
+                _prats = Business.Data.Helpers.ConstHelper.AllPraticien(_strDataPath);
 
                 if (_prats != null)
                 {

@@ -415,13 +415,9 @@ namespace CYVORIA
             {
                 int n = 0;
 
-                // The practitioner list is loaded once and cached; it is reloaded only while it is
-                // still empty, so practitioners added later are not seen until the service
-                // restarts.
-                if (_prats == null || _prats.Count < 1)
-                {
-                    _prats = ConstHelper.AllPraticien(_strDataPath);
-                }
+                // The practitioner list is reloaded on every run, so practitioners added later are
+                // seen without restarting the service.
+                _prats = ConstHelper.AllPraticien(_strDataPath);
 
                 if (_prats != null)
                 {

@@ -172,7 +172,8 @@ namespace Cyvelix.TaskService
         public bool SetTaskRecurring(string taskUniqueName, bool bEnable, TimeSpan timeSpan)
         {
             var task = _registredTasks.FirstOrDefault(t => t.Info.UniqueName == taskUniqueName) as IRecurringTask;
-            if (task != null)
+            // As for all tasks, only an enabled recurrence sets the interval.
+            if (task != null && bEnable)
             {
                 task.SetTimeSpan(timeSpan);
                 return true;

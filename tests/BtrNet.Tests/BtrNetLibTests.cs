@@ -26,6 +26,9 @@ namespace BtrNet.Tests
             Assert.Equal(dir, BtrNetManager.BtrieveDataPath);
         }
 
+        public struct btrFloatRate { public float taux; }
+        public class FloatRate { [BtrNetModel.BtrConversion(BtrField1 = "taux")] public decimal Taux { get; set; } }
+
         private static btrFamilleActe Fam(string code, string libelle)
         {
             return new ActeFamilleV3 { Code = code, Libelle = libelle }.ConversionNetToBtr<ActeFamilleV3, btrFamilleActe>();
@@ -138,6 +141,11 @@ namespace BtrNet.Tests
             var back = btr.ConversionBtrToNet<btrParamActe, ActeParamV3>();
             Assert.Equal(new object[] { (ushort)2, "CON", "HBLD038", "Détartrage", 28.92m, "HBLD038", 1.5m },
                 new object[] { back.NumeroCabinet, back.CodeFamille, back.Code, back.Libelle, back.Prix, back.DepassementCMU.CodeCCAM, back.DepassementCMU.Plafond });
+
+            // a decimal kept in a float field is written and read back as it is
+            var rate = new FloatRate { Taux = 2.5m }.ConversionNetToBtr<FloatRate, btrFloatRate>();
+            Assert.Equal(2.5f, rate.taux);
+            Assert.Equal(2.5m, rate.ConversionBtrToNet<btrFloatRate, FloatRate>().Taux);
 
             // a text longer than its field is cut to the field
             Assert.Equal("ABCDEFGH", new string(new ActeFamilleV3 { Code = "ABCDEFGHIJ" }.ConversionNetToBtr<ActeFamilleV3, btrFamilleActe>().code));

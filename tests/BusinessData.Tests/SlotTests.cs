@@ -52,6 +52,8 @@ namespace BusinessData.Tests
             Book(Rdv(Monday.AddHours(12.5), 30, 1, 12, "MARTIN"));
             Assert.Equal("1:030800-1200 1:031300-1800 0:100800-1200 0:101400-1800",
                          string.Join(" ", Free(Monday, Monday.AddDays(7), 1).Where(s => s.StartsWith("1:03") || s.StartsWith("0:10"))));
+            // the other chairs keep their afternoon
+            Assert.Contains("2:031400-1800", Free(Monday, Monday));
         }
 
         [Fact]

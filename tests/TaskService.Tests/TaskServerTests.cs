@@ -34,6 +34,9 @@ namespace TaskService.Tests
 
                 Assert.True(server.SetTaskRecurring("SamplePluginTask", true, TimeSpan.FromHours(1)));
                 Helpers.WaitFor(log, "SamplePluginTask every " + TimeSpan.FromHours(1));
+                // turning the recurrence off neither sets the interval nor claims it was done
+                Assert.False(server.SetTaskRecurring("SamplePluginTask", false, TimeSpan.FromMinutes(5)));
+                Assert.DoesNotContain("SamplePluginTask every " + TimeSpan.FromMinutes(5), Helpers.Read(log));
                 Assert.False(server.SetTaskRecurring("NoSuchTask", true, TimeSpan.FromHours(1)));
             }
             finally

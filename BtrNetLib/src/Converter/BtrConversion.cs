@@ -584,8 +584,9 @@ namespace BtrNetLib.Converter
         }
 
         /// <summary>
-        /// int and uint amounts are stored in hundredths; for example 12345 gives 123.45. Other
-        /// field types are unboxed as decimal, and any failure returns -1.
+        /// int and uint amounts are stored in hundredths; for example 12345 gives 123.45. A float
+        /// field is converted as it is; other field types are unboxed as decimal, and any failure
+        /// returns -1.
         /// </summary>
         private decimal ConvertDataDecimal(ValueType btrData, BtrConversionAttribute convAttr, int idx)
         {
@@ -625,6 +626,13 @@ namespace BtrNetLib.Converter
                     else
                         tmpVal = (uint)((IList)fdAttr.GetValue(btrData))[idx];
                     valRetour = (decimal)tmpVal / 100;
+                }
+                else if (fdAttr != null && type == typeof(Single))
+                {
+                    if (idx == -1)
+                        valRetour = (decimal)(float)fdAttr.GetValue(btrData);
+                    else
+                        valRetour = (decimal)(float)((IList)fdAttr.GetValue(btrData))[idx];
                 }
                 else
                 {

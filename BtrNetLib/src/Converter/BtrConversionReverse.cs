@@ -238,6 +238,10 @@ namespace BtrNetLib.Converter
                     {
                         btrData = value;
                     }
+                    else if (fieldType == typeof(float))
+                    {
+                        btrData = (float)value;
+                    }
                     else
                     {
                         btrData = null;

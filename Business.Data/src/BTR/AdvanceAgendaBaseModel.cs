@@ -963,7 +963,8 @@ namespace Business.Data.BTR
             {
                 dStart = InteropOWUtils_C.DateTimeToDay(nextDay);
 
-                // A copy for this day: the midday rule below changes its afternoon slot.
+                // A copy for this day, and for each chair below: the midday rule changes its
+                // afternoon slot.
                 List<Slot> providerOpeningSlot = ProviderInf.GetFinalOpenHours(nextDay).Select(s => new Slot() { Room = s.Room, Starting = s.Starting, Stoping = s.Stoping }).ToList();
 
                 if (providerOpeningSlot.Count > 0)
@@ -984,6 +985,7 @@ namespace Business.Data.BTR
 
                         for (byte room = conslidateRoomIndex; room <= roomNumber; room++)
                         {
+                            providerOpeningSlot = ProviderInf.GetFinalOpenHours(nextDay).Select(s => new Slot() { Room = s.Room, Starting = s.Starting, Stoping = s.Stoping }).ToList();
                             // Gaps are found in list order, so this relies on the rows of one
                             // chair being sorted by hour, which Insert maintains.
                             var Appoints = agenda.RDV.FindAll(r => r.Fauteuil == room);
@@ -1002,9 +1004,8 @@ namespace Business.Data.BTR
                                 TimeSpan appointementTime = ((DateTime)appoint.Hour).TimeOfDay;
 
                                 // With a morning and an afternoon slot, an appointment placed in
-                                // the midday break moves the afternoon opening to its start time.
-                                // This changes the day's copy of the opening slots, so the change
-                                // also applies to the chairs handled after it that day.
+                                // the midday break moves the afternoon opening to its start time,
+                                // for this chair only.
                                 if (providerOpeningSlot.Count == 2)
                                 {
                                     //Cas ou RDV après  la fermeture du midi et avant ouverture de l'après midi.
