@@ -963,9 +963,7 @@ namespace Business.Data.BTR
             {
                 dStart = InteropOWUtils_C.DateTimeToDay(nextDay);
 
-                // A copy for this day, and for each chair below: the midday rule changes its
-                // afternoon slot.
-                List<Slot> providerOpeningSlot = ProviderInf.GetFinalOpenHours(nextDay).Select(s => new Slot() { Room = s.Room, Starting = s.Starting, Stoping = s.Stoping }).ToList();
+                List<Slot> providerOpeningSlot = ProviderInf.GetFinalOpenHours(nextDay);
 
                 if (providerOpeningSlot.Count > 0)
                 {
@@ -985,6 +983,8 @@ namespace Business.Data.BTR
 
                         for (byte room = conslidateRoomIndex; room <= roomNumber; room++)
                         {
+                            // A copy for each chair: the midday rule below changes its afternoon
+                            // slot, which must not reach the other chairs or the cached hours.
                             providerOpeningSlot = ProviderInf.GetFinalOpenHours(nextDay).Select(s => new Slot() { Room = s.Room, Starting = s.Starting, Stoping = s.Stoping }).ToList();
                             // Gaps are found in list order, so this relies on the rows of one
                             // chair being sorted by hour, which Insert maintains.
